@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class OwlAnimControl : MonoBehaviour {
+	void Start () {
+	}
+	
+	void Update () {
+	
+	}
+}

@@ -1,0 +1,101 @@
+using SimpleJSON;
+using System.Collections.Generic;
+
+public class Stage
+{
+	public int id;
+	
+	public int city;
+
+	public int order;
+	
+	public string name;
+		
+	public string descr;
+	
+	public List<Mission> missions;
+
+	public bool isClear;
+
+	public bool is_routine;
+
+	private bool isEvent;
+
+	private bool isEnable;
+
+	public int start_time = -1;
+
+	public int end_time = -1;
+
+	public int timestamp = -1;
+
+	/// <summary>
+	/// Timestamps start at -1 to mean unset.
+	/// </summary>
+	public Stage()
+	{
+		missions = new List<Mission>();
+		isEnable = false;
+		isClear = false;
+		timestamp = -1;
+	}
+
+	public bool IsEvent
+	{
+		set { isEvent = value; }
+		get { return isEvent; }
+	}
+
+    public Mission FindMission(int missionID)
+    {
+        return missions.Find(m=>m.id == missionID);
+    }
+
+	public Mission FindMissionByOrder(int order)
+	{
+        return missions.Find(m=>m.order == order);
+    }
+
+	/// <summary>
+	/// Same one-way rule as City: true enables this stage only, false disables all its missions but
+	/// not the stage flag.
+	/// </summary>
+	public void SetActive(bool isActive)
+	{
+		if(isActive)
+		{
+			isEnable = true;
+		}
+		else
+		{
+			missions.ForEach(m=>m.SetActive(false));
+		}
+	}
+
+	/// <summary>
+	/// Open only for an event before end_time. A routine event is also open during the last day
+	/// before end_time even if start_time has not passed, e.g. end_time 10 days out opens from 9
+	/// days out.
+	/// </summary>
+	public bool IsEventOpen()
+	{
+		if(IsEvent && DateTimeUtil.GetNowTimestamp() < end_time) {
+			if(is_routine) {
+				if(DateTimeUtil.GetNowTimestamp() > DateTimeUtil.GetTimestamp(DateTimeUtil.GetDateTime(end_time).AddDays(-1))) {
+					return true;
+				} else {
+					// Strictly after start_time; the exact start second counts as closed.
+					return DateTimeUtil.GetNowTimestamp() > start_time;
+				}
+			} else {
+				return DateTimeUtil.GetNowTimestamp() > start_time;
+			}
+		}
+		return false;
+	}
+
+    public bool IsActive()
+    {
+        return isEnable;
+    }
+}
