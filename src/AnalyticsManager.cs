@@ -90,7 +90,7 @@ public class AnalyticsManager : MonoBehaviour {
 		// Until AWSAnalyticsController has started, the event is built but RecordEvent drops it.
 		if(isAWSEnable)
 		{					
-			Amazon.MobileAnalytics.MobileAnalyticsManager.CustomEvent customEvent = new Amazon.MobileAnalytics.MobileAnalyticsManager.CustomEvent();
+			Amazon.MobileAnalytics.MobileAnalyticsManager.CustomEvent customEvent = new Amazon.MobileAnalytics.MobileAnalyticsManager.CustomEvent(eventName);
 			
 			foreach (KeyValuePair<string, string> pair in properties.GetProperties())
 			{

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 public class AndroidBackManager : Singleton<AndroidBackManager> {
     public static int KEYCODE_BACK = 4;
 
-    private List<GameObject> historyList;
+    private List<GameObject> historyList = new List<GameObject>();
 
     private int backCount = 0;
     private bool isBackClickable = true;
@@ -56,8 +56,7 @@ public class AndroidBackManager : Singleton<AndroidBackManager> {
     }
 
     public void OnBackButtonClick() {
-        // historyList exists only after Init, and Init sets clicks to disabled until someone turns
-        // them back on.
+        // Init empties the list and sets clicks to disabled until someone turns them back on.
         if (this.isBackClickable) {
             if (this.historyList.Count > 0) {
                 GameObject lastShowUI = this.historyList[this.historyList.Count - 1];

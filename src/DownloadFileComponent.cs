@@ -84,7 +84,7 @@ public class DownloadFileComponent {
     }
     #endregion
 
-    public void DownloadMASprite(GameObject go, int id, Spirit.SpriteType spriteType, Action<Sprite> result, UIEventListener.FloatDelegate listener)
+    public void DownloadMASprite(GameObject go, int id, Spirit.SpriteType spriteType, Action<Sprite> result, UIEventListener.FloatDelegate listener = null)
     {
         if (id > 0)
         {
@@ -178,7 +178,7 @@ public class DownloadFileComponent {
         this.DownloadSprite(go, url, path, fbid, DownloadFileComponent.FileType.JPG, result, new Rect(0.0f, 0.0f, 100.0f, 100.0f), new Vector2(0.5f, 0.5f), listener);
     }
     #endregion
-    public void DownloadBattleSceneBundle(GameObject go, int sceneID, Action<AssetBundle> result, UIEventListener.FloatDelegate listener)
+    public void DownloadBattleSceneBundle(GameObject go, int sceneID, Action<AssetBundle> result, UIEventListener.FloatDelegate listener = null)
     {
         string path = "scene/";
         string bundlePath = Path.Combine (Path.Combine (Application.streamingAssetsPath, "android"), "battle_" + sceneID.ToString("00")+ ".unity3d");
@@ -201,7 +201,7 @@ public class DownloadFileComponent {
     /// <param name="spriteRect">圖片要切成 Sprite 的範圍區域</param>
     /// <param name="pivot">Sprite 的中心點</param>
     /// <param name="listener">下載 progress callback</param>
-    public void DownloadSprite(GameObject go, string url, string path, string filename, DownloadFileComponent.FileType fileType, Action<Sprite> result, Rect spriteRect, Vector2 pivot, UIEventListener.FloatDelegate listener)
+    public void DownloadSprite(GameObject go, string url, string path, string filename, DownloadFileComponent.FileType fileType, Action<Sprite> result, Rect spriteRect, Vector2 pivot, UIEventListener.FloatDelegate listener = null)
     {
         CoroutineController.GetInstance().StartCoroutine(DownloadSpriteWorker(go, url, path, filename, fileType, result, spriteRect, pivot, listener));
     }

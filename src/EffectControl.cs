@@ -131,7 +131,7 @@ public class EffectControl : MonoBehaviour
     /// map levels 1 to 3, while Thunder maps levels 0 to 2, so the same level number gives
     /// different tiers per element. A level outside a case keeps the tier 1 prefab set just above.
     /// </summary>
-    public GameObject SkillAtakEnemyEffect(Spirit.Type effectType, SkillEffect.EffectLevel effectLevel = SkillEffect.EffectLevel.Normal, GameObject posGO = null)
+    public GameObject SkillAtakEnemyEffect(Spirit.Type effectType, SkillEffect.EffectLevel effectLevel = SkillEffect.EffectLevel.Small, GameObject posGO = null)
     {
         GameObject inEffect = null;
         switch (effectType)

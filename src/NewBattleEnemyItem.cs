@@ -65,7 +65,7 @@ public class NewBattleEnemyItem : MonoBehaviour {
 	}
 
 	public void Init(int id, int battleID){
-		if (GlobalObjects.battleRelatedData.battleType == BattleType.Adventure) {
+		if (GlobalObjects.battleRelatedData.battleType == BattleRelatedData.BattleType.Mission) {
 			enemySpirit = GlobalObjects.battleRelatedData.missionData.battle [battleID].enemy [id];
 		} else {
 			enemySpirit = GlobalObjects.battleRelatedData.tournamentData.battle [battleID].enemy [id];

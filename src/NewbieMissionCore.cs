@@ -401,7 +401,7 @@ public class NewbieMissionCore : MonoBehaviour
         GlobalObjects.battleRelatedData.missionLog.battle.Add(log);
 
         // The BGM is stopped first so the Clear sound effect plays alone.
-        audioController.StopCurrentBGM();
+        audioController.StopCurrentBGM(false);
         audioController.PlayMySE(NewAudioController.SE.Clear);
         StartCoroutine(MissionCompleteAnimation());
     }

@@ -44,6 +44,6 @@ public class NewbieOrderingSelectionController : MonoBehaviour
 
     public void PlaySelectSound()
     {
-        GetComponent<MAComponent>().GetNewAudioController().PlayMySE(NewAudioController.SE.MagicCharge, volume : 0f);
+        GetComponent<MAComponent>().GetNewAudioController().PlayMySE(NewAudioController.SE.MagicCharge, delayTime : 0f);
     }
 }

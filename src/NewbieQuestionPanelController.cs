@@ -118,7 +118,7 @@ public class NewbieQuestionPanelController : MonoBehaviour
             }
             else if (fsm.FsmVariables.GetFsmFloat("duringTime").Value > 15f)
             {
-                audioController.PlayMySE(NewAudioController.SE.Countdown, volume: 0, stack: true);
+                audioController.PlayMySE(NewAudioController.SE.Countdown, delayTime: 0, isLoop: true);
                 slider_fg.color = Color.red;
                 fsm.FsmVariables.GetFsmInt("answerTimeRange").Value = 3;
             }

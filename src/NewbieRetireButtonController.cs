@@ -240,7 +240,7 @@ public class NewbieRetireButtonController : MonoBehaviour
 
 			// Recommended helpers are never charged a use; another use that pushes the count past
 			// 2 removes the helper.
-			if (oh != null && oh.playerType != OtherPlayer.PlayerType.Recommended)
+			if (oh != null && oh.playerType != OtherPlayer.PlayerType.Recommend)
 			{
 				oh.help_count ++;
 

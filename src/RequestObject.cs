@@ -119,7 +119,8 @@ public class RequestObject
     public enum MessageType
     {
         REQUEST,
-        GRANTED
+        GRANTED,
+        GET_POINT
     }
 
     public enum RequestType

@@ -36,7 +36,11 @@ public class Spirit
         Thunder= 2,
         Fire   = 4,
         EnemySingle = 9,
-        EnemyAll = 10
+        EnemyAll = 10,
+        WaterThunder = Water | Thunder,
+        ThunderFire = Thunder | Fire,
+        FireWater = Fire | Water,
+        All = Water | Thunder | Fire
     }
 
     public enum SpriteType

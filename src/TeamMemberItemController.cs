@@ -22,7 +22,7 @@ public class TeamMemberItemController : MonoBehaviour {
 	/// <summary>
 	/// The info panel is optional; without one a long press has nothing to open.
 	/// </summary>
-	public void Init(MySpirit spiritData, SpiritItemController.RemoveSpiritDelegate removeSpiritDelegate, SpiritInforPanelController spiritInforPanelController = null){
+	public void Init(MySpirit spiritData, SpiritItemController.RemoveSpiritDelegate removeSpiritDelegate = null, SpiritInforPanelController spiritInforPanelController = null){
 		this.spiritData = spiritData;
 		this.removeSpiritDelegate = removeSpiritDelegate;
 		

@@ -215,6 +215,8 @@ public class OtherPlayer : User
         /// B & FaceBook friend.
         /// </summary>
         FB = 2,
+
+        Ghost = 3,
     }
     /// <summary>
     /// parameteds

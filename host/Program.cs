@@ -1,0 +1,48 @@
+// The start: does Unity's part for the game's scripts. It registers the scene table, sets the
+// settings (server host map, data folders), loads the first scene, runs frames and reads typed
+// commands: click <object name>, list, frames <n>, quit.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+SceneTable.Register();
+if (Environment.GetEnvironmentVariable("GAME_HOST_MAP") == null)
+	Engine.HostMap = new Dictionary<string, string> { ["api.qs.gameserver.example"] = "127.0.0.1:8400", ["api-member.feedback-service.example"] = "127.0.0.1:8400" };
+Engine.PersistentDataPath = Path.GetFullPath(Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? "run/data");
+Directory.CreateDirectory(Engine.PersistentDataPath);
+Engine.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+Application.LoadLevel("Start");
+Engine.Frames(30);
+for (string line; !Engine.QuitRequested && (line = Console.ReadLine()) != null && line.Trim() != "quit"; )
+{
+	string[] words = line.Trim().Split(' ', 2);
+	if (words[0] == "click" && words.Length == 2) Click(words[1]);
+	else if (words[0] == "list") List();
+	else if (words[0] == "frames" && words.Length == 2 && int.TryParse(words[1], out int n)) Engine.Frames(n);
+	else Console.WriteLine("commands: click <object name> | list | frames <n> | quit");
+	Engine.Frames(30);
+}
+
+static void Click(string name)
+{
+	GameObject go = GameObject.Find(name);
+	UIButton button = UnityEngine.Object.FindObjectsOfType<UIButton>().FirstOrDefault(b => b.gameObject == go);
+	if (go == null) Console.WriteLine("no live object named " + name);
+	else if (button != null && !button.isEnabled) Console.WriteLine(name + " is disabled");
+	else go.SendMessage("OnClick");
+}
+
+static void List()
+{
+	ILookup<GameObject, UILabel> labels = UnityEngine.Object.FindObjectsOfType<UILabel>().ToLookup(l => l.gameObject);
+	foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)) Print(root, 0, labels);
+}
+
+static void Print(Transform t, int depth, ILookup<GameObject, UILabel> labels)
+{
+	if (!t.gameObject.activeInHierarchy) return;
+	Console.WriteLine(new string(' ', depth * 2) + t.name + string.Concat(labels[t.gameObject].Select(l => " \"" + l.text + "\"")));
+	foreach (Transform child in t) Print(child, depth + 1, labels);
+}

@@ -1,0 +1,185 @@
+// Stand-in for the AWS Mobile SDK for Unity 2.x (Core, Cognito credentials, Mobile Analytics, SNS): nothing is sent
+// anywhere. Analytics events and session calls are recorded; the SNS client keeps endpoints in memory, records
+// each request and calls its callback at once.
+using System;
+using System.Collections.Generic;
+using Amazon.Runtime;
+using Amazon.SimpleNotificationService.Model;
+
+namespace Amazon
+{
+	public class RegionEndpoint
+	{
+		public static readonly RegionEndpoint USEast1 = new RegionEndpoint("us-east-1");
+		RegionEndpoint(string systemName) { SystemName = systemName; }
+		public string SystemName { get; private set; }
+	}
+}
+
+namespace Amazon.Runtime
+{
+	public abstract class AWSCredentials { }
+	public class AsyncOptions { }
+	public abstract class AmazonWebServiceRequest { }
+	public abstract class AmazonWebServiceResponse { }
+
+	public class AmazonServiceResult<TRequest, TResponse>
+	{
+		public AmazonServiceResult(TRequest request, TResponse response, Exception exception)
+		{
+			Request = request; Response = response; Exception = exception;
+		}
+		public TRequest Request { get; private set; }
+		public TResponse Response { get; private set; }
+		public Exception Exception { get; private set; }
+	}
+
+	public delegate void AmazonServiceCallback<TRequest, TResponse>(AmazonServiceResult<TRequest, TResponse> responseObject);
+}
+
+namespace Amazon.CognitoIdentity
+{
+	public class CognitoAWSCredentials : AWSCredentials
+	{
+		public CognitoAWSCredentials(string identityPoolId, RegionEndpoint region) { IdentityPoolId = identityPoolId; }
+		public string IdentityPoolId { get; private set; }
+	}
+}
+
+namespace Amazon.MobileAnalytics.MobileAnalyticsManager
+{
+	public class CustomEvent
+	{
+		public CustomEvent(string eventType)
+		{
+			if (eventType == null) throw new ArgumentNullException("eventType");
+			EventType = eventType;
+		}
+		public string EventType { get; private set; }
+		public readonly Dictionary<string, string> Attributes = new Dictionary<string, string>();
+		public void AddAttribute(string attributeName, string attributeValue) { Attributes[attributeName] = attributeValue; }
+	}
+
+	public class MobileAnalyticsManager
+	{
+		// Recorded for tests: every event, and the session calls ("Pause", "Resume") in order.
+		public static readonly List<CustomEvent> RecordedEvents = new List<CustomEvent>();
+		public static readonly List<string> SessionCalls = new List<string>();
+		static readonly Dictionary<string, MobileAnalyticsManager> instances = new Dictionary<string, MobileAnalyticsManager>();
+
+		public static MobileAnalyticsManager GetOrCreateInstance(AWSCredentials credential, RegionEndpoint regionEndpoint, string appId)
+		{
+			MobileAnalyticsManager m;
+			if (!instances.TryGetValue(appId, out m)) instances[appId] = m = new MobileAnalyticsManager();
+			return m;
+		}
+
+		public void RecordEvent(CustomEvent customEvent) { RecordedEvents.Add(customEvent); }
+		public void PauseSession() { SessionCalls.Add("Pause"); }
+		public void ResumeSession() { SessionCalls.Add("Resume"); }
+	}
+}
+
+namespace Amazon.SimpleNotificationService.Model
+{
+	public class CreatePlatformEndpointRequest : AmazonWebServiceRequest
+	{
+		public string CustomUserData { get; set; }
+		public string PlatformApplicationArn { get; set; }
+		public string Token { get; set; }
+	}
+	public class CreatePlatformEndpointResponse : AmazonWebServiceResponse { public string EndpointArn { get; set; } }
+	public class GetEndpointAttributesRequest : AmazonWebServiceRequest { public string EndpointArn { get; set; } }
+	public class GetEndpointAttributesResponse : AmazonWebServiceResponse { public Dictionary<string, string> Attributes { get; set; } }
+	public class SetEndpointAttributesRequest : AmazonWebServiceRequest
+	{
+		public string EndpointArn { get; set; }
+		public Dictionary<string, string> Attributes { get; set; }
+	}
+	public class SetEndpointAttributesResponse : AmazonWebServiceResponse { }
+	public class SubscribeRequest : AmazonWebServiceRequest
+	{
+		public string Endpoint { get; set; }
+		public string Protocol { get; set; }
+		public string TopicArn { get; set; }
+	}
+	public class SubscribeResponse : AmazonWebServiceResponse { public string SubscriptionArn { get; set; } }
+}
+
+namespace Amazon.SimpleNotificationService
+{
+	public interface IAmazonSimpleNotificationService
+	{
+		void CreatePlatformEndpointAsync(CreatePlatformEndpointRequest request, AmazonServiceCallback<CreatePlatformEndpointRequest, CreatePlatformEndpointResponse> callback, AsyncOptions options = null);
+		void GetEndpointAttributesAsync(GetEndpointAttributesRequest request, AmazonServiceCallback<GetEndpointAttributesRequest, GetEndpointAttributesResponse> callback, AsyncOptions options = null);
+		void SetEndpointAttributesAsync(SetEndpointAttributesRequest request, AmazonServiceCallback<SetEndpointAttributesRequest, SetEndpointAttributesResponse> callback, AsyncOptions options = null);
+		void SubscribeAsync(SubscribeRequest request, AmazonServiceCallback<SubscribeRequest, SubscribeResponse> callback, AsyncOptions options = null);
+	}
+
+	public class AmazonSimpleNotificationServiceClient : IAmazonSimpleNotificationService
+	{
+		// Shared by all clients, as the service would be: each request in order, endpoint attributes by ARN,
+		// and subscriptions as "topicArn endpointArn".
+		public static readonly List<AmazonWebServiceRequest> Requests = new List<AmazonWebServiceRequest>();
+		public static readonly Dictionary<string, Dictionary<string, string>> Endpoints = new Dictionary<string, Dictionary<string, string>>();
+		public static readonly List<string> Subscriptions = new List<string>();
+
+		public AmazonSimpleNotificationServiceClient(AWSCredentials credentials, RegionEndpoint region) { }
+
+		static void Answer<TReq, TResp>(TReq request, AmazonServiceCallback<TReq, TResp> callback, Func<TResp> work) where TReq : AmazonWebServiceRequest
+		{
+			Requests.Add(request);
+			TResp response = default(TResp);
+			Exception error = null;
+			try { response = work(); }
+			catch (Exception e) { error = e; }
+			if (callback != null) callback(new AmazonServiceResult<TReq, TResp>(request, response, error));
+		}
+
+		static Dictionary<string, string> Endpoint(string arn)
+		{
+			Dictionary<string, string> attributes;
+			if (arn == null || !Endpoints.TryGetValue(arn, out attributes)) throw new InvalidOperationException("NotFound: Endpoint does not exist");
+			return attributes;
+		}
+
+		// The endpoint ARN is made from the application ARN and the device token.
+		public void CreatePlatformEndpointAsync(CreatePlatformEndpointRequest request, AmazonServiceCallback<CreatePlatformEndpointRequest, CreatePlatformEndpointResponse> callback, AsyncOptions options = null)
+		{
+			Answer(request, callback, () =>
+			{
+				if (string.IsNullOrEmpty(request.Token)) throw new ArgumentException("InvalidParameter: Token is required");
+				string arn = request.PlatformApplicationArn.Replace(":app/", ":endpoint/") + "/" + request.Token;
+				var attributes = new Dictionary<string, string> { { "Enabled", "true" }, { "Token", request.Token } };
+				if (request.CustomUserData != null) attributes["CustomUserData"] = request.CustomUserData;
+				Endpoints[arn] = attributes;
+				return new CreatePlatformEndpointResponse { EndpointArn = arn };
+			});
+		}
+
+		public void GetEndpointAttributesAsync(GetEndpointAttributesRequest request, AmazonServiceCallback<GetEndpointAttributesRequest, GetEndpointAttributesResponse> callback, AsyncOptions options = null)
+		{
+			Answer(request, callback, () => new GetEndpointAttributesResponse { Attributes = new Dictionary<string, string>(Endpoint(request.EndpointArn)) });
+		}
+
+		public void SetEndpointAttributesAsync(SetEndpointAttributesRequest request, AmazonServiceCallback<SetEndpointAttributesRequest, SetEndpointAttributesResponse> callback, AsyncOptions options = null)
+		{
+			Answer(request, callback, () =>
+			{
+				Dictionary<string, string> attributes = Endpoint(request.EndpointArn);
+				foreach (KeyValuePair<string, string> pair in request.Attributes) attributes[pair.Key] = pair.Value;
+				return new SetEndpointAttributesResponse();
+			});
+		}
+
+		public void SubscribeAsync(SubscribeRequest request, AmazonServiceCallback<SubscribeRequest, SubscribeResponse> callback, AsyncOptions options = null)
+		{
+			Answer(request, callback, () =>
+			{
+				Endpoint(request.Endpoint);
+				Subscriptions.Add(request.TopicArn + " " + request.Endpoint);
+				return new SubscribeResponse { SubscriptionArn = request.TopicArn + ":" + Subscriptions.Count };
+			});
+		}
+	}
+}
