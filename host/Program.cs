@@ -27,7 +27,8 @@ for (string line; !Engine.QuitRequested && (line = Console.ReadLine()) != null &
 
 static void Click(string name)
 {
-	GameObject go = GameObject.Find(name);
+	// A plain name means the newest live object of that name (the dialog just opened); a path goes to GameObject.Find.
+	GameObject go = name.Contains('/') ? GameObject.Find(name) : UnityEngine.Object.FindObjectsOfType<Transform>().LastOrDefault(t => t.name == name)?.gameObject;
 	UIButton button = UnityEngine.Object.FindObjectsOfType<UIButton>().FirstOrDefault(b => b.gameObject == go);
 	if (go == null) Console.WriteLine("no live object named " + name);
 	else if (button != null && !button.isEnabled) Console.WriteLine(name + " is disabled");

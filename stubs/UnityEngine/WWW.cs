@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.WWW, WWWForm, AssetBundle and Caching. file:// (or a plain path) reads the file;
-// http(s):// goes through HttpClient, only to hosts in Engine.HostMap (GAME_HOST_MAP), sent to 127.0.0.1:port.
+// http(s):// goes through HttpClient, only to hosts in Engine.HostMap (GAME_HOST_MAP), sent to 127.0.0.1:port
+// (or straight to one of the map's 127.0.0.1:port targets, as the server stand-in names itself in its URLs).
 // Stand-in bundle format: a text file naming one asset a line ("*_skybox" gives a Material, else a prefab).
 using System;
 using System.Collections.Generic;
@@ -58,7 +59,7 @@ namespace UnityEngine
 			Uri uri;
 			try { uri = new Uri(url); } catch (UriFormatException e) { return Task.FromResult(((byte[])null, e.Message)); }
 			var map = Engine.HostMap;
-			if (!map.TryGetValue(uri.Authority, out var target) && !map.TryGetValue(uri.Host, out target))
+			if (!map.TryGetValue(uri.Authority, out var target) && !map.TryGetValue(uri.Host, out target) && !map.ContainsValue(target = uri.Authority))
 				return Task.FromResult(((byte[])null, "Cannot resolve destination host " + uri.Host));
 			return Send("http://" + target + uri.PathAndQuery, post);
 		}

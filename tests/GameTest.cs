@@ -1,0 +1,62 @@
+// Test helper: each test gets a fresh game world, run as the host runs it: the server stand-in in-process on
+// a free port, the host's scene table, the engine reset, fresh data folders; then scenes, frames and clicks.
+using System.Linq;
+using UnityEngine;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class GameTest : IDisposable
+{
+	protected readonly GameServer.Server Server;
+	/// <summary>What the game wrote (Debug.Log and script errors), shown when a test fails.</summary>
+	protected static readonly StringWriter Log = new StringWriter();
+
+	protected GameTest()
+	{
+		Console.SetOut(Log);
+		Console.SetError(Log);
+		Log.GetStringBuilder().Clear();
+		Engine.Reset();
+		GlobalObjects.ClearGlobalData();
+		Server = GameServer.Server.Start();
+		string target = "127.0.0.1:" + Server.Port;
+		Engine.HostMap = new Dictionary<string, string> { ["api.qs.gameserver.example"] = target, ["api-member.feedback-service.example"] = target };
+		Engine.PersistentDataPath = Directory.CreateTempSubdirectory("game-test").FullName;
+		Engine.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+		SceneTable.Register();
+	}
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		Server.Stop();
+	}
+
+	protected static void RunUntil(Func<bool> done, int maxFrames = 3000) => Assert.True(Engine.RunUntil(done, maxFrames), "the game did not get there in " + maxFrames + " frames; scene " + Engine.LoadedLevel + "; log:\n" + Tail());
+
+	static string Tail() { string text = Log.ToString(); return text.Substring(Math.Max(0, text.Length - 3000)); }
+
+	protected static void Load(string scene)
+	{
+		Application.LoadLevel(scene);
+		RunUntil(() => Engine.LoadedLevel == scene);
+	}
+
+	/// <summary>Boots from the first scene to the title screen, as the host does.</summary>
+	protected static void Boot()
+	{
+		Load("Start");
+		RunUntil(() => Engine.LoadedLevel == "TitleScene");
+	}
+
+	/// <summary>Clicks the newest live object of that name, as NGUI's camera does.</summary>
+	protected static void Click(string name)
+	{
+		GameObject go = UnityEngine.Object.FindObjectsOfType<Transform>().LastOrDefault(t => t.name == name)?.gameObject;
+		Assert.True(go != null, "no live object named " + name);
+		go.SendMessage("OnClick");
+		Engine.Frame();
+	}
+
+	protected static T Find<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
+}
