@@ -49,6 +49,19 @@ public abstract class GameTest : IDisposable
 		RunUntil(() => Engine.LoadedLevel == "TitleScene");
 	}
 
+	/// <summary>A player with an account on the server logs in as a guest from the title and reaches the home screen.</summary>
+	protected GameServer.User LoginAsGuest()
+	{
+		GameServer.User user = Server.State.NewUser("guest-uuid", "玩家", 1);
+		PlayerPrefs.SetString("uuid", user.Uuid);
+		PlayerPrefs.SetInt("userID", user.Id);
+		Boot();
+		Click("startButton");
+		Click("positiveButton");
+		RunUntil(() => Find<MainControl>() != null);
+		return user;
+	}
+
 	/// <summary>Clicks the newest live object of that name, as NGUI's camera does.</summary>
 	protected static void Click(string name)
 	{
