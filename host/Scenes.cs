@@ -10,6 +10,10 @@ public static class SceneTable
 	static readonly string[] additive = { "Main", "Quests", "QuestsCity", "Spirits", "Invoke", "Shop", "Friends", "Tournament" };
 
 	static SceneObject O(string name, params Type[] components) => new SceneObject(name, components);
+	// An object the scene holds switched off (a field of that name on its parent points at it).
+	static SceneObject Off(string name, params Type[] components) => new SceneObject(name, components) { Active = false };
+	// An object holding n children (an array or list field of that name holds them).
+	static SceneObject Many(string name, int n) => new SceneObject(name) { Children = Enumerable.Range(0, n).Select(i => O(name + i)).ToList() };
 	static SceneObject T(string tag, string name, params Type[] components) => new SceneObject(name, components) { Tag = tag };
 	static SceneObject Cam(params Type[] more) => T("MainCamera", "Main Camera", more.Prepend(typeof(Camera)).ToArray());
 	static SceneObject[] Battle => new[] { Cam(typeof(Skybox), typeof(CameraShakeController)), O("Camera", typeof(Camera)),
@@ -30,7 +34,7 @@ public static class SceneTable
 			O("AWSAnalyticsController", typeof(AWSAnalyticsController)), O("FlurryController", typeof(FlurryController)),
 			O("AppsFlyerController", typeof(AppsFlyerController)));
 		Scene("Logo", Cam(), O("LogoControl", typeof(LogoControl), typeof(MAComponent)));
-		Scene("TitleScene", Cam(), O("TitleSceneControl", typeof(TitleSceneControl), typeof(MAComponent)));
+		Scene("TitleScene", Cam(), new SceneObject("TitleSceneControl", typeof(TitleSceneControl), typeof(MAComponent)) { Children = { Off("newbieTips100") } });
 		Scene("Newbie", Cam(), O("NewbieControl", typeof(NewbieControl), typeof(MAComponent)));
 		Scene("NewbieBattle", Battle.Concat(new[] { O("Cards"), O("Questions"), O("Selections"),
 			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent)),
@@ -42,19 +46,28 @@ public static class SceneTable
 		Scene("DailyPoke", Cam(), O("DailyPokeControl", typeof(DailyPokeControl)));
 		Scene("PreMain", Cam(typeof(Animator), typeof(SceneCameraController)), O("CardCamera", typeof(Camera)), O("GiftPanel"),
 			O("CommonObjectsController", typeof(CommonObjectsController), typeof(PreMainControl)),
-			O("MenuButtonsController", typeof(MenuButtonsController), typeof(MAComponent)),
+			new SceneObject("MenuButtonsController", typeof(MenuButtonsController), typeof(MAComponent)) { Children = {
+				Off("optionPanel", typeof(OptionsControl)), Off("helpPanel", typeof(HelpPanelControl)) } },
 			O("InforPanelController", typeof(InforPanelController), typeof(MAComponent)));
 		Scene("Main", O("MainControl", typeof(MainControl), typeof(MAComponent)));
 		Scene("Quests", O("QuestsCore_New", typeof(QuestsCore_New), typeof(MAComponent)));
 		Scene("QuestsCity", O("CityControl", typeof(CityControl), typeof(MAComponent)), O("StagePanelController", typeof(StagePanelController), typeof(MAComponent)));
 		Scene("Spirits", O("SpiritsCore", typeof(SpiritsCore), typeof(SpiritSceneController), typeof(MAComponent)));
-		Scene("Invoke", O("InvokeCore", typeof(InvokeCore), typeof(MAComponent)));
+		Scene("Invoke", new SceneObject("InvokeCore", typeof(InvokeCore), typeof(MAComponent)) { Children = { Off("touchDetectionMask"), Off("invoke1Anim", typeof(Animator)),
+			Off("invoke10Anim", typeof(Animator)), Many("invoke10Renderer", 10), Many("invoke10CardBackRenderer", 10),
+			new SceneObject("spiritInforPanel10Controller") { Active = false, Children = { Many("spiritSprites", 10) } } } });
 		Scene("Shop", O("ShopListController", typeof(ShopListController), typeof(MAComponent)));
 		Scene("Friends", O("FriendsCore", typeof(FriendsCore), typeof(MAComponent)));
 		Scene("Tournament", O("TournamentCore", typeof(TournamentCore), typeof(MAComponent)));
 		Scene("TournamentRanking", Cam(), O("TournamentRankingCore", typeof(TournamentRankingCore), typeof(MAComponent)));
 		Scene("TournamentRecord", Cam(), O("NoRecord", typeof(UILabel)), O("TournamentRecordCore", typeof(TournamentRecordCore), typeof(MAComponent)));
-		Scene("NewBattle", Battle.Concat(new[] { O("RewardBG"),
+		Scene("NewBattle", Battle.Concat(Enumerable.Range(0, 3).Select(i => O("Enemy" + i + "Effect", typeof(EnemyEffectPoolController))))
+			.Concat(Enumerable.Range(0, 3).Select(i => O("Question" + i, typeof(NewBattleQuestionItem), typeof(PlayMakerFSM), typeof(MAComponent))))
+			.Concat(Enumerable.Range(0, 4).Select(i => O("Selection" + i, typeof(NewBattleSelectionItem), typeof(UIButton), typeof(PlayMakerFSM), typeof(MAComponent))))
+			.Concat(Enumerable.Range(0, 4).Select(i => O("OrderingSelection" + i, typeof(OrderingSelectionController), typeof(PlayMakerFSM), typeof(MAComponent)))).Concat(new[] { O("RewardBG"),
+			O("ComboPanelController", typeof(ComboPanelController)), O("RetireButton", typeof(RetireButtonController), typeof(PlayMakerFSM), typeof(MAComponent)),
+			O("OrderQController", typeof(OrderQController), typeof(PlayMakerFSM)),
+			O("OrderingQuestionPanelController", typeof(OrderingQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("MissionCore", typeof(MissionCore), typeof(BattleController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("QuestionPanelController", typeof(NewQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("CompetitorController", typeof(CompetitorController)) }).ToArray());

@@ -20,7 +20,7 @@ public abstract class GameTest : IDisposable
 		GlobalObjects.ClearGlobalData();
 		Server = GameServer.Server.Start();
 		string target = "127.0.0.1:" + Server.Port;
-		Engine.HostMap = new Dictionary<string, string> { ["api.qs.gameserver.example"] = target, ["api-member.feedback-service.example"] = target };
+		Engine.HostMap = new Dictionary<string, string> { ["api.qs.gameserver.example"] = target, ["api-member.feedback-service.example"] = target, ["api.mixpanel.com"] = target };
 		Engine.PersistentDataPath = Directory.CreateTempSubdirectory("game-test").FullName;
 		Engine.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 		SceneTable.Register();
@@ -50,9 +50,10 @@ public abstract class GameTest : IDisposable
 	}
 
 	/// <summary>A player with an account on the server logs in as a guest from the title and reaches the home screen.</summary>
-	protected GameServer.User LoginAsGuest()
+	protected GameServer.User LoginAsGuest(Action<GameServer.User> setup = null)
 	{
 		GameServer.User user = Server.State.NewUser("guest-uuid", "玩家", 1);
+		setup?.Invoke(user);
 		PlayerPrefs.SetString("uuid", user.Uuid);
 		PlayerPrefs.SetInt("userID", user.Id);
 		Boot();

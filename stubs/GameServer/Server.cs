@@ -1,5 +1,5 @@
 // Stands in for the game's server: HTTP on 127.0.0.1 answering the game's POST forms to /<name>.php,
-// the feedback service's /game/feedback, the master data under /data/ and a blank PNG for /img/.
+// the feedback service's /game/feedback, Mixpanel's /track/, the master data under /data/ and a blank PNG for /img/.
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -114,6 +114,12 @@ namespace GameServer
 						Reply(ctx, 200, "application/json", File.ReadAllBytes(file));
 					else
 						Reply(ctx, 404, "text/plain", Encoding.UTF8.GetBytes("not found"));
+				}
+				else if (path == "/track/")
+				{
+					lock (State)
+						State.MixpanelEvents.Add(JsonNode.Parse(Convert.FromBase64String(ParseForm(body)["data"])));
+					Reply(ctx, 200, "text/plain", Encoding.UTF8.GetBytes("1"));
 				}
 				else
 				{

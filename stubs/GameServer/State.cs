@@ -162,6 +162,8 @@ namespace GameServer
 		public HashSet<string> PurchaseTokens = new HashSet<string>();
 		/// <summary>problem_report and feedback forms as received.</summary>
 		public List<Dictionary<string, string>> Reports = new List<Dictionary<string, string>>();
+		/// <summary>Mixpanel events (api.mixpanel.com/track/), decoded from their base64 "data".</summary>
+		public List<JsonNode> MixpanelEvents = new List<JsonNode>();
 		public int FollowingLimit = 50;
 		public int NextUserId = 1001, NextPoolId = 1, NextGiftId = 1, NextRequestId = 1;
 		public Random Random = new Random(1);

@@ -1,5 +1,6 @@
 // Stand-in for the KKPushNotification push plugin (device registration with the push service): Register records
-// the sender id and, as a device would, reports success at once with a token made from the sender id.
+// the sender id and, as a device would, reports success a frame later (a message to the plugin's event manager object)
+// with a token made from the sender id.
 using System;
 using System.Collections.Generic;
 
@@ -12,15 +13,21 @@ namespace KKPushNotification
 		public static void Register(string senderId)
 		{
 			Registered.Add(senderId);
-			KKPushNotificationEventManager.RegisterSucceeded("push-token-" + senderId);
+			new UnityEngine.GameObject("KKPushNotificationEventManager").AddComponent<KKPushNotificationEventManager>().token = "push-token-" + senderId;
 		}
 	}
 }
 
-public class KKPushNotificationEventManager
+public class KKPushNotificationEventManager : UnityEngine.MonoBehaviour
 {
 	public static event Action<string> registerSuccessEvent;
 	public static event Action<string> registerFailedEvent;
 
-	internal static void RegisterSucceeded(string token) { if (registerSuccessEvent != null) registerSuccessEvent(token); }
+	internal string token;
+
+	void Start()
+	{
+		if (registerSuccessEvent != null) registerSuccessEvent(token);
+		Destroy(gameObject);
+	}
 }

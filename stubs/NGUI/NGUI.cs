@@ -111,7 +111,7 @@ public class UIGrid : MonoBehaviour { public bool repositionNow { get; set; } pu
 public class UITable : MonoBehaviour { public bool repositionNow { get; set; } public void Reposition() { repositionNow = false; } }
 
 public class UIInput : MonoBehaviour { public string value { get; set; } = ""; }
-public class UIPopupList : MonoBehaviour { public string value { get; set; } }
+public class UIPopupList : MonoBehaviour { public string value { get; set; } = ""; }
 public class UISpriteAnimation : MonoBehaviour { public string namePrefix { get; set; } }
 
 public class UIWidgetContainer : MonoBehaviour { }

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace HutongGames.PlayMaker
 {
-	public class FsmInt { public int Value { get; set; } }
+	public class FsmInt { public int Value { get; set; } public override string ToString() { return Value.ToString(); } }
 	public class FsmFloat { public float Value { get; set; } }
 	public class FsmBool { public bool Value { get; set; } }
 	public class FsmString { public string Value { get; set; } = ""; }

@@ -17,6 +17,8 @@ namespace UnityEngine
 		public string Tag = "Untagged";
 		public bool Active = true;
 		public List<SceneObject> Children = new List<SceneObject>();
+		/// <summary>Inspector values of the components' serialized fields, by field name.</summary>
+		public Dictionary<string, object> Values = new Dictionary<string, object>();
 		public SceneObject(string name, params Type[] components) { Name = name; Components = components; }
 	}
 
@@ -33,6 +35,8 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 		static readonly Dictionary<Type, FieldInfo[]> serialized = new Dictionary<Type, FieldInfo[]>();
 		static int suspend;
+		internal static bool Filling => suspend > 0;
+		internal static readonly List<Animation> Animated = new List<Animation>();
 		static double fixedDue;
 		static string persistent, streaming;
 		static Dictionary<string, string> hostMap;
@@ -81,6 +85,7 @@ namespace UnityEngine
 				RunCoroutines(0);
 			}
 			Each("Update");
+			foreach (var a in Animated.ToArray()) a.Sample();
 			RunCoroutines(1);
 			foreach (var inv in invokes.Where(i => i.due <= Time.now).OrderBy(i => i.due).ToArray())
 			{
@@ -96,7 +101,7 @@ namespace UnityEngine
 		{
 			for (int pass = 0; pass < 3; pass++) foreach (var go in LiveObjects()) if (go.transform.parent == null) DestroyNow(go);
 			foreach (var go in LiveObjects()) foreach (var c in go.components) c.destroyed = go.destroyed = true;
-			objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); loads.Clear();
+			objects.Clear(); behaviours.Clear(); Animated.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); loads.Clear();
 			Time.now = 0; Time.deltaTime = 0; Time.timeScale = 1; fixedDue = 0; FrameCount = 0;
 			LoadedLevel = null; QuitRequested = false; OpenedUrls.Clear();
 			PlayerPrefs.Forget(); Resources.Forget(); WWW.Forget();
@@ -147,22 +152,50 @@ namespace UnityEngine
 			return serialized[type] = list.ToArray();
 		}
 
-		// A field named as a prefab ("...Prefab", "...Preb", "...Prb") gets a blank prefab asset (no lifecycle, like
-		// Resources.Load gives); any other one a blank child object; an AudioClip field a blank clip.
+		// As Unity's serializer does, null strings, arrays, lists and Unity's plain classes (RectOffset) become empty
+		// (arrays and lists: see Items).
+		// A reference field points at the child of that name where the scene holds one, or at a parent's component of
+		// its type; else a field named as a prefab ("...Prefab", "...Preb", "...Prb") gets a blank prefab asset (no
+		// lifecycle, like Resources.Load gives); any other one a blank child object; an AudioClip field a blank clip named as its asset would be (the field less its "_").
 		static void Fill(Component c, int depth)
 		{
 			foreach (var f in SerializedFields(c.GetType()))
 			{
 				var ft = f.FieldType;
+				if (f.GetValue(c) != null) continue;
+				if (ft == typeof(string)) { f.SetValue(c, string.Empty); continue; }
+				if (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))) { f.SetValue(c, Items(c, f.Name, ft)); continue; }
+				if (ft.Namespace == "UnityEngine" && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null) { f.SetValue(c, Activator.CreateInstance(ft)); continue; }
 				bool isGo = ft == typeof(GameObject), isComp = typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract;
-				if (!(isGo || isComp || ft == typeof(AudioClip)) || f.GetValue(c) != null) continue;
-				if (ft == typeof(AudioClip)) { f.SetValue(c, new AudioClip { name = f.Name }); continue; }
+				if (!(isGo || isComp || ft == typeof(AudioClip))) continue;
+				if (ft == typeof(AudioClip)) { f.SetValue(c, new AudioClip { name = f.Name.TrimStart('_') }); continue; }
 				var lower = f.Name.ToLowerInvariant();
 				bool prefab = lower.Contains("prefab") || lower.Contains("preb") || lower.Contains("prb");
+				var named = c.transform.Find(f.Name);
+				if (named != null)
+				{
+					f.SetValue(c, isGo ? named.gameObject : named.gameObject.components.FirstOrDefault(ft.IsInstanceOfType) ?? AttachFilled(named.gameObject, ft, depth < 3 ? depth + 1 : 0));
+					continue;
+				}
+				var up = isComp ? c.transform.parent : null;
+				while (up != null && !up.gameObject.components.Any(ft.IsInstanceOfType)) up = up.parent;
+				if (up != null) { f.SetValue(c, up.gameObject.components.First(ft.IsInstanceOfType)); continue; }
 				var ph = new GameObject(f.Name, prefab || c.gameObject.asset) { placeholder = true };
 				if (!prefab) ph.transform.SetParent(c.transform, false);
 				f.SetValue(c, isGo ? ph : ft == typeof(Transform) ? ph.transform : AttachFilled(ph, ft, depth < 3 ? depth + 1 : 0));
 			}
+		}
+
+		// An array or list of objects or components holds the children of the object of that name below it, in order.
+		static object Items(Component c, string name, Type ft)
+		{
+			var et = ft.IsArray ? ft.GetElementType() : ft.GetGenericArguments()[0];
+			var items = (from t in c.gameObject.InTree<Transform>(false).FirstOrDefault(t => t != c.transform && t.name == name)?.children ?? new List<Transform>()
+				where et == typeof(GameObject) || typeof(Component).IsAssignableFrom(et)
+				select et == typeof(GameObject) ? t.gameObject : (object)(t.gameObject.components.FirstOrDefault(et.IsInstanceOfType) ?? AttachFilled(t.gameObject, et, 0))).ToList();
+			var list = ft.IsArray ? Array.CreateInstance(et, items.Count) : (System.Collections.IList)Activator.CreateInstance(ft);
+			for (int i = 0; i < items.Count; i++) if (list is Array a) a.SetValue(items[i], i); else list.Add(items[i]);
+			return list;
 		}
 
 		internal static GameObject MakeAsset(string name) => new GameObject(name, true) { placeholder = true };
@@ -398,21 +431,46 @@ namespace UnityEngine
 				foreach (var go in LiveObjects()) if (go.transform.parent == null && !go.keep) DestroyNow(go);
 				LoadedLevel = name;
 			}
-			var made = new List<GameObject>();
+			var made = new List<(SceneObject so, GameObject go)>();
 			suspend++;
-			try { foreach (var so in scenes[name]) made.Add(Create(so, null)); }
+			try
+			{
+				foreach (var so in scenes[name]) Create(so, null, made);
+				foreach (var (so, go) in made)
+					foreach (var c in go.components.ToArray())
+						foreach (var v in so.Values)
+						{
+							var f = c.GetType().GetField(v.Key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+							f?.SetValue(c, Link(v.Value, f.FieldType, made));
+						}
+				foreach (var (so, go) in made) foreach (var c in go.components.ToArray()) if (!(c is Transform)) Fill(c, 1);
+			}
 			finally { suspend--; }
-			foreach (var go in made) SyncTree(go);
+			foreach (var (so, go) in made) if (go.transform.parent == null) SyncTree(go);
 			if (op != null) op.isDone = true;
 		}
 
-		static GameObject Create(SceneObject so, Transform parent)
+		static void Create(SceneObject so, Transform parent, List<(SceneObject, GameObject)> made)
 		{
 			var go = new GameObject(so.Name) { tag = so.Tag ?? "Untagged", active = so.Active };
 			go.transform.SetParent(parent, false);
-			foreach (var type in so.Components) if (type != typeof(Transform)) AttachFilled(go, type, 1);
-			foreach (var child in so.Children) Create(child, go.transform);
-			return go;
+			made.Add((so, go));
+			foreach (var child in so.Children) Create(child, go.transform, made);
+			foreach (var type in so.Components) if (type != typeof(Transform)) AttachFilled(go, type, 0);
+		}
+
+		// A name (names, for an array) given as the value of a reference field points at the scene's object of that name.
+		static object Link(object v, Type ft, List<(SceneObject so, GameObject go)> made)
+		{
+			if (ft.IsArray && v is string[] names)
+			{
+				var a = Array.CreateInstance(ft.GetElementType(), names.Length);
+				for (int i = 0; i < names.Length; i++) a.SetValue(Link(names[i], ft.GetElementType(), made), i);
+				return a;
+			}
+			if (!(v is string name) || ft == typeof(string)) return v;
+			var go = made.First(m => m.go.name == name).go;
+			return ft == typeof(GameObject) ? go : go.components.FirstOrDefault(ft.IsInstanceOfType) ?? AttachFilled(go, ft, 0);
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.GameObject: components, active flag, tag, Find, SendMessage.
-// Placeholder objects (standing for prefab/scene content that is not here) grow a blank T on GetComponent<T>.
+// Placeholder objects (standing for prefab/scene content that is not here) grow a blank T on GetComponent<T> (and its InChildren/InParent forms).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,7 +57,7 @@ namespace UnityEngine
 			for (var t = tr; t != null; t = t.parent)
 				if (t.gameObject.activeInHierarchy)
 					foreach (var c in t.gameObject.components) if (c is T found && !c.destroyed) return found;
-			return default;
+			return placeholder ? Grow<T>() : default;
 		}
 
 		internal IEnumerable<T> InTree<T>(bool activeOnly)

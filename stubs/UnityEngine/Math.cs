@@ -141,12 +141,24 @@ namespace UnityEngine
 
 	public struct Keyframe
 	{
-		public Keyframe(float time, float value) { }
+		internal float time, value;
+		public Keyframe(float time, float value) { this.time = time; this.value = value; }
 	}
 
+	// Straight lines between the keys.
 	public class AnimationCurve
 	{
-		public AnimationCurve(params Keyframe[] keys) { }
+		readonly Keyframe[] keys;
+		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 		public void SmoothTangents(int index, float weight) { }
+		internal float length => keys.Length == 0 ? 0 : keys[keys.Length - 1].time;
+		internal float Evaluate(float time)
+		{
+			int i = 1;
+			while (i < keys.Length && keys[i].time < time) i++;
+			if (i >= keys.Length) return keys.Length == 0 ? 0 : keys[keys.Length - 1].value;
+			Keyframe a = keys[i - 1], b = keys[i];
+			return b.time <= a.time ? b.value : a.value + (b.value - a.value) * Math.Max(0, (time - a.time) / (b.time - a.time));
+		}
 	}
 }

@@ -2,6 +2,7 @@
 // Network, audio, animation, cameras, renderers, textures, colliders and physics (all plain or blank).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -83,25 +84,61 @@ namespace UnityEngine
 	public class AnimationState { public float normalizedTime { get; set; } }
 	public class AnimationClip : Object
 	{
+		internal readonly List<(string path, Type type, string property, AnimationCurve curve)> curves = new List<(string, Type, string, AnimationCurve)>();
 		public bool legacy { get; set; }
-		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { }
+		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) => curves.Add((relativePath, type, propertyName, curve));
+		internal float length => curves.Count == 0 ? 0 : curves.Max(c => c.curve.length);
 	}
 
-	// Blank clips: what is played is recorded, and it counts as playing only in the frame it started.
+	// A clip added with AddClip plays its curves over its length (the engine samples it each frame, after Update);
+	// any other (blank) clip is recorded, and counts as playing only in the frame it started.
 	public class Animation : Behaviour
 	{
 		public readonly List<string> Played = new List<string>();
 		readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+		readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
 		string current;
 		int playFrame = -1;
-		public bool Play(string animation) { Played.Add(current = animation); playFrame = Engine.FrameCount; return true; }
+		float started;
+		AnimationClip Clip => current != null && clips.TryGetValue(current, out var c) && c.length > 0 ? c : null;
+		public bool Play(string animation)
+		{
+			Played.Add(current = animation);
+			playFrame = Engine.FrameCount;
+			started = Time.time;
+			if (Clip != null) Engine.Animated.Add(this);
+			return true;
+		}
 		public AnimationState PlayQueued(string animation) { Play(animation); return this[animation]; }
-		public bool IsPlaying(string name) => name == current && Engine.FrameCount == playFrame;
-		public bool isPlaying => current != null && Engine.FrameCount == playFrame;
+		public bool IsPlaying(string name) => name == current && isPlaying;
+		public bool isPlaying => current != null && (Clip != null ? Time.time - started < Clip.length : Engine.FrameCount == playFrame);
 		public AnimationState this[string name] => states.TryGetValue(name, out var s) ? s : states[name] = new AnimationState();
-		public void AddClip(AnimationClip clip, string newName) { }
-		public void RemoveClip(string clipName) => states.Remove(clipName);
-		public void Sample() { }
+		public void AddClip(AnimationClip clip, string newName) => clips[newName] = clip;
+		public void RemoveClip(string clipName) { states.Remove(clipName); clips.Remove(clipName); }
+		// Sets each curve's value at the clip's time on the member it names ("localPosition.x": a part of a vector).
+		public void Sample()
+		{
+			AnimationClip clip = Clip;
+			if (clip == null || destroyed) { Engine.Animated.Remove(this); return; }
+			float t = Math.Min(Time.time - started, clip.length);
+			foreach (var (path, type, property, curve) in clip.curves)
+			{
+				GameObject target = string.IsNullOrEmpty(path) ? gameObject : transform.Find(path)?.gameObject;
+				object c = target == null ? null : (object)target.components.FirstOrDefault(type.IsInstanceOfType);
+				if (c != null) SetMember(c, property.Split('.'), 0, curve.Evaluate(t));
+			}
+			if (t >= clip.length) Engine.Animated.Remove(this);
+		}
+		static object SetMember(object o, string[] names, int i, float value)
+		{
+			const System.Reflection.BindingFlags all = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+			var f = o.GetType().GetField(names[i], all);
+			var p = f == null ? o.GetType().GetProperty(names[i], all) : null;
+			if (f == null && p == null) return o;
+			object v = i == names.Length - 1 ? value : SetMember(f != null ? f.GetValue(o) : p.GetValue(o), names, i + 1, value);
+			if (f != null) f.SetValue(o, v); else p.SetValue(o, v);
+			return o;
+		}
 		public void Stop() => current = null;
 	}
 

@@ -46,8 +46,11 @@ namespace UnityEngine
 			var t = this;
 			foreach (var part in name.Split('/'))
 			{
-				t = t.children.Find(c => c.name == part);
-				if (t == null) return null;
+				var next = t.children.Find(c => c.name == part);
+				// A placeholder stands for prefab or scene content that had the child: a blank one grows.
+				if (next == null && t.gameObject.placeholder && !Engine.Filling)
+					(next = new GameObject(part, t.gameObject.asset) { placeholder = true }.transform).SetParent(t, false);
+				if ((t = next) == null) return null;
 			}
 			return t;
 		}

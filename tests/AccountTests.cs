@@ -1,0 +1,122 @@
+// Account jobs from the title scene (J3–J12): guest and Facebook login, the new-player flow, deleting data, push registration.
+using System.Linq;
+using UnityEngine;
+
+public class AccountTests : GameTest
+{
+	[Fact]
+	public void GuestLoginOfAnExistingAccountReachesMain()
+	{
+		GameServer.User user = LoginAsGuest();
+		Assert.Equal(user.SessionKey, GlobalObjects.GetSessionKey());
+		Assert.Equal(user.Id, GlobalObjects.GetPlayer().user_id);
+		Assert.Equal(user.Cards.Count, GlobalObjects.GetPlayer().spiritsArray.Count);
+		Assert.NotNull(Find<MainControl>());
+	}
+
+	[Fact]
+	public void RefusedGuestLoginsGoToTheNewbieFlowOrSupport()
+	{
+		GameServer.User user = Server.State.NewUser("banned-uuid", "壞人", 1);
+		user.Banned = true;
+		PlayerPrefs.SetString("uuid", user.Uuid);
+		PlayerPrefs.SetInt("userID", user.Id);
+		Boot();
+		Click("startButton");
+		Click("positiveButton");
+		RunUntil(() => Shown("停權") != null);
+		Click("positiveButton");
+		Assert.Contains("mailto:support@game-service.example", Engine.OpenedUrls);
+		Assert.Equal("TitleScene", Engine.LoadedLevel);
+
+		PlayerPrefs.SetString("uuid", "unknown-uuid");
+		PlayerPrefsX.SetBool("HasUserNew", true);
+		Boot();
+		Click("startButton");
+		Click("positiveButton");
+		RunUntil(() => Engine.LoadedLevel == "Newbie");
+		Assert.False(PlayerPrefsX.GetBool("HasUserNew", true));
+	}
+
+	[Fact]
+	public void NewPlayerGoesThroughTheTutorialToMain()
+	{
+		Boot();
+		Click("startButton");
+		Click("positiveButton");
+		RunUntil(() => Engine.LoadedLevel == "Newbie");
+		RunUntil(() => Find<OwlDialogControl>()?.dialogLabel.text.Length > 0);
+		Click("maskSprite");
+		Click("maskSprite");
+		RunUntil(() => Engine.LoadedLevel == "NewbieBattle", 600);
+	}
+
+	[Fact]
+	public void StorySkipGoesToNickname()
+	{
+		Load("Story");
+		Engine.Frames(2);
+		Assert.Equal("很久以前，知識的魔力守護著這片大陸。", Find<StoryControl>().storyLabel.text);
+		Click("skipBtn");
+		RunUntil(() => Engine.LoadedLevel == "Nickname");
+	}
+
+	[Fact]
+	public void NicknameGoesToSelectCard()
+	{
+		Load("Nickname");
+		Engine.Frames(2);
+		NicknameControl nick = Find<NicknameControl>();
+		nick.nameInput.value = "小綠";
+		nick.inviteIDInput.value = "AB, C";
+		Click("nameConfirmButton");
+		RunUntil(() => Engine.LoadedLevel == "SelectCard");
+		Assert.Equal("小綠", NicknameControl.nickname);
+		Assert.Equal("ABC", NicknameControl.inviteID);
+	}
+
+	[Fact]
+	public void NicknameRefusesEmptyAndBannedNames()
+	{
+		Load("Nickname");
+		Engine.Frames(2);
+		Click("nameConfirmButton");
+		Assert.Null(Find<DialogControl>());
+		Find<NicknameControl>().nameInput.value = "我是GM";
+		Click("nameConfirmButton");
+		Engine.Frames(60);
+		Assert.NotNull(Shown("此暱稱無法使用"));
+		Assert.Equal("Nickname", Engine.LoadedLevel);
+	}
+
+	[Fact]
+	public void FirstCardCreatesTheAccountAndGoesOnToMain()
+	{
+		Boot();
+		NicknameControl.nickname = "小綠";
+		NicknameControl.inviteID = "";
+		Load("SelectCard");
+		Engine.Frames(2);
+		int card = Find<SelectCardControl>().cylinder.nowSpirit.id;
+		Click("selectBtn");
+		Click("positiveButton");
+		RunUntil(() => Engine.LoadedLevel == "DailyPoke");
+		RunUntil(() => Find<MainControl>() != null);
+		GameServer.User user = Server.State.ByUuid(PlayerPrefs.GetString("uuid", ""));
+		Assert.Equal("小綠", user.Name);
+		Assert.Equal(card, user.Cards.Single().CardId);
+		Assert.Equal(user.Id, PlayerPrefs.GetInt("userID", 0));
+		Assert.Equal(user.SessionKey, GlobalObjects.GetSessionKey());
+		Assert.Equal(card, GlobalObjects.GetPlayer().spiritsArray.Single().id);
+	}
+
+	[Fact]
+	public void PushRegistrationReachesTheServer()
+	{
+		GameServer.User user = LoginAsGuest();
+		RunUntil(() => user.PushToken != null);
+		Assert.Equal(PlayerPrefs.GetString("endpointArn", ""), user.PushToken);
+	}
+
+	static UILabel Shown(string text) => UnityEngine.Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.gameObject.activeInHierarchy && l.text.Contains(text));
+}

@@ -1,0 +1,28 @@
+// J1 boot and J2 title intro (issue 5).
+using UnityEngine;
+
+public class StartTests : GameTest
+{
+	[Fact]
+	public void BootLoadsTheMasterDataAndShowsTheTitle()
+	{
+		Boot();
+		Assert.Equal(Server.Data.Cards.Count, GlobalObjects.allCardData.Count);
+		Assert.Equal(3, GlobalObjects.allCityData.Count);
+		Assert.Equal(Server.Data.Exp.Count - 1, GlobalObjects.GetLvMax());
+		Assert.NotEqual(string.Empty, PlayerPrefs.GetString("uuid", string.Empty));
+		Assert.NotNull(Find<TitleSceneControl>());
+	}
+
+	[Fact]
+	public void TitleIntroShowsTheFirstLoginTipAndTheLoginMusicAfterThreeSeconds()
+	{
+		Boot();
+		GameObject tip = Find<TitleSceneControl>().newbieTips100;
+		Assert.False(tip.activeSelf);
+		// The intro waits on the wall clock (TimeSwitch), not on game time.
+		for (int i = 0; i < 600 && !tip.activeSelf; i++) { Engine.Frame(); Thread.Sleep(10); }
+		Assert.True(tip.activeSelf);
+		RunUntil(() => GameObject.Find("B001_login") != null, 300);
+	}
+}
