@@ -13,7 +13,16 @@ public static class SceneTable
 	// An object the scene holds switched off (a field of that name on its parent points at it).
 	static SceneObject Off(string name, params Type[] components) => new SceneObject(name, components) { Active = false };
 	// An object holding n children (an array or list field of that name holds them).
-	static SceneObject Many(string name, int n) => new SceneObject(name) { Children = Enumerable.Range(0, n).Select(i => O(name + i)).ToList() };
+	static SceneObject Many(string name, int n, params Type[] components) => new SceneObject(name) { Children = Enumerable.Range(0, n).Select(i => O(name + i, components)).ToList() };
+	// The enhance/evolve animation: its material slots hold a frame sprite each.
+	static SceneObject Anim(string name, Type type) => new SceneObject(name, type, typeof(Animator)) { Active = false, Children = { new SceneObject("matSpiritsSprite") {
+		Children = Enumerable.Range(0, 8).Select(i => new SceneObject("mat" + i) { Children = { O("frame", typeof(UISprite)) } }).ToList() } } };
+	// An inspector value of the object's components (a name, or names, for a reference field: the scene's object of that name).
+	static SceneObject Set(this SceneObject so, string field, object value) { so.Values[field] = value; return so; }
+	static SceneObject Numbered<TC>(string holder, string name) => new SceneObject(holder) { Children = Enumerable.Range(1, 3).Select(i => O(name + i, typeof(TC)).Set("id", i)).ToList() };
+	// A city map's signboards: one StageItem per stage, named after the stage id (city, order).
+	static SceneObject Kanbans(int city) => new SceneObject("kanbanList" + city) { Children = Enumerable.Range(1, 3).Select(i => new SceneObject("Stage" + city + i, typeof(StageItem)) {
+		Children = { O("Sprite", typeof(UISprite)), O("SpriteNow", typeof(UISprite)) } }.Set("stagePanelController", "StagePanelController")).ToList() };
 	static SceneObject T(string tag, string name, params Type[] components) => new SceneObject(name, components) { Tag = tag };
 	static SceneObject Cam(params Type[] more) => T("MainCamera", "Main Camera", more.Prepend(typeof(Camera)).ToArray());
 	static SceneObject[] Battle => new[] { Cam(typeof(Skybox), typeof(CameraShakeController)), O("Camera", typeof(Camera)),
@@ -34,9 +43,11 @@ public static class SceneTable
 			O("AWSAnalyticsController", typeof(AWSAnalyticsController)), O("FlurryController", typeof(FlurryController)),
 			O("AppsFlyerController", typeof(AppsFlyerController)));
 		Scene("Logo", Cam(), O("LogoControl", typeof(LogoControl), typeof(MAComponent)));
-		Scene("TitleScene", Cam(), new SceneObject("TitleSceneControl", typeof(TitleSceneControl), typeof(MAComponent)) { Children = { Off("newbieTips100") } });
+		Scene("TitleScene", Cam(), new SceneObject("TitleSceneControl", typeof(TitleSceneControl), typeof(MAComponent)) { Children = { Off("newbieTips100"), O("clearButton", typeof(ClearCacheButton), typeof(MAComponent)) } });
 		Scene("Newbie", Cam(), O("NewbieControl", typeof(NewbieControl), typeof(MAComponent)));
-		Scene("NewbieBattle", Battle.Concat(new[] { O("Cards"), O("Questions"), O("Selections"),
+		Scene("NewbieBattle", Battle.Concat(new[] { O("Cards"), O("Enemy0Effect", typeof(NewbieEnemyEffectPoolController)), O("Enemy1Effect", typeof(NewbieEnemyEffectPoolController)),
+			new SceneObject("Questions") { Children = "123".Select(c => O(c.ToString(), typeof(NewbieBattleQuestionItem), typeof(PlayMakerFSM))).ToList() },
+			new SceneObject("Selections") { Children = "1234".Select(c => O(c.ToString(), typeof(NewbieBattleSelectionItem), typeof(UIButton), typeof(PlayMakerFSM), typeof(MAComponent))).ToList() },
 			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("QuestionPanelController", typeof(NewbieQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(MAComponent)) }).ToArray());
@@ -45,16 +56,28 @@ public static class SceneTable
 		Scene("SelectCard", Cam(), O("SelectCardControl", typeof(SelectCardControl), typeof(MAComponent)));
 		Scene("DailyPoke", Cam(), O("DailyPokeControl", typeof(DailyPokeControl)));
 		Scene("PreMain", Cam(typeof(Animator), typeof(SceneCameraController)), O("CardCamera", typeof(Camera)), O("GiftPanel"),
-			O("CommonObjectsController", typeof(CommonObjectsController), typeof(PreMainControl)),
+			new SceneObject("CommonObjectsController", typeof(CommonObjectsController), typeof(PreMainControl)) { Children = { Many("townName", 3), Numbered<CityItem>("citys", "CityItem") } },
 			new SceneObject("MenuButtonsController", typeof(MenuButtonsController), typeof(MAComponent)) { Children = {
-				Off("optionPanel", typeof(OptionsControl)), Off("helpPanel", typeof(HelpPanelControl)) } },
+				Off("optionPanel", typeof(OptionsControl)), Off("helpPanel", typeof(HelpPanelControl)),
+				new SceneObject("menuButtons") { Children = new[] { "Main", "Quests", "Spirits", "Invoke", "Shop", "Friends" }
+					.Select(s => O(s, typeof(MenuButtonScript), typeof(UIButton), typeof(BoxCollider)).Set("sceneName", s)).ToList() },
+				O("tournamentButton", typeof(ChangeSceneButton), typeof(UIButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true),
+				Off("menuPanel", typeof(MenuPanelControl)), Off("newsPanel", typeof(WebviewPanelController)), Off("giftPanel", typeof(GiftListControl)),
+				new SceneObject("statusPanel", typeof(MyStatusPanelController), typeof(SystemMenuEscControl)) { Active = false, Children = { Many("starsList", 6) } }.Set("menuPanel", "menuPanel"),
+				Off("snPanel", typeof(SNPanelControl), typeof(SystemMenuEscControl)).Set("menuPanel", "menuPanel") } }
+				.Set("spiritSceneButton", "Spirits").Set("shopSceneButton", "Shop").Set("invokeSceneButton", "Invoke"),
 			O("InforPanelController", typeof(InforPanelController), typeof(MAComponent)));
-		Scene("Main", O("MainControl", typeof(MainControl), typeof(MAComponent)));
-		Scene("Quests", O("QuestsCore_New", typeof(QuestsCore_New), typeof(MAComponent)));
-		Scene("QuestsCity", O("CityControl", typeof(CityControl), typeof(MAComponent)), O("StagePanelController", typeof(StagePanelController), typeof(MAComponent)));
-		Scene("Spirits", O("SpiritsCore", typeof(SpiritsCore), typeof(SpiritSceneController), typeof(MAComponent)));
+		Scene("Main", new SceneObject("MainControl", typeof(MainControl), typeof(MAComponent)) { Children = { O("MainQuestsButton", typeof(MainQuestsButton)) } });
+		Scene("Quests", new SceneObject("QuestsCore_New", typeof(QuestsCore_New), typeof(MAComponent)) { Children = { Numbered<CityButton>("cities", "City") } });
+		Scene("QuestsCity", Off("StagePanelController", typeof(StagePanelController), typeof(MAComponent)),
+			new SceneObject("CityControl", typeof(CityControl), typeof(MAComponent)) { Children = { Many("cityMaps", 3), Many("cityMapsBg", 3), Kanbans(1), Kanbans(2), Kanbans(3),
+				O("eventButton", typeof(StageItem), typeof(UIButton)).Set("stagePanelController", "StagePanelController") } });
+		Scene("Spirits", new SceneObject("SpiritsCore", typeof(SpiritsCore), typeof(SpiritSceneController), typeof(MAComponent)) { Children = {
+			new SceneObject("deckController", typeof(DeckController)) { Children = { new SceneObject("poolController") { Children = { Many("sortButtons", 9) } } } },
+			new SceneObject("enhanceController") { Children = { Anim("enhObjectController", typeof(EnhanceObjectController)) } },
+			new SceneObject("evolveController") { Children = { Anim("evoObjectController", typeof(EvolveObjectController)) } } } });
 		Scene("Invoke", new SceneObject("InvokeCore", typeof(InvokeCore), typeof(MAComponent)) { Children = { Off("touchDetectionMask"), Off("invoke1Anim", typeof(Animator)),
-			Off("invoke10Anim", typeof(Animator)), Many("invoke10Renderer", 10), Many("invoke10CardBackRenderer", 10),
+			Off("invoke10Anim", typeof(Animator)), Many("invoke10Renderer", 10, typeof(Renderer)), Many("invoke10CardBackRenderer", 10, typeof(Renderer)),
 			new SceneObject("spiritInforPanel10Controller") { Active = false, Children = { Many("spiritSprites", 10) } } } });
 		Scene("Shop", O("ShopListController", typeof(ShopListController), typeof(MAComponent)));
 		Scene("Friends", O("FriendsCore", typeof(FriendsCore), typeof(MAComponent)));

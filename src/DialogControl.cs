@@ -54,10 +54,7 @@ public class DialogControl : MonoBehaviour {
         labelTitle.text = title;
         labelMessage.text = message;
 
-        if (title == string.Empty)
-        {
-            banner.SetActive(false);
-        }
+        banner.SetActive(title != string.Empty);
 
         tweenScale.PlayForward();
 

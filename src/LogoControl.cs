@@ -34,6 +34,8 @@ public class LogoControl : MonoBehaviour
         // The constructor sets apiURL for the chosen apiType; the data files sit under it.
         new APIBase();
         dataURL = APIBase.apiURL + "data/";
+        // The image address saved by the last login; before any login (the tutorial) the images sit beside the data.
+        GlobalObjects.PicURL = PlayerPrefs.GetString("picURL", APIBase.apiURL + "img/");
         DownloadUpdate();
     }
 

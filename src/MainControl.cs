@@ -101,6 +101,7 @@ public class MainControl : MonoBehaviour {
             // Setting lastSpirit here turns on change detection in Update; while it stays null,
             // the stats are never drawn.
             lastSpirit = cylinder.nowSpirit;
+            UpdateSpiritData();
         }
 
         MenuButtonsController.instance.SetMaskActive(false);

@@ -277,6 +277,7 @@ public class MenuButtonsController : MonoBehaviour {
         SetBasicMenusActive(false);
         SetMenuPanelActive(false);
         SetStatusPanelActive(true);
+        statusPanel.GetComponent<MyStatusPanelController>().UpdateInformation();
     }
 
     private void OnGiftButtonClick(GameObject button)

@@ -26,7 +26,7 @@ public class AccountTests : GameTest
 		Click("positiveButton");
 		RunUntil(() => Shown("停權") != null);
 		Click("positiveButton");
-		Assert.Contains("mailto:support@game-service.example", Engine.OpenedUrls);
+		RunUntil(() => Engine.OpenedUrls.Contains("mailto:support@game-service.example"));
 		Assert.Equal("TitleScene", Engine.LoadedLevel);
 
 		PlayerPrefs.SetString("uuid", "unknown-uuid");
@@ -119,4 +119,58 @@ public class AccountTests : GameTest
 	}
 
 	static UILabel Shown(string text) => UnityEngine.Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.gameObject.activeInHierarchy && l.text.Contains(text));
+
+	[Fact]
+	public void DeletingGameDataWipesPrefsAndFilesAndReboots()
+	{
+		PlayerPrefs.SetInt("userID", 1001);
+		Boot();
+		string uuid = PlayerPrefs.GetString("uuid", ""), data = Application.persistentDataPath;
+		File.WriteAllText(Path.Combine(data, "mobile_analytic_event.db"), "");
+		Directory.CreateDirectory(Path.Combine(data, "cards"));
+		Click("clearButton");
+		Click("positiveButton");
+		RunUntil(() => PlayerPrefs.GetInt("userID", -1) == -1);
+		Assert.Equal(new[] { "mobile_analytic_event.db" }, Directory.GetFileSystemEntries(data).Select(Path.GetFileName));
+		RunUntil(() => Engine.LoadedLevel == "Logo");
+		RunUntil(() => Engine.LoadedLevel == "TitleScene");
+		Assert.NotEqual(uuid, PlayerPrefs.GetString("uuid", ""));
+	}
+
+	[Fact]
+	public void FacebookLoginBindsAGuestAccountAndLoadsFriends()
+	{
+		FB.Logout();
+		GameServer.User bot = Server.State.ByUuid("bot-1");
+		bot.FbId = FB.FriendIds[0];
+		GameServer.User user = Server.State.NewUser("fb-uuid", "玩家", 1);
+		PlayerPrefs.SetString("uuid", user.Uuid);
+		PlayerPrefs.SetInt("userID", user.Id);
+		Boot();
+		Click("fbStartButton");
+		RunUntil(() => Shown("已成功登入") != null);
+		Click("positiveButton");
+		RunUntil(() => Find<MainControl>() != null);
+		Assert.Equal(FB.AccessToken, user.FbToken);
+		Assert.True(PlayerPrefsX.GetBool("isFBBind", false));
+		MyPlayer player = GlobalObjects.GetPlayer();
+		Assert.Equal(FB.AccountId, player.myFB.id);
+		Assert.Equal(FB.FriendIds[0], player.fbFriendList.Single(f => f.user_id == bot.Id).fbUser.id);
+		Assert.Equal(FB.InvitableIds.Count, player.fbInvitableUserList.Count);
+		FB.Logout();
+	}
+
+	[Fact]
+	public void CancelledFacebookLoginReenablesTheButton()
+	{
+		Boot();
+		FB.TestCancelNextLogin = true;
+		Click("fbStartButton");
+		RunUntil(() => Shown("您已取消登入") != null);
+		UIButton button = Find<TitleSceneControl>().fbStartButton.GetComponent<UIButton>();
+		Assert.False(button.isEnabled);
+		Click("positiveButton");
+		RunUntil(() => button.isEnabled);
+		Assert.Equal("", PlayerPrefs.GetString("FBToken", ""));
+	}
 }

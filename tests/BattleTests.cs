@@ -15,6 +15,7 @@ public class BattleTests : GameTest
 	static void Step(Component c, string method, object arg = null)
 	{
 		int from = Log.GetStringBuilder().Length;
+		c.GetComponent<PlayMakerFSM>()?.SentEvents.Clear();
 		c.gameObject.SendMessage(method, arg);
 		string said = Log.ToString().Substring(from);
 		Assert.False(said.Contains("Exception"), method + ": " + said);
@@ -22,13 +23,14 @@ public class BattleTests : GameTest
 
 	static void Await(Component c, string evt) => RunUntil(() => c.GetComponent<PlayMakerFSM>().SentEvents.Remove(evt));
 
-	/// <summary>Logs in with a deck of the three elements, starts a mission as the stage panel does and plays the
-	/// battle scene's opening (MissionCore's graph) up to the first enemies.</summary>
-	GameServer.User StartMission(int id)
+	/// <summary>Logs in with a deck of the three elements and the given missions cleared, starts a mission as the stage
+	/// panel does and opens the battle scene.</summary>
+	GameServer.User StartMission(int id, params int[] cleared)
 	{
 		GameServer.User user = LoginAsGuest();
-		foreach (int id0 in new[] { 319, 347, 469 })
-			user.Decks[0].Add(Server.State.AddCard(user, id0, 10).PoolId);
+		foreach (int card in new[] { 319, 347, 469 })
+			user.Decks[0].Add(Server.State.AddCard(user, card, 10).PoolId);
+		user.Cleared.UnionWith(cleared);
 		Mission m = GlobalObjects.allCityData.Select(c => c.FindMission(id)).First(x => x != null);
 		OtherPlayer helper = GlobalObjects.GetHelperList().First();
 		var api = new MissionStartAPI(GlobalObjects.GetSessionKey(), id, GlobalObjects.GetPlayer().deck_id + 1, helper.user_id);
@@ -36,6 +38,13 @@ public class BattleTests : GameTest
 		api.Start();
 		RunUntil(() => GlobalObjects.battleRelatedData != null);
 		Load("NewBattle");
+		Open();
+		return user;
+	}
+
+	/// <summary>MissionCore's graph from the scene's start up to the cards.</summary>
+	void Open()
+	{
 		Engine.Frame();
 		core = Find<MissionCore>();
 		foreach (string step in new[] { "FSMInit", "MissionInit", "SceneInit", "SceneInitFinish", "ShowScene", "QuestionCheck", "QuestionCheckFinished",
@@ -48,7 +57,6 @@ public class BattleTests : GameTest
 			foreach (string color in new[] { "Red", "Blue", "Yellow" })
 				g.transform.Find(color);
 		Step(core, "InstantiateCards");
-		return user;
 	}
 
 	void Spawn()
@@ -96,14 +104,170 @@ public class BattleTests : GameTest
 			Step(e, "Attack");
 			Await(e, "AttackFinished");
 		}
+		foreach (var c in Cards) Step(c, "UpdateBuffRounds");
+	}
+
+	/// <summary>Fights the battle in play to its end, answering right; opens a dropped chest; the win (BattleController).</summary>
+	void Fight()
+	{
+		Spawn();
+		Vars(core).GetFsmInt("battleRound").Value = 0;
+		while (Enemies.Length > 0)
+		{
+			Vars(core).GetFsmInt("battleRound").Value++;
+			Round(true);
+		}
+		Engine.Frames(30);
+		foreach (ChestController chest in Object.FindObjectsOfType<ChestController>())
+		{
+			Step(chest, "OpenChest");
+			Engine.Frames(60);
+			Step(chest, "DestroyChest");
+		}
+		Step(Battle, "BattleWin");
+		Await(core, "AnimationFinished");
+	}
+
+	/// <summary>An ordering round (OrderQController's graph): the answers picked in the right order or not, the chest.</summary>
+	void Ordering(bool right)
+	{
+		OrderQController q = Find<OrderQController>();
+		OrderingQuestionPanelController panel = Find<OrderingQuestionPanelController>();
+		Step(q, "Init");
+		foreach (string step in new[] { "ResetText", "Init", "ShowText" }) Step(panel, step);
+		string order = Vars(q).GetFsmString("ansOrderString").Value;
+		OrderingSelectionController[] answers = Object.FindObjectsOfType<OrderingSelectionController>().OrderBy(s => s.name).ToArray();
+		for (int k = 0; k < 4; k++) Step(answers[k], "SetAnswer", order[k] - '0');
+		for (int n = 1; n <= 4; n++)
+			Vars(q).GetFsmInt("orderingAns" + n).Value = Vars(panel).GetFsmInt("orderingAns" + n).Value = right ? n - 1 : 4 - n;
+		Step(panel, "SetQuestionLog");
+		Step(q, "IsOrderingCorrect");
+		Await(q, right ? "True" : "False");
+		Step(q, "ChestInstantiate");
+		Step(q, right ? "OpenChest" : "DestroyChest");
+		Engine.Frames(90);
+	}
+
+	/// <summary>The enemies hit hard and at once, so the cards fall (the test's own strong foes).</summary>
+	void Overpower()
+	{
+		for (int i = 0; i < 4 && Cards.Any(c => c.GetNowHP() > 0); i++)
+		{
+			foreach (BattleEnemy e in GlobalObjects.GetEnemyData()) { e.atk_now = 99999; e.current_atk_cd = 1; }
+			Round(false);
+		}
+		Engine.Frames(30);
+	}
+
+	static void Dialog(string button, string text = "")
+	{
+		RunUntil(() => Object.FindObjectsOfType<UILabel>().Any(l => l.text.Contains(text)));
+		Engine.Frames(30);
+		Click(button);
 	}
 
 	[Fact]
-	public void Probe()
+	public void MissionIsPlayedToItsResults()
 	{
 		StartMission(111);
+		for (int b = 0; b < 3; b++) Fight();
+		BattleRelatedData data = GlobalObjects.battleRelatedData;
+		Assert.True(data.missionData.question.Count >= 10, "question_more keeps ten questions");
+		Assert.True(data.topAnsCombo >= 3 && data.missionLog.question.All(q => q.a == 1));
+		Assert.Equal(new[] { 20, 23 }, data.rewardCardIDs);
+		Assert.Equal("x 2", core.getCardLabel.text);
+		Step(core, "MissionComplete");
+		RunUntil(() => Engine.LoadedLevel == "BattleEnding");
+	}
+
+	[Fact]
+	public void OrderingRoundOpensItsChest()
+	{
+		StartMission(113, 111, 112);
+		Fight();
+		Fight();
+		Ordering(true);
+		Assert.Equal(new[] { 1, 2, 3, 4 }, GlobalObjects.battleRelatedData.missionLog.question_seq[0].a);
+		Assert.Equal(GlobalObjects.battleRelatedData.missionData.battle[2].drop.value, GlobalObjects.battleRelatedData.showGetGold);
+		Assert.Equal(3, GlobalObjects.battleRelatedData.nowBattleIndex);
+	}
+
+	[Fact]
+	public void LostBattleContinuesWithCrystalsThenIsGivenUp()
+	{
+		GameServer.User user = StartMission(111);
+		GlobalObjects.battleRelatedData.helper = null;
 		Spawn();
-		for (int i = 0; i < 10 && Enemies.Length > 0; i++) Round(true);
-		File.WriteAllText("/tmp/battle/log.txt", Log.ToString());
+		Overpower();
+		Step(Battle, "BattleLose");
+		Await(core, "AnimationFinished");
+		Step(Battle, "CheckIfContinue");
+		Dialog("positiveButton");
+		Await(core, "True");
+		Assert.Equal(10, user.Crystal);
+		Assert.Equal(10, GlobalObjects.GetPlayer().crystal);
+		foreach (var c in Cards) Step(c, "Revive");
+		Step(Battle, "ReviveSpirit");
+		Assert.All(Cards, c => Assert.True(c.GetNowHP() > 0));
+		Click("RetireButton");
+		Dialog("positiveButton");
+		Engine.Frames(100);
+		File.WriteAllText("/tmp/battle/dbg.txt", Engine.LoadedLevel + Time.timeScale + "\n" + string.Join("\n", Object.FindObjectsOfType<UILabel>().Select(l => l.name + "=" + l.text)) + Log);
+		RunUntil(() => Find<CityControl>() != null);
+		Assert.Equal(0, user.MissionId);
+		Assert.Null(GlobalObjects.battleRelatedData);
+	}
+
+	[Fact]
+	public void ContinueNeedsTenCrystals()
+	{
+		GameServer.User user = StartMission(111);
+		GlobalObjects.GetPlayer().crystal = user.Crystal = 9;
+		Step(Battle, "CheckIfContinue");
+		Dialog("positiveButton");
+		Assert.True(Battle.shopPanel.activeSelf);
+		Battle.shopPanelESCButton.SendMessage("OnClick");
+		Dialog("negativeButton");
+		Click("positiveButton");
+		RunUntil(() => core.GetComponent<PlayMakerFSM>().SentEvents.Contains("False"));
+		Assert.Equal(9, user.Crystal);
+	}
+
+	[Fact]
+	public void HelperReplacesAFallenCard()
+	{
+		StartMission(111);
+		OtherPlayer helper = GlobalObjects.battleRelatedData.helper;
+		Spawn();
+		Overpower();
+		int alive = Cards.Count(c => c.GetNowHP() > 0);
+		Step(Battle, "IsHelperExist");
+		Await(core, "True");
+		Step(Battle, "HelperReplace");
+		Assert.Null(GlobalObjects.battleRelatedData.helper);
+		Assert.Contains(GlobalObjects.battleRelatedData.battleSpirits, s => s.id == helper.leader.id && s.current_hp > 0);
+		Assert.Equal(alive + 1, Cards.Count(c => c.GetNowHP() > 0));
+	}
+
+	[Fact]
+	public void ResultsGiveRewardsAddTheHelperAndGoBackToTheMap()
+	{
+		GameServer.User user = StartMission(111);
+		int coin = user.Coin, helperId = GlobalObjects.battleRelatedData.helper.user_id;
+		for (int b = 0; b < 3; b++) Fight();
+		Step(core, "MissionComplete");
+		RunUntil(() => Find<BattleEndCore>() != null);
+		Dialog("positiveButton", "加為你的好友");
+		RunUntil(() => Object.FindObjectsOfType<UILabel>().Any(l => l.text.StartsWith("已成功將")));
+		BattleEndCore end = Find<BattleEndCore>();
+		Assert.Equal((user.Coin - coin).ToString(), end.label_gold.text);
+		Assert.Contains(helperId, user.Following);
+		Assert.Contains(user.Cards, c => c.CardId == 23);
+		Assert.Equal(2, end.table_getCard.transform.childCount);
+		Click("positiveButton");
+		end.button_ok.SendMessage("OnClick");
+		RunUntil(() => Find<CityControl>() != null);
+		Assert.Contains(111, GlobalObjects.allCityData[0].FindMission(111) is Mission m && m.isClear ? new[] { 111 } : new int[0]);
+		Assert.Contains(GlobalObjects.GetPlayer().spiritsArray, s => s.id == 23);
 	}
 }

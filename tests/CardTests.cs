@@ -4,14 +4,20 @@ using UnityEngine;
 
 public class CardTests : GameTest
 {
-	GameServer.User Open(params int[] cards)
+	GameServer.User Open(Action<GameServer.User> more, params int[] cards)
 	{
-		GameServer.User user = LoginAsGuest(u => { foreach (int id in cards) Server.State.AddCard(u, id, 1); });
+		typeof(LogUtil).GetField("enableInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
+		GameServer.User user = LoginAsGuest(u => { foreach (int id in cards) Server.State.AddCard(u, id, 1); more?.Invoke(u); });
 		NewbieFlagManager.CompleteAllFlag();
-		CommonObjectsController.LoadScene("Spirits");
-		RunUntil(() => Find<SpiritsCore>() != null);
-		Engine.Frames(5);
+		Spirits();
 		return user;
+	}
+
+	static void Spirits()
+	{
+		CommonObjectsController.LoadScene("Spirits");
+		RunUntil(() => Engine.LoadedLevel == "PreMain" && Find<SpiritsCore>() != null);
+		Engine.Frames(5);
 	}
 
 	static void Dump(string file)
@@ -30,7 +36,7 @@ public class CardTests : GameTest
 	[Fact]
 	public void DeckEditSavesTheDeckAsNumberPlusOne()
 	{
-		GameServer.User user = Open(20, 21);
+		GameServer.User user = Open(null, 20, 21);
 		Click("deckButton");
 		DeckController deck = Find<SpiritsCore>().deckController;
 		Tap(Item(20));
@@ -46,7 +52,7 @@ public class CardTests : GameTest
 	[Fact]
 	public void DeckOverTheLimitOrEmptyIsNotSaved()
 	{
-		GameServer.User user = Open(25, 319);
+		GameServer.User user = Open(null, 25, 319);
 		Click("deckButton");
 		DeckController deck = Find<SpiritsCore>().deckController;
 		Tap(Item(25));
@@ -66,7 +72,7 @@ public class CardTests : GameTest
 	[Fact]
 	public void EnhanceFeedsMaterialsForExpAndCoins()
 	{
-		GameServer.User user = Open(20, 21);
+		GameServer.User user = Open(null, 20, 21);
 		Click("enhanceButton");
 		EnhanceController enh = Find<SpiritsCore>().enhanceController;
 		Tap(Item(1));
@@ -81,7 +87,124 @@ public class CardTests : GameTest
 		Assert.Equal((4, 113), (user.Cards[0].Lv, user.Cards[0].Exp));
 		MySpirit card = GlobalObjects.GetPlayer().spiritsArray.Single();
 		Assert.Equal((4, 113), (card.lv, card.exp));
-		Engine.Frames(400);
-		Dump("enh");
+		RunUntil(() => enh.enhanceInfoController.hpAfter.text != "");
+		Assert.Equal(("4", "113"), (enh.enhanceInfoController.lvLabel.text, enh.enhanceInfoController.expLabel.text));
+	}
+
+	[Fact]
+	public void EnhanceNeedsACardBelowItsCapAndTheCoins()
+	{
+		Open(u => { Server.State.AddCard(u, 20, 10); u.Coin = 10; }, 21);
+		Click("enhanceButton");
+		EnhanceController enh = Find<SpiritsCore>().enhanceController;
+		Tap(Item(20));
+		Tap(Item(21));
+		Assert.Equal("[FFE9BC]Max->Max[-]", enh.lvLabel.text);
+		Assert.StartsWith("此精靈等級已滿", Dialog());
+		Assert.False(enh.startEnhanceButton.isEnabled);
+		Tap(enh.mainItemContainer.GetComponentInChildren<TeamMemberItemController>());
+		Tap(Item(1));
+		Assert.Equal("33", enh.requireCoinLabel.text);
+		Assert.True(enh.requireCoinLabel.applyGradient);
+		Assert.False(enh.startEnhanceButton.isEnabled);
+	}
+
+	[Fact]
+	public void EvolveTurnsACappedCardIntoItsNextForm()
+	{
+		GameServer.User user = Open(u => Server.State.AddCard(u, 5, 10), 30);
+		Click("evolveButton");
+		EvolveController evo = Find<SpiritsCore>().evolveController;
+		Tap(Item(5));
+		Assert.Equal("1000", evo.requireCoinLabel.text);
+		Tap(evo.startEvolveButton);
+		RunUntil(() => evo.spiritInforPanelController.nameLabel.text == "雷鼠戰士");
+		Assert.Equal(new[] { 1, 6 }, user.Cards.Select(c => c.CardId));
+		Assert.Equal((2000, 1), (user.Coin, user.Cards[1].Lv));
+		Assert.Equal(new[] { 1, 6 }, GlobalObjects.GetPlayer().spiritsArray.Select(c => c.id).OrderBy(i => i));
+		Assert.Equal(2000, GlobalObjects.GetPlayer().coin);
+	}
+
+	[Fact]
+	public void EvolveNeedsAnEvolvableCardAtMaxLevel()
+	{
+		GameServer.User user = Open(null, 5, 30, 20);
+		Click("evolveButton");
+		EvolveController evo = Find<SpiritsCore>().evolveController;
+		Tap(Item(20));
+		Assert.Empty(evo.mainItemContainer.transform.Cast<Transform>());
+		Tap(Item(5));
+		Tap(evo.startEvolveButton);
+		Assert.StartsWith("若精靈等級還沒滿級", Dialog());
+		Assert.Equal(5, user.Cards[1].CardId);
+	}
+
+	[Fact]
+	public void SellTurnsCardsIntoCoins()
+	{
+		GameServer.User user = Open(u => Server.State.AddCard(u, 21, 1, true), 20);
+		Tap(Find<SpiritsCore>().sellButton.transform);
+		SpiritSellController sell = Find<SpiritsCore>().spiritSellController;
+		Tap(Item(20));
+		Tap(Item(21));
+		Assert.Equal("150", sell.getCoinLabel.text);
+		Tap(sell.sellButton);
+		RunUntil(() => sell.nowCoinLabel.text == "3150");
+		Assert.Equal((3150, 1), (user.Coin, user.Cards.Single().CardId));
+		Assert.Equal(new[] { 1 }, GlobalObjects.GetPlayer().spiritsArray.Select(c => c.id));
+	}
+
+	[Fact]
+	public void HubShowsTheBagAndCrystalsBuyMoreRoom()
+	{
+		GameServer.User user = Open(null, 20);
+		SpiritsCore hub = Find<SpiritsCore>();
+		Assert.Equal("2/40", hub.labelPoolLimit.text);
+		Click("increaseSpiritsLimitButton");
+		Click("positiveButton");
+		RunUntil(() => Dialog() == "背包空間已經增大了！");
+		Assert.Equal("2/45", hub.labelPoolLimit.text);
+		Assert.Equal((10, 45), (user.Crystal, user.BagLimit));
+		Assert.Equal((10, 45), (GlobalObjects.GetPlayer().crystal, GlobalObjects.GetPlayer().bag_limit));
+	}
+
+	static int[] Pool() => UnityEngine.Object.FindObjectsOfType<SpiritItemController>().OrderBy(i => i.name).Select(i => i.GetSpiritsData()[0].id).ToArray();
+
+	[Fact]
+	public void PoolSortIsKeptInPrefs()
+	{
+		Open(null, 25, 23);
+		Click("deckButton");
+		PoolController pool = Find<SpiritsCore>().deckController.poolController;
+		Assert.Equal(("攻擊", 25), (pool.sortButtonLabel.text, Pool()[0]));
+		Click("02");
+		Tap(pool.lowToHighButton);
+		Tap(pool.sortEscButton);
+		Assert.Equal(new[] { 1, 23, 25 }, Pool());
+		Assert.Equal("空間", pool.sortButtonLabel.text);
+		Spirits();
+		Click("deckButton");
+		Assert.Equal("空間", Find<SpiritsCore>().deckController.poolController.sortButtonLabel.text);
+		Assert.Equal(new[] { 1, 23, 25 }, Pool());
+		Assert.Equal("9", Item(23).inforLabel.text);
+	}
+
+	[Fact]
+	public void DetailFavouritesACardAndLeadsToWhereItAppears()
+	{
+		GameServer.User user = Open(null);
+		Click("deckButton");
+		DeckController deck = Find<SpiritsCore>().deckController;
+		SpiritInforPanelController info = deck.spiritInforPanelController;
+		deck.leaderContainer.GetComponentInChildren<TeamMemberItemController>().gameObject.SendMessage("OnPress", true);
+		RunUntil(() => info.nameLabel.text == "水靈");
+		Tap(info.favButton.transform);
+		RunUntil(() => info.favButton.GetComponent<UIButton>().normalSprite == "spirits_btn_51");
+		Assert.True(user.Cards[0].Fav);
+		Assert.True(GlobalObjects.GetPlayer().spiritsArray[0].is_fav);
+		Tap(info.appearButton.transform);
+		RunUntil(() => Find<CardAppearItemController>() != null);
+		Engine.Frames(5);
+		Dump("appear");
 	}
 }

@@ -18,6 +18,8 @@ public abstract class GameTest : IDisposable
 		Log.GetStringBuilder().Clear();
 		Engine.Reset();
 		GlobalObjects.ClearGlobalData();
+		GlobalObjects.collectionList.Clear();
+		GlobalObjects.isNewsShowed = GlobalObjects.isShowedRequestListPopoup = false;
 		Server = GameServer.Server.Start();
 		string target = "127.0.0.1:" + Server.Port;
 		Engine.HostMap = new Dictionary<string, string> { ["api.qs.gameserver.example"] = target, ["api-member.feedback-service.example"] = target, ["api.mixpanel.com"] = target };

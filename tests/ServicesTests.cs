@@ -24,27 +24,28 @@ public class ServicesTests : GameTest
 	public void OptionsAreKeptInPrefsAndObeyedByTheAudio()
 	{
 		LoginAsGuest();
-		RunUntil(() => Sound("_B001_login")?.isPlaying == true);
+		NewAudioController audio = NewAudioController.GetInstance();
+		RunUntil(() => Sound(audio._B001_login?.name)?.isPlaying == true);
 		Engine.RegisterScene("Sounds", new SceneObject("clickButton", typeof(ButtonPlaySE)));
 		Application.LoadLevelAdditiveAsync("Sounds");
 		Click("openOptionButton");
 		Click("bgmButtonOn");
 		Click("seButtonOn");
 		Click("reButtonOff");
-		Assert.True(Sound("_B001_login").mute);
+		Assert.True(Sound(audio._B001_login.name).mute);
 		Assert.False(PlayerPrefsX.GetBool("isBGMOn", true) || PlayerPrefsX.GetBool("isSEOn", true));
 		Assert.True(PlayerPrefsX.GetBool("isREOn", false));
 		Click("clickButton");
 		DialogManager.Instance.ShowAlertDialog("", "off", "OK");
 		Engine.Frames(5);
 		Assert.Null(GameObject.Find("NGUI Sound"));
-		Assert.Null(GameObject.Find("_S016_dialogBox"));
+		Assert.Null(GameObject.Find(audio._S016_dialogBox.name));
 
 		Click("seButtonOff");
 		Click("clickButton");
 		DialogManager.Instance.ShowAlertDialog("", "on", "OK");
-		RunUntil(() => GameObject.Find("_S016_dialogBox") != null);
-		Assert.Equal("_buttonClickSE", Sound("NGUI Sound").clip.name);
+		RunUntil(() => GameObject.Find(audio._S016_dialogBox.name) != null);
+		Assert.Equal(Find<AudioController>()._buttonClickSE, Sound("NGUI Sound").clip);
 	}
 
 	[Fact]

@@ -45,11 +45,15 @@ namespace GameServer
 		}
 
 		/// <summary>The battles of a mission or tournament: weak enemies of the city's kind, a boss last (pos 99),
-		/// an ordering round when asked for; the drops (missions only) go to u.Drops.</summary>
+		/// an ordering round (pos 3) when asked for; the drops (missions only) go to u.Drops. In a regular battle the
+		/// client reads a drop's value as the slot of the enemy that drops its own card (NewBattleEnemyItem.ShowUp);
+		/// in an ordering round as the chest's coins or card (OrderQController.ChestInstantiate).</summary>
 		JsonArray Battles(User u, int city, int lv, bool ordering, bool drops = true)
 		{
 			int weak = 19 + city, boss = 22 + city;
-			u.Drops = !drops ? new List<int[]>() : new List<int[]> { new[] { 1, 2, 50 * lv }, new[] { 2, 1, weak }, new[] { 99, 1, 30 } };
+			u.Drops = !drops ? new List<int[]>() : new List<int[]> { new[] { 1, 2, 50 * lv }, new[] { 2, 1, weak }, new[] { 99, 1, boss } };
+			if (ordering && drops)
+				u.Drops.Add(new[] { 3, 2, 100 * lv });
 			JsonArray battles = new JsonArray
 			{
 				new JsonObject { ["pos"] = 1, ["type"] = 1, ["enemy"] = new JsonArray(Enemy(weak, lv)) },
@@ -62,7 +66,11 @@ namespace GameServer
 			}
 			battles.Add(new JsonObject { ["pos"] = 99, ["type"] = 1, ["enemy"] = new JsonArray(Enemy(boss, lv + 1), Enemy(weak, lv)) });
 			foreach (int[] d in u.Drops)
-				battles.First(b => Int(b["pos"]) == d[0])["drop"] = new JsonObject { ["type"] = d[1], ["value"] = d[2] };
+			{
+				JsonNode b = battles.First(x => Int(x["pos"]) == d[0]);
+				List<int> slots = b["enemy"].AsArray().Select(e => Int(e["card_id"])).ToList();
+				b["drop"] = new JsonObject { ["type"] = d[1], ["value"] = Int(b["type"]) == 1 && d[1] == 1 ? slots.IndexOf(d[2]) : d[2] };
+			}
 			return battles;
 		}
 
@@ -188,7 +196,8 @@ namespace GameServer
 			}
 			if (u.MissionId == 0 || u.InTour)
 				throw new ApiError(-110, "YouAreNotInAnyMission");
-			HashSet<int> reached = new HashSet<int>((log?["battle"] as JsonArray ?? new JsonArray()).Select(b => Int(b["pos"])));
+			// An ordering round's chest (pos 3) counts only when it was opened (drop 1).
+			HashSet<int> reached = new HashSet<int>((log?["battle"] as JsonArray ?? new JsonArray()).Where(b => Int(b["pos"]) != 3 || Int(b["drop"]) == 1).Select(b => Int(b["pos"])));
 			var (right, total) = CountAnswers(u, log);
 			int rank = total == 0 ? 1 : right * 10 >= total * 8 ? 3 : right * 2 >= total ? 2 : 1;
 			JsonObject reward = Reward(u, Data.Mission(u.MissionId), reached, reached.Contains(100), rank);

@@ -10,7 +10,8 @@ namespace GameServer
 		public string Dir;
 		public Dictionary<int, JsonObject> Cards = new Dictionary<int, JsonObject>();
 		public List<JsonObject> Stages = new List<JsonObject>();
-		/// <summary>Missions in play order (city, stage, mission); event stages' missions are not in it.</summary>
+		/// <summary>Missions in play order (city, stage, mission); event stages' missions are not in it, nor those of
+		/// the order-0 stage, the tutorial's (NewbieMissionCore's mission 1), which is not on the map.</summary>
 		public List<JsonObject> Missions = new List<JsonObject>();
 		public List<JsonObject> EventStages = new List<JsonObject>();
 		public List<int> Exp, SpiritExp, Bp;
@@ -27,7 +28,7 @@ namespace GameServer
 					Stages.Add(st.AsObject());
 					if (st["IsEvent"] != null && st["IsEvent"].GetValue<bool>())
 						EventStages.Add(st.AsObject());
-					else
+					else if (Server.Int(st["order"]) > 0)
 						Missions.AddRange(st["missions"].AsArray().OrderBy(m => Server.Int(m["order"])).Select(m => m.AsObject()));
 				}
 			JsonNode update = Load("update.json");

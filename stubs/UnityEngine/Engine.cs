@@ -156,7 +156,7 @@ namespace UnityEngine
 		// (arrays and lists: see Items).
 		// A reference field points at the child of that name where the scene holds one, or at a parent's component of
 		// its type; else a field named as a prefab ("...Prefab", "...Preb", "...Prb") gets a blank prefab asset (no
-		// lifecycle, like Resources.Load gives); any other one a blank child object; an AudioClip field a blank clip named as its asset would be (the field less its "_").
+		// lifecycle, like Resources.Load gives); any other one a blank child object; a Material field a blank material; an AudioClip field a blank clip named as its asset would be (the field less its "_").
 		static void Fill(Component c, int depth)
 		{
 			foreach (var f in SerializedFields(c.GetType()))
@@ -167,6 +167,7 @@ namespace UnityEngine
 				if (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))) { f.SetValue(c, Items(c, f.Name, ft)); continue; }
 				if (ft.Namespace == "UnityEngine" && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null) { f.SetValue(c, Activator.CreateInstance(ft)); continue; }
 				bool isGo = ft == typeof(GameObject), isComp = typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract;
+				if (ft == typeof(Material)) { f.SetValue(c, new Material { name = f.Name }); continue; }
 				if (!(isGo || isComp || ft == typeof(AudioClip))) continue;
 				if (ft == typeof(AudioClip)) { f.SetValue(c, new AudioClip { name = f.Name.TrimStart('_') }); continue; }
 				var lower = f.Name.ToLowerInvariant();

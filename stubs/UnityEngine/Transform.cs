@@ -39,7 +39,11 @@ namespace UnityEngine
 		}
 
 		public int childCount => children.Count;
-		public Transform GetChild(int index) => children[index];
+		public Transform GetChild(int index)
+		{
+			while (index >= children.Count && gameObject.placeholder && !Engine.Filling) Find("child" + children.Count);
+			return children[index];
+		}
 		public Transform FindChild(string name) => Find(name);
 		public Transform Find(string name)
 		{
