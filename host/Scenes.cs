@@ -50,7 +50,8 @@ public static class SceneTable
 			new SceneObject("Selections") { Children = "1234".Select(c => O(c.ToString(), typeof(NewbieBattleSelectionItem), typeof(UIButton), typeof(PlayMakerFSM), typeof(MAComponent))).ToList() },
 			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("QuestionPanelController", typeof(NewbieQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
-			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(MAComponent)) }).ToArray());
+			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(MAComponent)),
+			O("RetireButton", typeof(NewbieRetireButtonController), typeof(PlayMakerFSM), typeof(MAComponent)) }).ToArray());
 		Scene("Story", Cam(), O("StoryControl", typeof(StoryControl), typeof(MAComponent)));
 		Scene("Nickname", Cam(), O("NicknameControl", typeof(NicknameControl), typeof(MAComponent)));
 		Scene("SelectCard", Cam(), O("SelectCardControl", typeof(SelectCardControl), typeof(MAComponent)));
@@ -62,9 +63,9 @@ public static class SceneTable
 				new SceneObject("menuButtons") { Children = new[] { "Main", "Quests", "Spirits", "Invoke", "Shop", "Friends" }
 					.Select(s => O(s, typeof(MenuButtonScript), typeof(UIButton), typeof(BoxCollider)).Set("sceneName", s)).ToList() },
 				O("tournamentButton", typeof(ChangeSceneButton), typeof(UIButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true),
-				Off("menuPanel", typeof(MenuPanelControl)), Off("newsPanel", typeof(WebviewPanelController)), Off("giftPanel", typeof(GiftListControl)),
+				Off("menuPanel", typeof(MenuPanelControl)), Off("newsPanel", typeof(WebviewPanelController)), Off("giftPanel", typeof(GiftListControl), typeof(MAComponent)),
 				new SceneObject("statusPanel", typeof(MyStatusPanelController), typeof(SystemMenuEscControl)) { Active = false, Children = { Many("starsList", 6) } }.Set("menuPanel", "menuPanel"),
-				Off("snPanel", typeof(SNPanelControl), typeof(SystemMenuEscControl)).Set("menuPanel", "menuPanel") } }
+				Off("snPanel", typeof(SNPanelControl), typeof(SystemMenuEscControl), typeof(MAComponent)).Set("menuPanel", "menuPanel") } }
 				.Set("spiritSceneButton", "Spirits").Set("shopSceneButton", "Shop").Set("invokeSceneButton", "Invoke"),
 			O("InforPanelController", typeof(InforPanelController), typeof(MAComponent)));
 		Scene("Main", new SceneObject("MainControl", typeof(MainControl), typeof(MAComponent)) { Children = { O("MainQuestsButton", typeof(MainQuestsButton)) } });
@@ -73,14 +74,18 @@ public static class SceneTable
 			new SceneObject("CityControl", typeof(CityControl), typeof(MAComponent)) { Children = { Many("cityMaps", 3), Many("cityMapsBg", 3), Kanbans(1), Kanbans(2), Kanbans(3),
 				O("eventButton", typeof(StageItem), typeof(UIButton)).Set("stagePanelController", "StagePanelController") } });
 		Scene("Spirits", new SceneObject("SpiritsCore", typeof(SpiritsCore), typeof(SpiritSceneController), typeof(MAComponent)) { Children = {
-			new SceneObject("deckController", typeof(DeckController)) { Children = { new SceneObject("poolController") { Children = { Many("sortButtons", 9) } } } },
+			new SceneObject("deckController", typeof(DeckController), typeof(CardAppearListController), typeof(MAComponent)) { Children = { new SceneObject("poolController") { Children = { Many("sortButtons", 9) } } } },
 			new SceneObject("enhanceController") { Children = { Anim("enhObjectController", typeof(EnhanceObjectController)) } },
 			new SceneObject("evolveController") { Children = { Anim("evoObjectController", typeof(EvolveObjectController)) } } } });
 		Scene("Invoke", new SceneObject("InvokeCore", typeof(InvokeCore), typeof(MAComponent)) { Children = { Off("touchDetectionMask"), Off("invoke1Anim", typeof(Animator)),
 			Off("invoke10Anim", typeof(Animator)), Many("invoke10Renderer", 10, typeof(Renderer)), Many("invoke10CardBackRenderer", 10, typeof(Renderer)),
 			new SceneObject("spiritInforPanel10Controller") { Active = false, Children = { Many("spiritSprites", 10) } } } });
 		Scene("Shop", O("ShopListController", typeof(ShopListController), typeof(MAComponent)));
-		Scene("Friends", O("FriendsCore", typeof(FriendsCore), typeof(MAComponent)));
+		Scene("Friends", new SceneObject("FriendsCore", typeof(FriendsCore), typeof(MAComponent)) { Children = {
+			new SceneObject("friendListPanel", typeof(UIScrollView), typeof(UIPanel)) { Active = false, Children = { O("friendRow", typeof(FriendPanelController), typeof(MAComponent), typeof(BoxCollider)) } },
+			new SceneObject("friendStatusPanel", typeof(StatusPanelController), typeof(TweenScale)) { Active = false, Children = { Many("starsList", 6) } },
+			Off("requestMessagePanel", typeof(RequestListController), typeof(MAComponent)), Off("requestMPPanel", typeof(RequestMPListController), typeof(MAComponent)),
+			Off("fbInvitePanel", typeof(InvitableListController)) } }.Set("requestListController", "requestMessagePanel"));
 		Scene("Tournament", O("TournamentCore", typeof(TournamentCore), typeof(MAComponent)));
 		Scene("TournamentRanking", Cam(), O("TournamentRankingCore", typeof(TournamentRankingCore), typeof(MAComponent)));
 		Scene("TournamentRecord", Cam(), O("NoRecord", typeof(UILabel)), O("TournamentRecordCore", typeof(TournamentRecordCore), typeof(MAComponent)));

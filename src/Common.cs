@@ -88,6 +88,7 @@ public class Common
     {
         DialogManager.Instance.ShowAlertDialog(string.Empty, "您的連線已中斷，請重新進入遊戲。 ", "確定", delegate
         {
+            Time.timeScale = 1f;
             BackToTitleScene();
         });
     }

@@ -168,6 +168,7 @@ public class FriendsCore : MonoBehaviour {
         friendListPanel.SetActive(true);
         // Remembers which page the status panel hides and should return to when it closes.
         friendStatusOriginPanel = friendListPanel;
+        friendStatusPanel.GetComponent<StatusPanelController>().SetOriginPanel(friendStatusOriginPanel);
     }
 
     private void OnFBInviteButtonClick(GameObject go)
@@ -199,5 +200,6 @@ public class FriendsCore : MonoBehaviour {
         mainPanel.SetActive(false);
         addFriendPanel.SetActive(true);
         friendStatusOriginPanel = addFriendPanel;
+        friendStatusPanel.GetComponent<StatusPanelController>().SetOriginPanel(friendStatusOriginPanel);
     }
 }

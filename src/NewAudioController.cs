@@ -243,8 +243,7 @@ public class NewAudioController : MonoBehaviour {
 				AudioInit(bgm, startTime, isFadeIn, isLoop);
 			}
 			else {
-				// An object found already playing is left untouched and currentBGMObj is not
-				// pointed at it.
+				// An object found already playing is left untouched.
 				if (audioObj.GetComponent<AudioSource>().isPlaying == false) {
 					if (isFadeIn) {
 						StartCoroutine(AnimationControl.FadingSound(0, bgmVolume, audioObj, 1.5f));
@@ -253,8 +252,8 @@ public class NewAudioController : MonoBehaviour {
 						audioObj.GetComponent<AudioSource>().time = startTime;
 						audioObj.GetComponent<AudioSource>().Play();
 					}
-	                currentBGMObj = audioObj;
 				}
+	            currentBGMObj = audioObj;
 			}
 			
 			// A non-looping track holds this coroutine until it ends or is replaced, then destroys

@@ -326,8 +326,8 @@ public class NewbieBattleController : MonoBehaviour {
 		// Waits for the transition mask duration before loading the next scene.
 		yield return new WaitForSeconds( TransitionMaskController.TransitionStart() );
 		if(isMission){
-			//mission
-			CommonObjectsController.LoadScene("QuestsCity");
+			// The tutorial's mission comes before any account exists; the title starts it again.
+			Common.BackToTitleScene();
 		}else{
 			//tournament
 			CommonObjectsController.LoadScene("Tournament");

@@ -64,6 +64,7 @@ public class ShopListController : MonoBehaviour {
 
 	void billingSupportedEvent() {
 		LogUtil.Info ("billingSupportedEvent");
+		GlobalObjects.isBillingSupport = true;
 	}
 
 	void billingNotSupportedEvent(string error) {

@@ -331,6 +331,7 @@ public class TournamentCore : MonoBehaviour
         // reloading player data.
         GlobalObjects.GetPlayer().mp_now = GlobalObjects.GetPlayer().mp_limit;
         GlobalObjects.GetPlayer().crystal = ((MPBuyAPI)api).GetCrystal();
+        GlobalObjects.GetPlayer().mpbuy_count = ((MPBuyAPI)api).GetMPBuyCount();
         GetComponent<MAComponent>().ShowAlertDialog("購買成功", "體力已補滿！", "確認",()=> { OnMpNotEnoughEscButtonClick(null); });
         
     }

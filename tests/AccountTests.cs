@@ -173,4 +173,138 @@ public class AccountTests : GameTest
 		RunUntil(() => button.isEnabled);
 		Assert.Equal("", PlayerPrefs.GetString("FBToken", ""));
 	}
+
+	// The tutorial battle's graphs are not written: these call, in the graph's order, what they call.
+	NewbieMissionCore core;
+	NewbieBattleController Battle => core.GetComponent<NewbieBattleController>();
+	static HutongGames.PlayMaker.FsmVariables Vars(Component c) => c.GetComponent<PlayMakerFSM>().FsmVariables;
+	static NewbieBattleEnemyItem[] Enemies => NewbieMissionCore.enemyItemList.Where(e => e.GetBattleID() == GlobalObjects.battleRelatedData.nowBattleIndex && e.GetNowHP() > 0).ToArray();
+
+	static void Step(Component c, string method, object arg = null)
+	{
+		int from = Log.GetStringBuilder().Length;
+		c.gameObject.SendMessage(method, arg);
+		string said = Log.ToString().Substring(from);
+		Assert.False(said.Contains("Exception"), method + ": " + said);
+	}
+
+	static void Await(Component c, string evt) => RunUntil(() => c.GetComponent<PlayMakerFSM>().SentEvents.Remove(evt));
+
+	static void CloseOwl()
+	{
+		for (int i = 0; i < 40 && (Find<OwlDialogControl>() != null || i < 20); i++, Engine.Frames(10))
+			if (Find<OwlDialogControl>()?.dialogLabel.text.Length > 0) Click("maskSprite");
+	}
+
+	/// <summary>The tutorial battle's opening (NewbieMissionCore's graph) up to the first enemies.</summary>
+	void OpenTutorial()
+	{
+		Boot();
+		NewbieBattleTipsController.Progress = NewbieBattleTipsController.OwlTips.None;
+		Load("NewbieBattle");
+		Engine.Frame();
+		core = Find<NewbieMissionCore>();
+		foreach (string step in new[] { "FSMInit", "MissionInit", "SceneInit", "SceneInitFinish", "ShowScene", "QuestionCheck", "QuestionCheckFinished", "DownloadNeededSprite", "DownloadFinished" })
+			if (step.EndsWith("Finish") || step.EndsWith("Finished")) Await(core, step); else Step(core, step);
+		// The card prefab holds one effect per element under each effect object, and no target of its own.
+		NewbieBattleSpiritItem card = core.spiritPrefab.GetComponent<NewbieBattleSpiritItem>();
+		foreach (GameObject g in new[] { card.tattooObject, card.showAtkEffectGO, card.showSpecEffectGO, card.skillEffectGO, card.readyEffectGO, EffectControl.Instance.showEnemyPreb })
+			foreach (string color in new[] { "Red", "Blue", "Yellow" })
+				g.transform.Find(color);
+		card.customTarget = null;
+		Step(core, "InstantiateCards");
+		Step(core, "CheckIsBattle");
+		Step(Battle, "EnemyInstatiate");
+		CloseOwl();
+	}
+
+	/// <summary>One question: tile "3" as the tips pick it, the right answer, the cards' attacks, the enemies' turn.</summary>
+	void Round()
+	{
+		NewbieBattleQuestionItem[] tiles = UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>();
+		foreach (var t in tiles) Step(t, "Init");
+		NewbieBattleQuestionItem tile = tiles.First(t => t.name == "3");
+		Step(tile, "SetQuestion");
+		NewbieQuestionPanelController panel = Find<NewbieQuestionPanelController>();
+		foreach (string step in new[] { "ResetText", "Init", "ShowText" }) Step(panel, step);
+		string order = Vars(tile).GetFsmString("ansOrderString").Value;
+		var answers = UnityEngine.Object.FindObjectsOfType<NewbieBattleSelectionItem>().OrderBy(a => a.name).ToArray();
+		for (int k = 0; k < 4; k++) Step(answers[k], "SetAnswer", order[k] - '0');
+		Vars(panel).GetFsmString("ansOrderString").Value = order;
+		Vars(panel).GetFsmInt("selectAnsId").Value = order.IndexOf('0');
+		foreach (var a in answers) Step(a, "UpdateButtonColor", a.IsRightAns());
+		Step(panel, "SetQuestionLog");
+		foreach (var c in UnityEngine.Object.FindObjectsOfType<NewbieBattleSpiritItem>())
+		{
+			c.UpdateSpeCD();
+			Step(c, "CheckIsAbleToAttack");
+			if (!Vars(c).GetFsmBool("isAbleToAttack").Value) continue;
+			foreach (string step in new[] { "PrepareToAtk", "CheckAnswerSkill", "Attack" }) Step(c, step);
+			Await(c, "AttackFinished");
+		}
+		Engine.Frames(30);
+		foreach (var e in Enemies)
+		{
+			Step(e, "DecreaseTurn");
+			if (!Vars(e).GetFsmBool("isAttack").Value) continue;
+			Step(e, "Attack");
+			Await(e, "AttackFinished");
+		}
+		CloseOwl();
+	}
+
+	[Fact]
+	public void TutorialBattleIsWonAndGoesToTheStory()
+	{
+		OpenTutorial();
+		Assert.Equal("新手教學", core.stageNameLabel.text);
+		for (int b = 0; b < 3; b++)
+		{
+			if (b > 0)
+			{
+				Step(core, "CheckIsBattle");
+				Step(Battle, "EnemyInstatiate");
+				CloseOwl();
+			}
+			for (int n = 0; Enemies.Length > 0; n++)
+			{
+				Assert.True(n < 10, "battle " + b + " does not end");
+				Round();
+			}
+			Step(Battle, "BattleWin");
+			CloseOwl();
+			Await(core, "AnimationFinished");
+		}
+		Assert.Equal(3, GlobalObjects.battleRelatedData.missionLog.battle.Count);
+		Step(core, "MissionComplete");
+		RunUntil(() => Find<OwlDialogControl>() != null);
+		CloseOwl();
+		RunUntil(() => Engine.LoadedLevel == "Story");
+		NewbieFlagManager.LoadFlag();
+		Assert.True(NewbieFlagManager.GetFlag(NewbieFlagManager.FlagType.Battle));
+	}
+
+	[Fact]
+	public void LosingOrGivingUpTheTutorialGoesBackToTheTitle()
+	{
+		OpenTutorial();
+		Step(Battle, "BattleLose");
+		Await(core, "AnimationFinished");
+		Step(Battle, "CheckIfContinue");
+		RunUntil(() => Shown("聖水不足") != null);
+		Click("negativeButton");
+		RunUntil(() => Shown("放棄任務") != null);
+		Click("positiveButton");
+		Await(core, "False");
+		Step(Battle, "MissionEnd");
+		RunUntil(() => Engine.LoadedLevel == "TitleScene");
+
+		OpenTutorial();
+		Click("RetireButton");
+		Click("positiveButton");
+		RunUntil(() => Shown("連線已中斷") != null);
+		Click("positiveButton");
+		RunUntil(() => Engine.LoadedLevel == "TitleScene");
+		Assert.Equal(1f, Time.timeScale);
+	}
 }

@@ -202,7 +202,7 @@ public class BattleTests : GameTest
 		Step(Battle, "BattleLose");
 		Await(core, "AnimationFinished");
 		Step(Battle, "CheckIfContinue");
-		Dialog("positiveButton");
+		Dialog("positiveButton", "消耗10瓶聖水");
 		Await(core, "True");
 		Assert.Equal(10, user.Crystal);
 		Assert.Equal(10, GlobalObjects.GetPlayer().crystal);
@@ -211,8 +211,6 @@ public class BattleTests : GameTest
 		Assert.All(Cards, c => Assert.True(c.GetNowHP() > 0));
 		Click("RetireButton");
 		Dialog("positiveButton");
-		Engine.Frames(100);
-		File.WriteAllText("/tmp/battle/dbg.txt", Engine.LoadedLevel + Time.timeScale + "\n" + string.Join("\n", Object.FindObjectsOfType<UILabel>().Select(l => l.name + "=" + l.text)) + Log);
 		RunUntil(() => Find<CityControl>() != null);
 		Assert.Equal(0, user.MissionId);
 		Assert.Null(GlobalObjects.battleRelatedData);
@@ -224,11 +222,12 @@ public class BattleTests : GameTest
 		GameServer.User user = StartMission(111);
 		GlobalObjects.GetPlayer().crystal = user.Crystal = 9;
 		Step(Battle, "CheckIfContinue");
-		Dialog("positiveButton");
+		Dialog("positiveButton", "聖水不足");
+		Engine.Frames(30);
 		Assert.True(Battle.shopPanel.activeSelf);
 		Battle.shopPanelESCButton.SendMessage("OnClick");
 		Dialog("negativeButton");
-		Click("positiveButton");
+		Dialog("positiveButton", "放棄的話");
 		RunUntil(() => core.GetComponent<PlayMakerFSM>().SentEvents.Contains("False"));
 		Assert.Equal(9, user.Crystal);
 	}
@@ -253,14 +252,14 @@ public class BattleTests : GameTest
 	public void ResultsGiveRewardsAddTheHelperAndGoBackToTheMap()
 	{
 		GameServer.User user = StartMission(111);
-		int coin = user.Coin, helperId = GlobalObjects.battleRelatedData.helper.user_id;
+		int coin = GlobalObjects.GetPlayer().coin, helperId = GlobalObjects.battleRelatedData.helper.user_id;
 		for (int b = 0; b < 3; b++) Fight();
 		Step(core, "MissionComplete");
 		RunUntil(() => Find<BattleEndCore>() != null);
 		Dialog("positiveButton", "加為你的好友");
 		RunUntil(() => Object.FindObjectsOfType<UILabel>().Any(l => l.text.StartsWith("已成功將")));
 		BattleEndCore end = Find<BattleEndCore>();
-		Assert.Equal((user.Coin - coin).ToString(), end.label_gold.text);
+		Assert.Equal((GlobalObjects.GetPlayer().coin - coin).ToString(), end.label_gold.text);
 		Assert.Contains(helperId, user.Following);
 		Assert.Contains(user.Cards, c => c.CardId == 23);
 		Assert.Equal(2, end.table_getCard.transform.childCount);

@@ -23,7 +23,7 @@ public class CardTests : GameTest
 	static void Dump(string file)
 	{
 		var sb = new System.Text.StringBuilder();
-		void P(Transform t, int d) { if (!t.gameObject.activeInHierarchy) return; sb.AppendLine(new string(' ', d * 2) + t.name + " [" + string.Join(",", ((List<Component>)typeof(GameObject).GetField("components", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(t.gameObject)).Select(c => c.GetType().Name)) + "]" + string.Concat(((List<Component>)typeof(GameObject).GetField("components", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(t.gameObject)).OfType<UILabel>().Select(l => " \"" + l.text + "\""))); foreach (Transform c in t) P(c, d + 1); }
+		void P(Transform t, int d) { sb.AppendLine(new string(' ', d * 2) + (t.gameObject.activeSelf ? "" : "-") + t.name + " [" + string.Join(",", ((List<Component>)typeof(GameObject).GetField("components", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(t.gameObject)).Select(c => c.GetType().Name)) + "]" + string.Concat(((List<Component>)typeof(GameObject).GetField("components", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(t.gameObject)).OfType<UILabel>().Select(l => " \"" + l.text + "\""))); foreach (Transform c in t) P(c, d + 1); }
 		foreach (Transform r in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)) P(r, 0);
 		File.WriteAllText("/tmp/cards/" + file + ".tree", sb.ToString());
 		File.WriteAllText("/tmp/cards/" + file + ".log", Log.ToString());
@@ -192,19 +192,37 @@ public class CardTests : GameTest
 	[Fact]
 	public void DetailFavouritesACardAndLeadsToWhereItAppears()
 	{
-		GameServer.User user = Open(null);
+		GameServer.User user = Open(u => u.Decks[0] = new List<int> { Server.State.AddCard(u, 20, 1).PoolId });
 		Click("deckButton");
 		DeckController deck = Find<SpiritsCore>().deckController;
 		SpiritInforPanelController info = deck.spiritInforPanelController;
 		deck.leaderContainer.GetComponentInChildren<TeamMemberItemController>().gameObject.SendMessage("OnPress", true);
-		RunUntil(() => info.nameLabel.text == "水靈");
+		RunUntil(() => info.nameLabel.text == "水史萊姆");
 		Tap(info.favButton.transform);
 		RunUntil(() => info.favButton.GetComponent<UIButton>().normalSprite == "spirits_btn_51");
-		Assert.True(user.Cards[0].Fav);
-		Assert.True(GlobalObjects.GetPlayer().spiritsArray[0].is_fav);
+		Assert.True(user.Cards[1].Fav);
+		Assert.True(GlobalObjects.GetPlayer().spiritsArray.Single(c => c.id == 20).is_fav);
 		Tap(info.appearButton.transform);
 		RunUntil(() => Find<CardAppearItemController>() != null);
-		Engine.Frames(5);
-		Dump("appear");
+		CardAppearItemController row = UnityEngine.Object.FindObjectsOfType<CardAppearItemController>().Single(r => r.missionNameLabel.text == "任務1-1-1");
+		Assert.Equal("[75FF3E]可進入[-]", row.statusLabel.text);
+		Tap(row.buttonSprite.transform);
+		RunUntil(() => Find<CityControl>() != null);
+		Assert.Equal((1, 0, "QuestsCity"), (GlobalObjects.nowCityId, GlobalObjects.nowMissionId, GlobalObjects.nowScene));
+		Assert.Null(Find<SpiritsCore>());
+	}
+
+	[Fact]
+	public void UnsealWithCrystals()
+	{
+		GameServer.User user = Open(u => Server.State.AddCard(u, 21, 1, true));
+		Click("deckButton");
+		Tap(Item(21));
+		Tap(Find<SealUnLockUIController>().holyWaterSealButton.transform);
+		Click("positiveButton");
+		RunUntil(() => !GlobalObjects.GetPlayer().spiritsArray[1].is_lock);
+		Assert.Equal((15, false), (user.Crystal, user.Cards[1].Lock));
+		Assert.Equal(15, GlobalObjects.GetPlayer().crystal);
+		RunUntil(() => Find<SpiritsCore>().deckController.poolController.spiritInforPanelController.nameLabel.text == "雷史萊姆");
 	}
 }

@@ -2,9 +2,8 @@
 using System.Linq;
 using UnityEngine;
 
-public class HomeQuestTests : GameTest, IDisposable
+public class HomeQuestTests : GameTest
 {
-	void IDisposable.Dispose() { File.AppendAllText("/tmp/home/log.txt", "=====TEST\n" + Log); Dispose(); }
 	static float Len(Vector3 v) => MathF.Sqrt(v.x * v.x + v.y * v.y);
 
 	[Fact]
@@ -207,6 +206,21 @@ public class HomeQuestTests : GameTest, IDisposable
 		Assert.Equal(20, GlobalObjects.GetPlayer().mp_now);
 		Assert.Equal((20, 10, 1), (user.Mp, user.Crystal, user.MpBuyCount));
 		Assert.Equal((10, 1), (GlobalObjects.GetPlayer().crystal, GlobalObjects.GetPlayer().mpbuy_count));
+	}
+
+	[Fact]
+	public void TournamentRefillCountsTheBuy()
+	{
+		LoginAsGuest(u => u.Mp = 2);
+		Click("tournamentButton");
+		RunUntil(() => Find<TournamentCore>() != null);
+		Engine.Frames(60);
+		Click("button_tournament");
+		Click("positiveButton");
+		RunUntilDialog("聖水補滿體力");
+		Click("negativeButton");
+		RunUntilDialog("體力已補滿！");
+		Assert.Equal((20, 10, 1), (GlobalObjects.GetPlayer().mp_now, GlobalObjects.GetPlayer().crystal, GlobalObjects.GetPlayer().mpbuy_count));
 	}
 
 	[Fact]

@@ -81,17 +81,21 @@ public class SocialShopTests : GameTest
 
 	static GiftBarPanelControl Gift(string descr) => UnityEngine.Object.FindObjectsOfType<GiftBarPanelControl>().FirstOrDefault(g => g.nameLabelB.text == descr);
 
-	void OpenGifts()
+	/// <summary>Logs in with these gifts (type, value, descr) only, and opens the gift panel.</summary>
+	GameServer.User OpenGifts(int bag, params (int type, int value, string descr)[] gifts)
 	{
+		GameServer.User user = LoginAsGuest(u => u.BagLimit = bag);
+		user.Gifts.Clear();
+		foreach (var g in gifts) Server.State.AddGift(user, g.type, g.value, g.descr);
 		Tap(MenuButtonsController.instance.openGiftButton);
-		RunUntil(() => Find<GiftBarPanelControl>() != null);
+		RunUntil(() => Find<GiftListControl>()?.nullLabel.activeSelf == (gifts.Length == 0) && (gifts.Length == 0 || Find<GiftBarPanelControl>() != null));
+		return user;
 	}
 
 	[Fact]
 	public void TakingACardGiftRefreshesTheCards()
 	{
-		GameServer.User user = LoginAsGuest(u => { Server.State.AddGift(u, 1, 5, "卡片"); Server.State.AddGift(u, 3, 500, "金幣"); });
-		OpenGifts();
+		GameServer.User user = OpenGifts(40, (1, 5, "卡片"), (3, 500, "金幣"));
 		Tap(Gift("卡片").gameObject);
 		RunUntil(() => Said.StartsWith("已領取") && Gift("卡片") == null && Gift("金幣") != null);
 		Assert.Equal(2, GlobalObjects.GetPlayer().spiritsArray.Count);
@@ -102,8 +106,7 @@ public class SocialShopTests : GameTest
 	[Fact]
 	public void AGiftIsRefusedWithAFullBagOrFullMp()
 	{
-		GameServer.User user = LoginAsGuest(u => { u.BagLimit = 1; Server.State.AddGift(u, 1, 5, "卡片"); Server.State.AddGift(u, 5, 0, "麵包"); });
-		OpenGifts();
+		GameServer.User user = OpenGifts(1, (1, 5, "卡片"), (5, 0, "麵包"));
 		Tap(Gift("卡片").gameObject);
 		Assert.Contains("背包已滿", Said);
 		Tap(Gift("麵包").gameObject);
@@ -115,8 +118,7 @@ public class SocialShopTests : GameTest
 	[Fact]
 	public void TakeAllLeavesTheBread()
 	{
-		GameServer.User user = LoginAsGuest(u => { Server.State.AddGift(u, 5, 0, "麵包"); Server.State.AddGift(u, 2, 30, "聖水"); Server.State.AddGift(u, 1, 5, "卡片"); });
-		OpenGifts();
+		GameServer.User user = OpenGifts(40, (5, 0, "麵包"), (2, 30, "聖水"), (1, 5, "卡片"));
 		Tap(Find<GiftListControl>().takeAllButton);
 		RunUntil(() => Said == "已領取2個禮物。");
 		Assert.Equal(50, GlobalObjects.GetPlayer().crystal);
@@ -128,14 +130,231 @@ public class SocialShopTests : GameTest
 	[Fact]
 	public void TakeAllNeedsGiftsOtherThanBread()
 	{
-		GameServer.User user = LoginAsGuest();
-		OpenGifts();
+		GameServer.User user = OpenGifts(40);
 		Tap(Find<GiftListControl>().takeAllButton);
 		Assert.Equal("沒有禮物可以領取。", Said);
 		Server.State.AddGift(user, 5, 0, "麵包");
 		MenuButtonsController.SetGiftPanelActive(false);
-		OpenGifts();
+		Tap(MenuButtonsController.instance.openGiftButton);
+		RunUntil(() => Find<GiftBarPanelControl>() != null);
 		Tap(Find<GiftListControl>().takeAllButton);
 		Assert.Equal("麵包無法使用一次全領。", Said);
+	}
+
+	/// <summary>Opens the friend list; its row shows these players, as the list that fills it would.</summary>
+	static FriendPanelController FriendRow(FriendPanelController.FriendPanelType type, params OtherPlayer[] players)
+	{
+		FriendsCore core = Find<FriendsCore>() ?? OpenScene<FriendsCore>("Friends");
+		Tap(core.friendListButton);
+		FriendPanelController row = Find<FriendPanelController>();
+		row.Init(players.ToList(), Enumerable.Range(0, players.Length).ToList(), type, players.Length, core.friendStatusPanel.GetComponent<StatusPanelController>());
+		return row;
+	}
+
+	GameServer.User LoginWithFriends(params int[] ids)
+	{
+		GameServer.User user = LoginAsGuest(u => u.Following.AddRange(ids));
+		NewbieFlagManager.CompleteAllFlag();
+		RunUntil(() => GlobalObjects.GetPlayer().followingList != null);
+		return user;
+	}
+
+	static T OpenScene<T>(string scene) where T : Component
+	{
+		CommonObjectsController.LoadScene(scene);
+		RunUntil(() => Find<T>() != null);
+		return Find<T>();
+	}
+
+	[Fact]
+	public void FriendsAreRemovedAddedAndShown()
+	{
+		GameServer.User user = LoginWithFriends(1001);
+		FriendPanelController row = FriendRow(FriendPanelController.FriendPanelType.Delete, GlobalObjects.GetPlayer().followingList.ToArray());
+		Tap(row.deleteButton);
+		RunUntil(() => Said == "刪除好友成功！" && GlobalObjects.GetPlayer().followingList.Count == 0);
+		Assert.Empty(user.Following);
+		Tap(row.addButton);
+		RunUntil(() => Said == "新增好友成功！" && GlobalObjects.GetPlayer().followingList.Count == 1);
+		Assert.Equal(1001, user.Following.Single());
+		Tap(row.gameObject);
+		StatusPanelController status = Find<StatusPanelController>();
+		Assert.Equal("小明", status.nameLabel.text);
+		Assert.False(Find<FriendsCore>().friendListPanel.activeSelf);
+	}
+
+	[Fact]
+	public void AddingAFriendIsRefusedWhenFullOrYourself()
+	{
+		GameServer.User user = LoginWithFriends(1002, Server.State.NextUserId);
+		List<OtherPlayer> listed = GlobalObjects.GetPlayer().followingList;
+		user.Following.Remove(1002);
+		Server.State.FollowingLimit = 1;
+		Tap(FriendRow(FriendPanelController.FriendPanelType.Add, listed[0]).addButton);
+		RunUntil(() => Said.StartsWith("已達好友上限"));
+		Tap(FriendRow(FriendPanelController.FriendPanelType.Add, listed[1]).addButton);
+		RunUntil(() => Said == "請不要加自己為好友啊啊啊~~");
+		Assert.Equal(new[] { user.Id }, user.Following);
+	}
+
+	/// <summary>A Facebook login from the title, with the first two other players as the account's Facebook friends.</summary>
+	GameServer.User LoginWithFacebook(Action<GameServer.User> setup = null)
+	{
+		FB.Logout();
+		Server.State.ByUuid("bot-1").FbId = FB.FriendIds[0];
+		Server.State.ByUuid("bot-2").FbId = FB.FriendIds[1];
+		GameServer.User user = Server.State.NewUser("fb-uuid", "玩家", 1);
+		PlayerPrefs.SetString("uuid", user.Uuid);
+		PlayerPrefs.SetInt("userID", user.Id);
+		NewbieFlagManager.CompleteAllFlag();
+		setup?.Invoke(user);
+		Boot();
+		Click("fbStartButton");
+		RunUntil(() => Said.Contains("已成功登入"));
+		Click("positiveButton");
+		RunUntil(() => Find<MainControl>() != null && GlobalObjects.GetPlayer().fbInvitableUserList != null);
+		return user;
+	}
+
+	[Fact]
+	public void InvitingFacebookFriendsSendsARequest()
+	{
+		GameServer.User user = LoginWithFacebook();
+		GameServer.User invited = Server.State.ByUuid("bot-3");
+		invited.FbId = FB.InvitableIds[1];
+		FriendsCore core = OpenScene<FriendsCore>("Friends");
+		Tap(core.fbInviteButton);
+		InvitableListController list = core.fbInvitePanel.GetComponent<InvitableListController>();
+		Assert.False(list.sendButton.GetComponent<UIButton>().isEnabled);
+		Tap(list.selectAllButton);
+		Tap(list.sendButton);
+		RunUntil(() => Server.State.Requests.Any());
+		Assert.Equal(FB.InvitableIds.Count, FB.AppRequests.Last()["to"].Count);
+		GameServer.FriendRequest r = Server.State.Requests.Single();
+		Assert.Equal((user.Id, invited.Id, 2), (r.From, r.To, r.Type));
+	}
+
+	[Fact]
+	public void AskingFacebookFriendsForMp()
+	{
+		GameServer.User user = LoginWithFacebook();
+		FriendsCore core = OpenScene<FriendsCore>("Friends");
+		Tap(core.requestMPButton);
+		RunUntil(() => Find<RequestMPFriendPanelController>() != null);
+		Tap(core.requestMPPanel.selectAllButton);
+		Tap(core.requestMPPanel.sendButton);
+		RunUntil(() => Said == "已成功送出請求。");
+		Assert.Equal(new[] { 1001, 1002 }, Server.State.Requests.Where(r => r.Type == 1).Select(r => r.To).OrderBy(i => i));
+		Assert.All(Server.State.Requests, r => Assert.Equal(user.Id, r.From));
+	}
+
+	GameServer.FriendRequest Request(int from, int to, int type, bool granted = false)
+	{
+		var r = new GameServer.FriendRequest { Id = Server.State.NextRequestId++, From = from, To = to, Type = type, Granted = granted };
+		Server.State.Requests.Add(r);
+		return r;
+	}
+
+	[Fact]
+	public void AnsweringRequestsAtHomeGivesAndCollectsMp()
+	{
+		GameServer.FriendRequest asked = null;
+		GameServer.User user = LoginWithFacebook(u => { u.Mp = 10; asked = Request(1001, u.Id, 1); Request(u.Id, 1002, 1, true); });
+		RunUntil(() => Find<RequestMessagePanelController>() != null);
+		RequestListController popup = Find<RequestListController>();
+		Tap(popup.selectAllButton);
+		Tap(popup.sendButton);
+		RunUntil(() => GlobalObjects.GetPlayer().mp_now == 13 && !popup.gameObject.activeSelf);
+		Assert.Equal(13, user.Mp);
+		Assert.True(asked.Granted);
+		Assert.Equal(asked, Server.State.Requests.Single());
+	}
+
+	[Fact]
+	public void AnsweringAnInviteAtHomeRefillsMp()
+	{
+		GameServer.User user = LoginWithFacebook(u =>
+		{
+			u.Mp = 5;
+			Request(1001, u.Id, 2);
+			NewbieFlagManager.SetFlagOff(NewbieFlagManager.FlagType.InviteRequest);
+			NewbieFlagManager.SaveFlag();
+		});
+		RunUntil(() => Find<InviteRequestListPanelController>() != null);
+		InviteRequestListController popup = Find<InviteRequestListController>();
+		Tap(Find<InviteRequestListPanelController>().sendButton);
+		RunUntil(() => !popup.gameObject.activeSelf);
+		Assert.True(NewbieFlagManager.GetFlag(NewbieFlagManager.FlagType.InviteRequest));
+		Assert.Equal(user.MpLimit, user.Mp);
+		Assert.Empty(Server.State.Requests);
+	}
+
+	[Fact]
+	public void ShopPurchasesAreUnpaidUnlessTheStorePays()
+	{
+		GameServer.User user = LoginAsGuest();
+		OpenScene<ShopListController>("Shop");
+		RunUntil(() => Find<ShopItemController>() != null);
+		GameObject pack = UnityEngine.Object.FindObjectsOfType<ShopItemController>().Single(i => i.nameLabel.text == "一箱聖水").gameObject;
+		Tap(pack);
+		Engine.Frames(10);
+		Assert.Equal(20, user.Crystal);
+		Assert.Empty(Server.State.PurchaseTokens);
+		try
+		{
+			OnePF.OpenIAB.TestPurchaseSucceeds = true;
+			Tap(pack);
+			RunUntil(() => Said == "聖水購買成功！");
+		}
+		finally { OnePF.OpenIAB.TestPurchaseSucceeds = false; }
+		Assert.Equal(85, user.Crystal);
+		Assert.Equal(85, GlobalObjects.GetPlayer().crystal);
+		Assert.Empty(OnePF.OpenIAB.Owned);
+		Assert.Equal("", PlayerPrefs.GetString("PurchaseData", ""));
+	}
+
+	static void EnterSerial(SNPanelControl panel, string code)
+	{
+		panel.input.value = code;
+		Tap(panel.confirmButton);
+		Engine.Frames(3);
+	}
+
+	[Fact]
+	public void ASerialCodeBecomesAGift()
+	{
+		GameServer.User user = LoginAsGuest();
+		Tap(MenuButtonsController.instance.openSNButton);
+		EnterSerial(Find<SNPanelControl>(), "WELCOME2015");
+		RunUntil(() => Said == "請前往主頁的禮物列表中領取禮物。");
+		Assert.Contains(user.Gifts, g => g.Type == 2 && g.Value == 50);
+		Assert.Equal(user.Gifts.Count, GlobalObjects.giftCount);
+		Click("positiveButton");
+		Assert.True(MenuButtonsController.instance.giftPanel.activeSelf, string.Join(",", UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "positiveButton").Select(t => t.parent?.name + "/" + t.parent?.parent?.name)) + Log);
+		Assert.False(MenuButtonsController.instance.snPanel.activeSelf);
+	}
+
+	[Fact]
+	public void SerialCodesAreCheckedAndRepeatedErrorsLockTheInput()
+	{
+		GameServer.User user = LoginAsGuest();
+		Tap(MenuButtonsController.instance.openSNButton);
+		SNPanelControl panel = Find<SNPanelControl>();
+		EnterSerial(panel, "OLDCODE");
+		Assert.StartsWith("序號已過期", Said);
+		EnterSerial(panel, "USEDCODE");
+		Assert.StartsWith("序號已領過", Said);
+		EnterSerial(panel, "FREECOIN");
+		EnterSerial(panel, "FREECOIN2");
+		Assert.StartsWith("此帳號已兌換過此活動", Said);
+		EnterSerial(panel, "NOSUCHCODE");
+		Assert.Equal("序號錯誤1次：請輸入正確的序號。", Said);
+		EnterSerial(panel, "NOSUCHCODE");
+		EnterSerial(panel, "NOSUCHCODE");
+		Assert.StartsWith("已輸入錯誤3次", Said);
+		int gifts = user.Gifts.Count;
+		EnterSerial(panel, "WELCOME2015");
+		Assert.StartsWith("已輸入錯誤3次", Said);
+		Assert.Equal(gifts, user.Gifts.Count);
 	}
 }

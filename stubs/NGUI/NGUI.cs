@@ -3,7 +3,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public static class RealTime { public static float time { get { return Time.time; } } }
+// Unscaled: it runs on while Time.timeScale is (nearly) 0.
+public static class RealTime { public static float time { get { return (float)Time.real; } } }
 
 public static class NGUITools
 {

@@ -58,7 +58,8 @@ namespace OnePF
 
 public class OpenIABEventManager
 {
-	public static event Action billingSupportedEvent;
+	// The stand-in device has a store: a listener learns at once that billing is supported.
+	public static event Action billingSupportedEvent { add { value(); } remove { } }
 	public static event Action<string> billingNotSupportedEvent;
 	public static event Action<Inventory> queryInventorySucceededEvent;
 	public static event Action<string> queryInventoryFailedEvent;

@@ -76,6 +76,7 @@ namespace UnityEngine
 			FrameCount++;
 			Time.deltaTime = Step * Time.timeScale;
 			Time.now += Time.deltaTime;
+			Time.real += Step;
 			while (loads.Count > 0) { var l = loads[0]; loads.RemoveAt(0); Build(l.name, l.op); }
 			WWW.WaitInFlight();
 			foreach (var mb in behaviours.ToArray()) StartIfNew(mb);
@@ -102,7 +103,7 @@ namespace UnityEngine
 			for (int pass = 0; pass < 3; pass++) foreach (var go in LiveObjects()) if (go.transform.parent == null) DestroyNow(go);
 			foreach (var go in LiveObjects()) foreach (var c in go.components) c.destroyed = go.destroyed = true;
 			objects.Clear(); behaviours.Clear(); Animated.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); loads.Clear();
-			Time.now = 0; Time.deltaTime = 0; Time.timeScale = 1; fixedDue = 0; FrameCount = 0;
+			Time.now = Time.real = 0; Time.deltaTime = 0; Time.timeScale = 1; fixedDue = 0; FrameCount = 0;
 			LoadedLevel = null; QuitRequested = false; OpenedUrls.Clear();
 			PlayerPrefs.Forget(); Resources.Forget(); WWW.Forget();
 		}

@@ -28,7 +28,7 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		internal static double now;
+		internal static double now, real;
 		public static float time => (float)now;
 		public static float deltaTime { get; internal set; }
 		public static float fixedDeltaTime => Engine.Step;
