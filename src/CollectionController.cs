@@ -54,8 +54,8 @@ public class CollectionController : MonoBehaviour {
 	}
 
 	private void InstantiateItems(List<MySpirit> spiritList) {
-		// allLine * 5 = 75 cells; cell i shows cards i, i+75, i+150...
-		for (int i = 0; i < this.allLine * 5; i++) {
+		// At most allLine * 5 = 75 cells; cell i shows cards i, i+75, i+150...
+		for (int i = 0; i < Mathf.Min(this.allLine * 5, spiritList.Count); i++) {
 			var itemController = NGUITools.AddChild(this.itemParent, this.itemPrefab).GetComponent<CollectionItemController>();
 			itemController.name = "item" + i.ToString("D5");
 

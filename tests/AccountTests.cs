@@ -39,7 +39,7 @@ public class AccountTests : GameTest
 	}
 
 	[Fact]
-	public void NewPlayerGoesThroughTheTutorialToMain()
+	public void DeviceWithoutAccountGetsTheNewbieIntroThenTheTutorialBattle()
 	{
 		Boot();
 		Click("startButton");
@@ -118,8 +118,6 @@ public class AccountTests : GameTest
 		Assert.Equal(PlayerPrefs.GetString("endpointArn", ""), user.PushToken);
 	}
 
-	static UILabel Shown(string text) => UnityEngine.Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.gameObject.activeInHierarchy && l.text.Contains(text));
-
 	[Fact]
 	public void DeletingGameDataWipesPrefsAndFilesAndReboots()
 	{
@@ -174,6 +172,8 @@ public class AccountTests : GameTest
 		Assert.Equal("", PlayerPrefs.GetString("FBToken", ""));
 	}
 
+	static UILabel Shown(string text) => UnityEngine.Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.gameObject.activeInHierarchy && l.text.Contains(text));
+
 	// The tutorial battle's graphs are not written: these call, in the graph's order, what they call.
 	NewbieMissionCore core;
 	NewbieBattleController Battle => core.GetComponent<NewbieBattleController>();
@@ -213,17 +213,13 @@ public class AccountTests : GameTest
 				g.transform.Find(color);
 		card.customTarget = null;
 		Step(core, "InstantiateCards");
-		Step(core, "CheckIsBattle");
-		Step(Battle, "EnemyInstatiate");
-		CloseOwl();
+		Spawn();
 	}
 
 	/// <summary>One question: tile "3" as the tips pick it, the right answer, the cards' attacks, the enemies' turn.</summary>
 	void Round()
 	{
-		NewbieBattleQuestionItem[] tiles = UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>();
-		foreach (var t in tiles) Step(t, "Init");
-		NewbieBattleQuestionItem tile = tiles.First(t => t.name == "3");
+		NewbieBattleQuestionItem tile = GameObject.Find("Questions").transform.Find("3").GetComponent<NewbieBattleQuestionItem>();
 		Step(tile, "SetQuestion");
 		NewbieQuestionPanelController panel = Find<NewbieQuestionPanelController>();
 		foreach (string step in new[] { "ResetText", "Init", "ShowText" }) Step(panel, step);
@@ -250,7 +246,17 @@ public class AccountTests : GameTest
 			Step(e, "Attack");
 			Await(e, "AttackFinished");
 		}
+		Step(tile, "Init");
 		CloseOwl();
+	}
+
+	/// <summary>A battle's start: its enemies, the owl's tips, the question tiles.</summary>
+	void Spawn()
+	{
+		Step(core, "CheckIsBattle");
+		Step(Battle, "EnemyInstatiate");
+		CloseOwl();
+		foreach (var t in UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>()) Step(t, "Init");
 	}
 
 	[Fact]
@@ -260,12 +266,7 @@ public class AccountTests : GameTest
 		Assert.Equal("新手教學", core.stageNameLabel.text);
 		for (int b = 0; b < 3; b++)
 		{
-			if (b > 0)
-			{
-				Step(core, "CheckIsBattle");
-				Step(Battle, "EnemyInstatiate");
-				CloseOwl();
-			}
+			if (b > 0) Spawn();
 			for (int n = 0; Enemies.Length > 0; n++)
 			{
 				Assert.True(n < 10, "battle " + b + " does not end");
@@ -288,6 +289,14 @@ public class AccountTests : GameTest
 	public void LosingOrGivingUpTheTutorialGoesBackToTheTitle()
 	{
 		OpenTutorial();
+		Click("RetireButton");
+		Click("positiveButton");
+		RunUntil(() => Shown("連線已中斷") != null);
+		Click("positiveButton");
+		RunUntil(() => Engine.LoadedLevel == "TitleScene");
+		Assert.Equal(1f, Time.timeScale);
+
+		OpenTutorial();
 		Step(Battle, "BattleLose");
 		Await(core, "AnimationFinished");
 		Step(Battle, "CheckIfContinue");
@@ -298,13 +307,5 @@ public class AccountTests : GameTest
 		Await(core, "False");
 		Step(Battle, "MissionEnd");
 		RunUntil(() => Engine.LoadedLevel == "TitleScene");
-
-		OpenTutorial();
-		Click("RetireButton");
-		Click("positiveButton");
-		RunUntil(() => Shown("連線已中斷") != null);
-		Click("positiveButton");
-		RunUntil(() => Engine.LoadedLevel == "TitleScene");
-		Assert.Equal(1f, Time.timeScale);
 	}
 }

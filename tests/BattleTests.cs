@@ -4,15 +4,16 @@ using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-public class BattleTests : GameTest
+/// <summary>The battle graph's steps, shared by the mission and tournament tests.</summary>
+public abstract class BattleGraph : GameTest
 {
-	MissionCore core;
-	BattleController Battle => core.GetComponent<BattleController>();
-	static NewBattleSpiritItem[] Cards => Object.FindObjectsOfType<NewBattleSpiritItem>();
-	static NewBattleEnemyItem[] Enemies => MissionCore.enemyItemList.Where(e => e && e.GetBattleID() == GlobalObjects.battleRelatedData.nowBattleIndex && e.GetNowHP() > 0).ToArray();
-	static HutongGames.PlayMaker.FsmVariables Vars(Component c) => c.GetComponent<PlayMakerFSM>().FsmVariables;
+	protected MissionCore core;
+	protected BattleController Battle => core.GetComponent<BattleController>();
+	protected static NewBattleSpiritItem[] Cards => Object.FindObjectsOfType<NewBattleSpiritItem>();
+	protected static NewBattleEnemyItem[] Enemies => MissionCore.enemyItemList.Where(e => e && e.GetBattleID() == GlobalObjects.battleRelatedData.nowBattleIndex && e.GetNowHP() > 0).ToArray();
+	protected static HutongGames.PlayMaker.FsmVariables Vars(Component c) => c.GetComponent<PlayMakerFSM>().FsmVariables;
 
-	static void Step(Component c, string method, object arg = null)
+	protected static void Step(Component c, string method, object arg = null)
 	{
 		int from = Log.GetStringBuilder().Length;
 		c.GetComponent<PlayMakerFSM>()?.SentEvents.Clear();
@@ -21,29 +22,10 @@ public class BattleTests : GameTest
 		Assert.False(said.Contains("Exception"), method + ": " + said);
 	}
 
-	static void Await(Component c, string evt) => RunUntil(() => c.GetComponent<PlayMakerFSM>().SentEvents.Remove(evt));
-
-	/// <summary>Logs in with a deck of the three elements and the given missions cleared, starts a mission as the stage
-	/// panel does and opens the battle scene.</summary>
-	GameServer.User StartMission(int id, params int[] cleared)
-	{
-		GameServer.User user = LoginAsGuest();
-		foreach (int card in new[] { 319, 347, 469 })
-			user.Decks[0].Add(Server.State.AddCard(user, card, 10).PoolId);
-		user.Cleared.UnionWith(cleared);
-		Mission m = GlobalObjects.allCityData.Select(c => c.FindMission(id)).First(x => x != null);
-		OtherPlayer helper = GlobalObjects.GetHelperList().First();
-		var api = new MissionStartAPI(GlobalObjects.GetSessionKey(), id, GlobalObjects.GetPlayer().deck_id + 1, helper.user_id);
-		api.SetCallBack(_ => GlobalObjects.SetMissionData(api.GetMissionData(), m, helper, true), null);
-		api.Start();
-		RunUntil(() => GlobalObjects.battleRelatedData != null);
-		Load("NewBattle");
-		Open();
-		return user;
-	}
+	protected static void Await(Component c, string evt) => RunUntil(() => c.GetComponent<PlayMakerFSM>().SentEvents.Remove(evt));
 
 	/// <summary>MissionCore's graph from the scene's start up to the cards.</summary>
-	void Open()
+	protected void Open()
 	{
 		Engine.Frame();
 		core = Find<MissionCore>();
@@ -59,7 +41,7 @@ public class BattleTests : GameTest
 		Step(core, "InstantiateCards");
 	}
 
-	void Spawn()
+	protected void Spawn()
 	{
 		Step(core, "CheckIsBattle");
 		Step(Battle, "EnemyInstatiate");
@@ -67,7 +49,7 @@ public class BattleTests : GameTest
 	}
 
 	/// <summary>One question: tiles, the chosen question in the panel, an answer, the cards' attacks, the enemies' turn.</summary>
-	void Round(bool right)
+	protected void Round(bool right)
 	{
 		NewBattleQuestionItem[] tiles = Object.FindObjectsOfType<NewBattleQuestionItem>();
 		foreach (var t in tiles) Step(t, "Init");
@@ -108,7 +90,7 @@ public class BattleTests : GameTest
 	}
 
 	/// <summary>Fights the battle in play to its end, answering right; opens a dropped chest; the win (BattleController).</summary>
-	void Fight()
+	protected void Fight()
 	{
 		Spawn();
 		Vars(core).GetFsmInt("battleRound").Value = 0;
@@ -126,6 +108,35 @@ public class BattleTests : GameTest
 		}
 		Step(Battle, "BattleWin");
 		Await(core, "AnimationFinished");
+	}
+
+	protected static void Dialog(string button, string text = "")
+	{
+		RunUntil(() => Object.FindObjectsOfType<UILabel>().Any(l => l.text.Contains(text)));
+		Engine.Frames(30);
+		Click(button);
+	}
+}
+
+public class BattleTests : BattleGraph
+{
+	/// <summary>Logs in with a deck of the three elements and the given missions cleared, starts a mission as the stage
+	/// panel does and opens the battle scene.</summary>
+	GameServer.User StartMission(int id, params int[] cleared)
+	{
+		GameServer.User user = LoginAsGuest();
+		foreach (int card in new[] { 319, 347, 469 })
+			user.Decks[0].Add(Server.State.AddCard(user, card, 10).PoolId);
+		user.Cleared.UnionWith(cleared);
+		Mission m = GlobalObjects.allCityData.Select(c => c.FindMission(id)).First(x => x != null);
+		OtherPlayer helper = GlobalObjects.GetHelperList().First();
+		var api = new MissionStartAPI(GlobalObjects.GetSessionKey(), id, GlobalObjects.GetPlayer().deck_id + 1, helper.user_id);
+		api.SetCallBack(_ => GlobalObjects.SetMissionData(api.GetMissionData(), m, helper, true), null);
+		api.Start();
+		RunUntil(() => GlobalObjects.battleRelatedData != null);
+		Load("NewBattle");
+		Open();
+		return user;
 	}
 
 	/// <summary>An ordering round (OrderQController's graph): the answers picked in the right order or not, the chest.</summary>
@@ -157,13 +168,6 @@ public class BattleTests : GameTest
 			Round(false);
 		}
 		Engine.Frames(30);
-	}
-
-	static void Dialog(string button, string text = "")
-	{
-		RunUntil(() => Object.FindObjectsOfType<UILabel>().Any(l => l.text.Contains(text)));
-		Engine.Frames(30);
-		Click(button);
 	}
 
 	[Fact]

@@ -225,4 +225,18 @@ public class CardTests : GameTest
 		Assert.Equal(15, GlobalObjects.GetPlayer().crystal);
 		RunUntil(() => Find<SpiritsCore>().deckController.poolController.spiritInforPanelController.nameLabel.text == "雷史萊姆");
 	}
+
+	[Fact]
+	public void CollectionShowsOwnedOfAll()
+	{
+		Open(u => u.Cleared.UnionWith(new[] { 111, 112, 113, 121, 122, 123 }), 20, 21);
+		SpiritsCore hub = Find<SpiritsCore>();
+		Assert.True(hub.collectionButton.GetComponent<UIButton>().isEnabled);
+		Tap(hub.collectionButton.transform);
+		RunUntil(() => hub.collectionController.numberLabel.text != "");
+		Assert.Equal("3/" + GlobalObjects.allCardData.Count, hub.collectionController.numberLabel.text);
+		RunUntil(() => hub.collectionController.topPanelController.activeSelf);
+		CollectionItemController[] cells = UnityEngine.Object.FindObjectsOfType<CollectionItemController>();
+		Assert.Equal(GlobalObjects.allCardData.Count, cells.Length);
+	}
 }

@@ -17,15 +17,29 @@ public abstract class GameTest : IDisposable
 		Console.SetError(Log);
 		Log.GetStringBuilder().Clear();
 		Engine.Reset();
-		GlobalObjects.ClearGlobalData();
-		GlobalObjects.collectionList.Clear();
-		GlobalObjects.isNewsShowed = GlobalObjects.isShowedRequestListPopoup = false;
+		RestoreStatics();
 		Server = GameServer.Server.Start();
 		string target = "127.0.0.1:" + Server.Port;
 		Engine.HostMap = new Dictionary<string, string> { ["api.qs.gameserver.example"] = target, ["api-member.feedback-service.example"] = target, ["api.mixpanel.com"] = target };
 		Engine.PersistentDataPath = Directory.CreateTempSubdirectory("game-test").FullName;
 		Engine.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 		SceneTable.Register();
+	}
+
+	// The game's static state (and the stand-ins' outside the engine) as the process started: each test starts from it.
+	static readonly (System.Reflection.FieldInfo Field, object Value)[] statics = new[] { typeof(GlobalObjects).Assembly, typeof(FB).Assembly }
+		.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters && t.Namespace != "UnityEngine")
+		.SelectMany(t => t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+		.Where(f => !f.IsLiteral).Select(f => (f, f.GetValue(null))).ToArray();
+
+	static void RestoreStatics()
+	{
+		foreach (var (field, value) in statics)
+		{
+			bool emptied = value is System.Collections.ICollection { Count: 0 } && value is not Array;
+			if (!field.IsInitOnly) field.SetValue(null, emptied ? Activator.CreateInstance(value.GetType()) : value);
+			else if (emptied) ((dynamic)value).Clear();
+		}
 	}
 
 	public void Dispose()

@@ -201,8 +201,7 @@ public class SocialShopTests : GameTest
 	GameServer.User LoginWithFacebook(Action<GameServer.User> setup = null)
 	{
 		FB.Logout();
-		Server.State.ByUuid("bot-1").FbId = FB.FriendIds[0];
-		Server.State.ByUuid("bot-2").FbId = FB.FriendIds[1];
+		for (int i = 0; i < 3; i++) Server.State.ByUuid("bot-" + (i + 1)).FbId = i < 2 ? FB.FriendIds[i] : null;
 		GameServer.User user = Server.State.NewUser("fb-uuid", "玩家", 1);
 		PlayerPrefs.SetString("uuid", user.Uuid);
 		PlayerPrefs.SetInt("userID", user.Id);
@@ -330,7 +329,7 @@ public class SocialShopTests : GameTest
 		Assert.Contains(user.Gifts, g => g.Type == 2 && g.Value == 50);
 		Assert.Equal(user.Gifts.Count, GlobalObjects.giftCount);
 		Click("positiveButton");
-		Assert.True(MenuButtonsController.instance.giftPanel.activeSelf, string.Join(",", UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "positiveButton").Select(t => t.parent?.name + "/" + t.parent?.parent?.name)) + Log);
+		RunUntil(() => MenuButtonsController.instance.giftPanel.activeSelf);
 		Assert.False(MenuButtonsController.instance.snPanel.activeSelf);
 	}
 

@@ -198,7 +198,7 @@ namespace GameServer
 			return Arr(Shop.Where(s => !c.User.ShopOnce.Contains(s.id)), s => new JsonObject
 			{
 				["id"] = s.id, ["iap_id"] = "crystal_pack_" + s.id, ["payload"] = "u" + c.User.Id + "s" + s.id, ["name"] = s.name, ["price"] = "NT$" + s.twd,
-				["item_value"] = s.crystals, ["price_value"] = s.twd, ["descr"] = s.crystals + " 瓶聖水", ["pic"] = "shop/crystal_" + s.id + ".png",
+				["item_value"] = s.crystals, ["price_value"] = s.twd, ["descr"] = s.crystals + " 瓶聖水", ["pic"] = "crystal_" + s.id + ".png",
 				["is_once"] = s.once, ["end_time"] = 0
 			});
 		}

@@ -1,0 +1,135 @@
+// Tournament jobs (J29-J33): the lobby, the rounds (one battle each, played through BattleGraph), the ranking between
+// rounds, the end with its BP and points panels, and the history.
+using System.Linq;
+using HutongGames.PlayMaker;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public class TournamentTests : BattleGraph
+{
+	GameServer.User user;
+
+	/// <summary>Logs in with a deck of the three elements and stage 2 cleared, opens the tournament from the menu.</summary>
+	void Lobby(Action<GameServer.User> setup = null)
+	{
+		user = LoginAsGuest(u =>
+		{
+			foreach (int card in new[] { 319, 347, 469 })
+				u.Decks[0].Add(Server.State.AddCard(u, card, 10).PoolId);
+			u.Cleared.UnionWith(new[] { 111, 112, 113, 121, 122, 123 });
+			setup?.Invoke(u);
+		});
+		Click("tournamentButton");
+		RunUntil(() => Find<TournamentCore>() is TournamentCore t && t.rewardLabel.text != "");
+	}
+
+	void Enter()
+	{
+		Lobby();
+		Click("button_enter");
+		Engine.Frames(60);
+		Click("button_tournament");
+		Dialog("positiveButton", "建議在網路穩定");
+		RunUntil(() => Find<TournamentRankingCore>() != null);
+		Engine.Frames(30);
+	}
+
+	/// <summary>From the ranking, the next round: its battle fought to the win, then the ranking again.</summary>
+	void Round()
+	{
+		Click("button_next");
+		RunUntil(() => Engine.LoadedLevel == "NewBattle");
+		Open();
+		Fight();
+		Step(core, "MissionComplete");
+		RunUntil(() => Find<TournamentRankingCore>() != null);
+		Engine.Frames(30);
+	}
+
+	[Fact]
+	public void EnteringATournamentListsTheRivalsAndStartsTheBattle()
+	{
+		Enter();
+		TournamentData tour = GlobalObjects.battleRelatedData.tournamentData;
+		Assert.Equal(4, tour.competitor.Count);
+		Assert.Equal("比賽名單", Find<TournamentRankingCore>().titleLabel.text);
+		Assert.Equal(15, user.Mp);
+		Click("button_next");
+		RunUntil(() => Engine.LoadedLevel == "NewBattle");
+		Open();
+	}
+
+	[Fact]
+	public void RivalsAnswersShowAsTheClockPassesTheirTimes()
+	{
+		Enter();
+		Click("button_next");
+		RunUntil(() => Engine.LoadedLevel == "NewBattle");
+		Open();
+		Spawn();
+		CompetitorController rivals = Find<CompetitorController>();
+		Step(rivals, "InitCompetitorObject");
+		CompetitorIconController[] icons = rivals.competitorParent.GetComponentsInChildren<CompetitorIconController>();
+		List<float>[] answers = GlobalObjects.battleRelatedData.tournamentData.competitor.Skip(1).Select(c => c.ans[0][0]).OrderBy(a => a[1]).ToArray();
+		Assert.Equal(3, icons.Length);
+		// The question panel's clock is the global "duringTime" of the battle's graph.
+		FsmFloat clock = PlayMakerGlobals.Instance.Variables.GetFsmFloat("duringTime");
+		clock.Value = answers[0][1] + 0.05f;
+		Engine.Frames(30);
+		for (int i = 0; i < 3; i++)
+			Assert.Equal(answers[i][1] < clock.Value ? -285f + i * 80 : 465f + i * 80, icons[i].transform.localPosition.x);
+		Assert.True(icons[0].answerSprite.gameObject.activeSelf);
+		Assert.Equal(answers[0][0] == 1 ? "battle_frame_18" : "battle_frame_19", icons[0].answerSprite.spriteName);
+		clock.Value = 20;
+		Engine.Frames(30);
+		Round(true);
+		Step(rivals, "CompetitorLeave");
+		Step(Battle, "IsCompetitorAnimationEnd");
+		Await(core, "AnimationFinished");
+		Assert.All(icons, icon => Assert.Equal(-700f, icon.transform.localPosition.x));
+	}
+
+	[Fact]
+	public void RankingAfterARoundLeadsToTheNext()
+	{
+		Enter();
+		Round();
+		TournamentRankingCore ranking = Find<TournamentRankingCore>();
+		BattleRelatedData data = GlobalObjects.battleRelatedData;
+		Assert.Equal("目前排名", ranking.titleLabel.text);
+		Competitor me = data.tournamentData.competitor.Single(c => c.id == user.Id);
+		Assert.Equal(new[] { data.missionLog.question.Count }, me.ans_turns);
+		RankPanelController[] rows = ranking.rankingListController.table.transform.Cast<Transform>().Select(t => t.GetComponent<RankPanelController>()).ToArray();
+		Assert.Equal(data.tournamentData.competitor.Select(c => c.name), rows.Select(r => r.nameLabel.text));
+		Assert.Equal(data.tournamentData.competitor.Select(c => c.ans_turns[0]).OrderBy(t => t), rows.Select(r => int.Parse(r.turnLabel.text)));
+		Assert.Equal("1234", string.Concat(Enumerable.Range(0, 4).Select(i => data.tournamentData.GetRankJSON()["data"][0][i]["rank"].Value)));
+		Click("button_next");
+		RunUntil(() => Engine.LoadedLevel == "NewBattle");
+		Open();
+		Assert.Equal(1, Vars(core).GetFsmInt("encountConut").Value);
+	}
+
+	[Fact]
+	public void TournamentEndGivesBPAndPointsThenBackToTheLobby()
+	{
+		Enter();
+		for (int r = 0; r < 3; r++) Round();
+		Assert.Equal("比賽結果", Find<TournamentRankingCore>().titleLabel.text);
+		Click("button_confirm");
+		RunUntil(() => Find<BattleEndCore>() != null);
+		BattleEndCore end = Find<BattleEndCore>();
+		RunUntil(() => end.bpLabel.text != "");
+		Engine.Frames(300);
+		File.WriteAllText("/tmp/tour.log", Log.ToString());
+		Assert.Equal(user.Bp.ToString(), end.bpLabel.text);
+		end.button_ok.SendMessage("OnClick");
+		Engine.Frames(300);
+		Assert.True(end.panel_bp.activeSelf);
+		end.button_ok.SendMessage("OnClick");
+		Engine.Frames(300);
+		Assert.True(end.ptPanel.activeSelf);
+		Assert.Equal(user.TourPoints.ToString(), end.ptTotalLabel.text);
+		end.button_ok.SendMessage("OnClick");
+		RunUntil(() => Find<TournamentCore>() != null);
+	}
+}
