@@ -86,9 +86,10 @@ public static class SceneTable
 			new SceneObject("friendStatusPanel", typeof(StatusPanelController), typeof(TweenScale)) { Active = false, Children = { Many("starsList", 6) } },
 			Off("requestMessagePanel", typeof(RequestListController), typeof(MAComponent)), Off("requestMPPanel", typeof(RequestMPListController), typeof(MAComponent)),
 			Off("fbInvitePanel", typeof(InvitableListController)) } }.Set("requestListController", "requestMessagePanel"));
-		Scene("Tournament", O("TournamentCore", typeof(TournamentCore), typeof(MAComponent)));
+		Scene("Tournament", O("TournamentCore", typeof(TournamentCore), typeof(MAComponent)), O("recordButton", typeof(ChangeSceneButton)).Set("sceneName", "TournamentRecord"));
 		Scene("TournamentRanking", Cam(), O("TournamentRankingCore", typeof(TournamentRankingCore), typeof(MAComponent)));
-		Scene("TournamentRecord", Cam(), O("NoRecord", typeof(UILabel)), O("TournamentRecordCore", typeof(TournamentRecordCore), typeof(MAComponent)));
+		Scene("TournamentRecord", Cam(), O("NoRecord", typeof(UILabel)), O("TournamentRecordCore", typeof(TournamentRecordCore), typeof(MAComponent)),
+			O("backButton", typeof(ChangeSceneButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true));
 		Scene("NewBattle", Battle.Concat(Enumerable.Range(0, 3).Select(i => O("Enemy" + i + "Effect", typeof(EnemyEffectPoolController))))
 			.Concat(Enumerable.Range(0, 3).Select(i => O("Question" + i, typeof(NewBattleQuestionItem), typeof(PlayMakerFSM), typeof(MAComponent))))
 			.Concat(Enumerable.Range(0, 4).Select(i => O("Selection" + i, typeof(NewBattleSelectionItem), typeof(UIButton), typeof(PlayMakerFSM), typeof(MAComponent))))

@@ -214,12 +214,13 @@ public class AccountTests : GameTest
 		card.customTarget = null;
 		Step(core, "InstantiateCards");
 		Spawn();
+		foreach (var t in UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>()) Step(t, "Init");
 	}
 
-	/// <summary>One question: tile "3" as the tips pick it, the right answer, the cards' attacks, the enemies' turn.</summary>
+	/// <summary>One question: the tile of most elements (icons 05-08 over 02-04), the right answer, the cards' attacks, the enemies' turn, a new question on the tile.</summary>
 	void Round()
 	{
-		NewbieBattleQuestionItem tile = GameObject.Find("Questions").transform.Find("3").GetComponent<NewbieBattleQuestionItem>();
+		NewbieBattleQuestionItem tile = UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>().OrderByDescending(t => Vars(t).GetFsmString("type").Value).First();
 		Step(tile, "SetQuestion");
 		NewbieQuestionPanelController panel = Find<NewbieQuestionPanelController>();
 		foreach (string step in new[] { "ResetText", "Init", "ShowText" }) Step(panel, step);
@@ -250,13 +251,12 @@ public class AccountTests : GameTest
 		CloseOwl();
 	}
 
-	/// <summary>A battle's start: its enemies, the owl's tips, the question tiles.</summary>
+	/// <summary>A battle's start: its enemies and the owl's tips.</summary>
 	void Spawn()
 	{
 		Step(core, "CheckIsBattle");
 		Step(Battle, "EnemyInstatiate");
 		CloseOwl();
-		foreach (var t in UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>()) Step(t, "Init");
 	}
 
 	[Fact]

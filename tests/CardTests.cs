@@ -6,7 +6,6 @@ public class CardTests : GameTest
 {
 	GameServer.User Open(Action<GameServer.User> more, params int[] cards)
 	{
-		typeof(LogUtil).GetField("enableInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
 		GameServer.User user = LoginAsGuest(u => { foreach (int id in cards) Server.State.AddCard(u, id, 1); more?.Invoke(u); });
 		NewbieFlagManager.CompleteAllFlag();
 		Spirits();
@@ -18,15 +17,6 @@ public class CardTests : GameTest
 		CommonObjectsController.LoadScene("Spirits");
 		RunUntil(() => Engine.LoadedLevel == "PreMain" && Find<SpiritsCore>() != null);
 		Engine.Frames(5);
-	}
-
-	static void Dump(string file)
-	{
-		var sb = new System.Text.StringBuilder();
-		void P(Transform t, int d) { sb.AppendLine(new string(' ', d * 2) + (t.gameObject.activeSelf ? "" : "-") + t.name + " [" + string.Join(",", ((List<Component>)typeof(GameObject).GetField("components", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(t.gameObject)).Select(c => c.GetType().Name)) + "]" + string.Concat(((List<Component>)typeof(GameObject).GetField("components", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(t.gameObject)).OfType<UILabel>().Select(l => " \"" + l.text + "\""))); foreach (Transform c in t) P(c, d + 1); }
-		foreach (Transform r in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)) P(r, 0);
-		File.WriteAllText("/tmp/cards/" + file + ".tree", sb.ToString());
-		File.WriteAllText("/tmp/cards/" + file + ".log", Log.ToString());
 	}
 
 	static void Tap(Component c) { c.gameObject.SendMessage("OnClick"); Engine.Frame(); }

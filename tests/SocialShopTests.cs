@@ -33,7 +33,7 @@ public class SocialShopTests : GameTest
 		Summon(core);
 		RunUntil(() => core.invokeScene.activeSelf && user.Cards.Count == 2 && core.spiritInfoPanelController.nameLabel.text != "");
 		Assert.Equal(GlobalObjects.allCardData.Find(c => c.id == user.Cards[1].CardId).name, core.spiritInfoPanelController.nameLabel.text);
-		Assert.Equal(400, user.FriendPoint);
+		Assert.Equal(400, GlobalObjects.GetPlayer().friend_point);
 		Assert.False(GlobalObjects.GetPlayer().free_draw);
 
 		Tap(Pool(InvokeObject.InvokeType.Crystal).megaCrystalInvokeButton);

@@ -25,7 +25,7 @@ public class TournamentTests : BattleGraph
 
 	void Enter()
 	{
-		Lobby();
+		if (user == null) Lobby();
 		Click("button_enter");
 		Engine.Frames(60);
 		Click("button_tournament");
@@ -34,12 +34,18 @@ public class TournamentTests : BattleGraph
 		Engine.Frames(30);
 	}
 
-	/// <summary>From the ranking, the next round: its battle fought to the win, then the ranking again.</summary>
-	void Round()
+	/// <summary>From the ranking, the next round's battle (MissionCore's graph up to the cards).</summary>
+	void Next()
 	{
 		Click("button_next");
 		RunUntil(() => Engine.LoadedLevel == "NewBattle");
 		Open();
+	}
+
+	/// <summary>A round: its battle fought to the win, then the ranking again.</summary>
+	void NextRound()
+	{
+		Next();
 		Fight();
 		Step(core, "MissionComplete");
 		RunUntil(() => Find<TournamentRankingCore>() != null);
@@ -49,23 +55,26 @@ public class TournamentTests : BattleGraph
 	[Fact]
 	public void EnteringATournamentListsTheRivalsAndStartsTheBattle()
 	{
+		Lobby();
+		TournamentCore lobby = Find<TournamentCore>();
+		Assert.Equal(("比賽擂台第1級", "體力消耗 5"), (lobby.tourTitleLabel.text, lobby.mpCostLabel.text));
 		Enter();
 		TournamentData tour = GlobalObjects.battleRelatedData.tournamentData;
+		Assert.Equal(user.Id, tour.competitor[0].id);
 		Assert.Equal(4, tour.competitor.Count);
 		Assert.Equal("比賽名單", Find<TournamentRankingCore>().titleLabel.text);
+		Assert.True(user.InTour);
 		Assert.Equal(15, user.Mp);
-		Click("button_next");
-		RunUntil(() => Engine.LoadedLevel == "NewBattle");
-		Open();
+		Next();
+		Assert.Equal(4, Vars(core).GetFsmInt("spiritCount").Value);
+		Assert.Equal(4, Cards.Length);
 	}
 
 	[Fact]
 	public void RivalsAnswersShowAsTheClockPassesTheirTimes()
 	{
 		Enter();
-		Click("button_next");
-		RunUntil(() => Engine.LoadedLevel == "NewBattle");
-		Open();
+		Next();
 		Spawn();
 		CompetitorController rivals = Find<CompetitorController>();
 		Step(rivals, "InitCompetitorObject");
@@ -93,7 +102,7 @@ public class TournamentTests : BattleGraph
 	public void RankingAfterARoundLeadsToTheNext()
 	{
 		Enter();
-		Round();
+		NextRound();
 		TournamentRankingCore ranking = Find<TournamentRankingCore>();
 		BattleRelatedData data = GlobalObjects.battleRelatedData;
 		Assert.Equal("目前排名", ranking.titleLabel.text);
@@ -103,9 +112,7 @@ public class TournamentTests : BattleGraph
 		Assert.Equal(data.tournamentData.competitor.Select(c => c.name), rows.Select(r => r.nameLabel.text));
 		Assert.Equal(data.tournamentData.competitor.Select(c => c.ans_turns[0]).OrderBy(t => t), rows.Select(r => int.Parse(r.turnLabel.text)));
 		Assert.Equal("1234", string.Concat(Enumerable.Range(0, 4).Select(i => data.tournamentData.GetRankJSON()["data"][0][i]["rank"].Value)));
-		Click("button_next");
-		RunUntil(() => Engine.LoadedLevel == "NewBattle");
-		Open();
+		Next();
 		Assert.Equal(1, Vars(core).GetFsmInt("encountConut").Value);
 	}
 
@@ -113,23 +120,57 @@ public class TournamentTests : BattleGraph
 	public void TournamentEndGivesBPAndPointsThenBackToTheLobby()
 	{
 		Enter();
-		for (int r = 0; r < 3; r++) Round();
+		for (int r = 0; r < 3; r++) NextRound();
 		Assert.Equal("比賽結果", Find<TournamentRankingCore>().titleLabel.text);
 		Click("button_confirm");
-		RunUntil(() => Find<BattleEndCore>() != null);
+		RunUntil(() => Find<BattleEndCore>() is BattleEndCore e && e.bpLabel.text != "");
 		BattleEndCore end = Find<BattleEndCore>();
-		RunUntil(() => end.bpLabel.text != "");
-		Engine.Frames(300);
-		File.WriteAllText("/tmp/tour.log", Log.ToString());
 		Assert.Equal(user.Bp.ToString(), end.bpLabel.text);
-		end.button_ok.SendMessage("OnClick");
-		Engine.Frames(300);
-		Assert.True(end.panel_bp.activeSelf);
-		end.button_ok.SendMessage("OnClick");
-		Engine.Frames(300);
-		Assert.True(end.ptPanel.activeSelf);
-		Assert.Equal(user.TourPoints.ToString(), end.ptTotalLabel.text);
-		end.button_ok.SendMessage("OnClick");
+		Assert.False(user.InTour);
+		Engine.Frames(150);
+		Click("button_ok");
+		string left = (GlobalObjects.GetPlayer().tourup_require_bp - user.Bp).ToString();
+		RunUntil(() => !end.resultPanel.activeSelf && end.bpRequireLabel.text == left);
+		Assert.Equal("擂台 1 級", end.tourLabel.text);
+		Click("button_ok");
+		RunUntil(() => !end.panel_bp.activeSelf && end.ptTotalLabel.text != "");
+		Assert.Equal((user.TourHistory[0].Point.ToString(), user.TourPoints.ToString()), (end.ptGetLabel.text, end.ptTotalLabel.text));
+		Click("button_ok");
 		RunUntil(() => Find<TournamentCore>() != null);
+		Assert.Null(GlobalObjects.battleRelatedData);
+	}
+
+	[Fact]
+	public void HistoryListsPastTournaments()
+	{
+		Lobby(u => u.TourHistory.Add(new GameServer.TourRecord { Id = 1, Name = "每週擂台", Time = GameServer.Server.Now, Rank = 2, Point = 35 }));
+		Click("recordButton");
+		RunUntil(() => Find<TournamentRecordCore>() != null);
+		Engine.Frames(60);
+		RecordPanelController row = Find<RecordPanelController>();
+		Assert.Equal(("每週擂台", "擂台紀錄：2", "擂台積分：35"), (row.nameLabel.text, row.rankLabel.text, row.pointLabel.text));
+		Assert.False(GameObject.Find("NoRecord"));
+		Click("backButton");
+		RunUntil(() => Find<TournamentCore>() != null);
+	}
+
+	[Fact]
+	public void EntryNeedsRoomInTheBagAndEnoughStamina()
+	{
+		Lobby(u => u.BagLimit = u.Cards.Count);
+		Click("button_tournament");
+		Dialog("positiveButton", "建議在網路穩定");
+		Dialog("positiveButton", "已達到背包格數上限");
+		RunUntil(() => Find<SpiritsCore>() != null);
+		user.BagLimit = 40;
+		user.Mp = 3;
+		GlobalObjects.GetPlayer().mp_limit = 4;
+		MenuButtonsController.instance.tournamentButton.SendMessage("OnClick");
+		RunUntil(() => Find<TournamentCore>() is TournamentCore t && t.rewardLabel.text != "");
+		Click("button_tournament");
+		Dialog("positiveButton", "建議在網路穩定");
+		Dialog("positiveButton", "請先努力提昇等級");
+		Assert.Null(GlobalObjects.battleRelatedData);
+		Assert.Equal(3, user.Mp);
 	}
 }
