@@ -74,7 +74,9 @@ public static class SceneTable
 			new SceneObject("CityControl", typeof(CityControl), typeof(MAComponent)) { Children = { Many("cityMaps", 3), Many("cityMapsBg", 3), Kanbans(1), Kanbans(2), Kanbans(3),
 				O("eventButton", typeof(StageItem), typeof(UIButton)).Set("stagePanelController", "StagePanelController") } });
 		Scene("Spirits", new SceneObject("SpiritsCore", typeof(SpiritsCore), typeof(SpiritSceneController), typeof(MAComponent)) { Children = {
-			new SceneObject("deckController", typeof(DeckController), typeof(CardAppearListController), typeof(MAComponent)) { Children = { new SceneObject("poolController") { Children = { Many("sortButtons", 9), Off("spiritInforPanelController", typeof(SpiritInforPanelController)) } } } },
+			// The "where it appears" list sits beside the card panels, so it stays shown when they hide.
+			new SceneObject("deckController", typeof(DeckController), typeof(CardAppearListController), typeof(MAComponent)) { Children = {
+				new SceneObject("poolController") { Children = { Many("sortButtons", 9), Off("spiritInforPanelController", typeof(SpiritInforPanelController)) } } } },
 			new SceneObject("enhanceController") { Children = { Anim("enhObjectController", typeof(EnhanceObjectController)) } },
 			new SceneObject("evolveController") { Children = { Anim("evoObjectController", typeof(EvolveObjectController)) } } } });
 		Scene("Invoke", new SceneObject("InvokeCore", typeof(InvokeCore), typeof(MAComponent)) { Children = { Off("touchDetectionMask"), Off("invoke1Anim", typeof(Animator)),

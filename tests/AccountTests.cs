@@ -269,7 +269,7 @@ public class AccountTests : GameTest
 			if (b > 0) Spawn();
 			for (int n = 0; Enemies.Length > 0; n++)
 			{
-				Assert.True(n < 10, "battle " + b + " does not end");
+				Assert.True(n < 10, "battle " + b + " does not end " + string.Join(",", Enemies.Select(e => e.GetNowHP())) + " tiles " + string.Join(",", UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>().Select(t => t.name + Vars(t).GetFsmString("type").Value)) + " cards " + string.Join(",", UnityEngine.Object.FindObjectsOfType<NewbieBattleSpiritItem>().Select(c => c.name + ":" + c.GetNowHP())));
 				Round();
 			}
 			Step(Battle, "BattleWin");
