@@ -48,7 +48,7 @@ public static class SceneTable
 		Scene("NewbieBattle", Battle.Concat(new[] { O("Cards"), O("Enemy0Effect", typeof(NewbieEnemyEffectPoolController)), O("Enemy1Effect", typeof(NewbieEnemyEffectPoolController)),
 			new SceneObject("Questions") { Children = "123".Select(c => O(c.ToString(), typeof(NewbieBattleQuestionItem), typeof(PlayMakerFSM))).ToList() },
 			new SceneObject("Selections") { Children = "1234".Select(c => O(c.ToString(), typeof(NewbieBattleSelectionItem), typeof(UIButton), typeof(PlayMakerFSM), typeof(MAComponent))).ToList() },
-			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent)),
+			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent)).Set("cardsParent", "Cards"),
 			O("QuestionPanelController", typeof(NewbieQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(MAComponent)),
 			O("RetireButton", typeof(NewbieRetireButtonController), typeof(PlayMakerFSM), typeof(MAComponent)) }).ToArray());

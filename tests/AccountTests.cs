@@ -214,7 +214,6 @@ public class AccountTests : GameTest
 		card.customTarget = null;
 		Step(core, "InstantiateCards");
 		Spawn();
-		foreach (var t in UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>()) Step(t, "Init");
 	}
 
 	/// <summary>One question: the tile of most elements (icons 05-08 over 02-04), the right answer, the cards' attacks, the enemies' turn, a new question on the tile.</summary>
@@ -251,11 +250,15 @@ public class AccountTests : GameTest
 		CloseOwl();
 	}
 
-	/// <summary>A battle's start: its enemies and the owl's tips.</summary>
+	/// <summary>A battle's start: its enemies, the owl's tips, the question tiles; in battle 2 the player aims a card.</summary>
 	void Spawn()
 	{
 		Step(core, "CheckIsBattle");
 		Step(Battle, "EnemyInstatiate");
+		CloseOwl();
+		foreach (var t in UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>()) Step(t, "Init");
+		if (GlobalObjects.battleRelatedData.nowBattleIndex != 2) return;
+		Step(Enemies[0], "AimedAnimation");
 		CloseOwl();
 	}
 
@@ -269,7 +272,7 @@ public class AccountTests : GameTest
 			if (b > 0) Spawn();
 			for (int n = 0; Enemies.Length > 0; n++)
 			{
-				Assert.True(n < 10, "battle " + b + " does not end " + string.Join(",", Enemies.Select(e => e.GetNowHP())) + " tiles " + string.Join(",", UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>().Select(t => t.name + Vars(t).GetFsmString("type").Value)) + " cards " + string.Join(",", UnityEngine.Object.FindObjectsOfType<NewbieBattleSpiritItem>().Select(c => c.name + ":" + c.GetNowHP())));
+				Assert.True(n < 10, "battle " + b + " does not end");
 				Round();
 			}
 			Step(Battle, "BattleWin");

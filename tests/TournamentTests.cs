@@ -135,6 +135,7 @@ public class TournamentTests : BattleGraph
 		Click("button_ok");
 		RunUntil(() => !end.panel_bp.activeSelf && end.ptTotalLabel.text != "");
 		Assert.Equal((user.TourHistory[0].Point.ToString(), user.TourPoints.ToString()), (end.ptGetLabel.text, end.ptTotalLabel.text));
+		Engine.Frames(30);
 		Click("button_ok");
 		RunUntil(() => Find<TournamentCore>() != null);
 		Assert.Null(GlobalObjects.battleRelatedData);
