@@ -84,7 +84,7 @@ public static class SceneTable
 			new SceneObject("spiritInforPanel10Controller") { Active = false, Children = { Many("spiritSprites", 10) } } } });
 		Scene("Shop", O("ShopListController", typeof(ShopListController), typeof(MAComponent)));
 		Scene("Friends", new SceneObject("FriendsCore", typeof(FriendsCore), typeof(MAComponent)) { Children = {
-			new SceneObject("friendListPanel", typeof(UIScrollView), typeof(UIPanel)) { Active = false, Children = { O("friendRow", typeof(FriendPanelController), typeof(MAComponent), typeof(BoxCollider)) } },
+			Off("friendListPanel", typeof(FriendListController)).Set("statusPanelController", "friendStatusPanel"),
 			new SceneObject("friendStatusPanel", typeof(StatusPanelController), typeof(TweenScale)) { Active = false, Children = { Many("starsList", 6) } },
 			Off("requestMessagePanel", typeof(RequestListController), typeof(MAComponent)), Off("requestMPPanel", typeof(RequestMPListController), typeof(MAComponent)),
 			Off("fbInvitePanel", typeof(InvitableListController)) } }.Set("requestListController", "requestMessagePanel"));

@@ -1,5 +1,5 @@
-// Battle, results and tournament jobs (J24-J33). The battle's PlayMaker graphs are not written: Step calls, in the
-// graph's order, the methods that the graph calls on MissionCore, BattleController, the question panel and items.
+// Battle and results jobs (J24-J28). The battle's PlayMaker graphs are not written: Step calls, in the graph's order,
+// the methods that the graph calls on MissionCore, BattleController, the question panel and items (BattleGraph, shared).
 using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;

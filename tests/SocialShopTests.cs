@@ -141,7 +141,7 @@ public class SocialShopTests : GameTest
 		Assert.Equal("麵包無法使用一次全領。", Said);
 	}
 
-	/// <summary>Opens the friend list; its row shows these players, as the list that fills it would.</summary>
+	/// <summary>Opens the friend list; its row shows these players, as the add-friend search would (it has no UI, J58).</summary>
 	static FriendPanelController FriendRow(FriendPanelController.FriendPanelType type, params OtherPlayer[] players)
 	{
 		FriendsCore core = Find<FriendsCore>() ?? OpenScene<FriendsCore>("Friends");
@@ -170,7 +170,8 @@ public class SocialShopTests : GameTest
 	public void FriendsAreRemovedAddedAndShown()
 	{
 		GameServer.User user = LoginWithFriends(1001);
-		FriendPanelController row = FriendRow(FriendPanelController.FriendPanelType.Delete, GlobalObjects.GetPlayer().followingList.ToArray());
+		Tap(OpenScene<FriendsCore>("Friends").friendListButton);
+		FriendPanelController row = Find<FriendPanelController>();
 		Tap(row.deleteButton);
 		RunUntil(() => Said == "刪除好友成功！" && GlobalObjects.GetPlayer().followingList.Count == 0);
 		Assert.Empty(user.Following);

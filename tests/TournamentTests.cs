@@ -26,7 +26,7 @@ public class TournamentTests : BattleGraph
 	void Enter()
 	{
 		if (user == null) Lobby();
-		Click("button_enter");
+		Click("button_enter_special");
 		Engine.Frames(60);
 		Click("button_tournament");
 		Dialog("positiveButton", "建議在網路穩定");
@@ -57,7 +57,7 @@ public class TournamentTests : BattleGraph
 	{
 		Lobby();
 		TournamentCore lobby = Find<TournamentCore>();
-		Assert.Equal(("比賽擂台第1級", "體力消耗 5"), (lobby.tourTitleLabel.text, lobby.mpCostLabel.text));
+		Assert.Equal(("比賽擂台第1級", "體力消耗 5", "每週擂台"), (lobby.tourTitleLabel.text, lobby.mpCostLabel.text, lobby.speTourNameLabel.text));
 		Enter();
 		TournamentData tour = GlobalObjects.battleRelatedData.tournamentData;
 		Assert.Equal(user.Id, tour.competitor[0].id);
@@ -126,8 +126,8 @@ public class TournamentTests : BattleGraph
 		RunUntil(() => Find<BattleEndCore>() is BattleEndCore e && e.bpLabel.text != "");
 		BattleEndCore end = Find<BattleEndCore>();
 		Assert.Equal(user.Bp.ToString(), end.bpLabel.text);
+		File.AppendAllText("/tmp/tour.log", string.Join(",", user.TourRivals.Values) + " me " + GlobalObjects.battleRelatedData.missionLog.question.Count + " bp " + user.Bp + "\n");
 		Assert.False(user.InTour);
-		Engine.Frames(150);
 		Click("button_ok");
 		string left = (GlobalObjects.GetPlayer().tourup_require_bp - user.Bp).ToString();
 		RunUntil(() => !end.resultPanel.activeSelf && end.bpRequireLabel.text == left);
@@ -166,7 +166,7 @@ public class TournamentTests : BattleGraph
 		user.BagLimit = 40;
 		user.Mp = 3;
 		GlobalObjects.GetPlayer().mp_limit = 4;
-		MenuButtonsController.instance.tournamentButton.SendMessage("OnClick");
+		Click("tournamentButton");
 		RunUntil(() => Find<TournamentCore>() is TournamentCore t && t.rewardLabel.text != "");
 		Click("button_tournament");
 		Dialog("positiveButton", "建議在網路穩定");
