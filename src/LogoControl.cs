@@ -85,32 +85,7 @@ public class LogoControl : MonoBehaviour
             city.name = json[i]["name"];
             for (int j = 0; j < json[i]["stages"].Count; j++)
             {
-                JSONNode s = json[i]["stages"][j];
-                Stage stage = new Stage();
-                stage.id = s["id"].AsInt;
-                stage.city = s["city"].AsInt;
-                stage.order = s["order"].AsInt;
-                stage.name = s["name"];
-                stage.descr = s["descr"];
-                stage.is_routine = s["is_routine"].AsBool;
-                stage.IsEvent = s["IsEvent"].AsBool;
-                stage.start_time = s["start_time"].AsInt;
-                stage.end_time = s["end_time"].AsInt;
-                for (int k = 0; k < s["missions"].Count; k++)
-                {
-                    JSONNode m = s["missions"][k];
-                    Mission mission = new Mission();
-                    mission.id = m["id"].AsInt;
-                    mission.city = m["city"].AsInt;
-                    mission.stage = m["stage"].AsInt;
-                    mission.order = m["order"].AsInt;
-                    mission.name = m["name"];
-                    mission.mp_cost = m["mp_cost"].AsInt;
-                    mission.rank_limit = m["rank_limit"].AsInt;
-                    mission.direct_pass_crystal = m["direct_pass_crystal"].AsInt;
-                    stage.missions.Add(mission);
-                }
-                city.stages.Add(stage);
+                city.stages.Add(new Stage(json[i]["stages"][j]));
             }
             GlobalObjects.allCityData.Add(city);
         }

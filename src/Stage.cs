@@ -40,6 +40,39 @@ public class Stage
 		timestamp = -1;
 	}
 
+	/// <summary>
+	/// A stage of the master data or of stage_list's events, with its missions; each key is the name of the field
+	/// it fills.
+	/// </summary>
+	public Stage(JSONNode json) : this()
+	{
+		id = json["id"].AsInt;
+		city = json["city"].AsInt;
+		order = json["order"].AsInt;
+		name = json["name"];
+		descr = json["descr"];
+		is_routine = json["is_routine"].AsBool;
+		isEvent = json["IsEvent"].AsBool;
+		start_time = json["start_time"].AsInt;
+		end_time = json["end_time"].AsInt;
+		for (int i = 0; i < json["missions"].Count; i++)
+		{
+			JSONNode m = json["missions"][i];
+			Mission mission = new Mission();
+			mission.id = m["id"].AsInt;
+			mission.city = m["city"].AsInt;
+			mission.stage = m["stage"].AsInt;
+			mission.order = m["order"].AsInt;
+			mission.name = m["name"];
+			mission.mp_cost = m["mp_cost"].AsInt;
+			mission.rank_limit = m["rank_limit"].AsInt;
+			mission.direct_pass_crystal = m["direct_pass_crystal"].AsInt;
+			mission.isEnable = m["isEnable"].AsBool;
+			mission.isClear = m["isClear"].AsBool;
+			missions.Add(mission);
+		}
+	}
+
 	public bool IsEvent
 	{
 		set { isEvent = value; }

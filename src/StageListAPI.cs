@@ -36,40 +36,14 @@ public class StageListAPI : APIBase
 			isClearList.Add(missionJson[i]["is_clear"].AsBool);
 		}
 		
-		// Stage and Mission have no JSON reading, so each is filled field by field, with the keys
-		// of the stage master data.
+		// Event stages come with the keys of the stage master data; the reply marks their open missions itself,
+		// since SetMissionEnable reaches only the missions of allCityData.
 		eventList = new List<Stage>();
 		JSONNode eventJson = json["result"]["event_list"];
 		for (int i = 0; i < eventJson.Count; i++)
 		{
-			Stage stage = new Stage();
-			stage.id = eventJson[i]["id"].AsInt;
-			stage.city = eventJson[i]["city"].AsInt;
-			stage.order = eventJson[i]["order"].AsInt;
-			stage.name = eventJson[i]["name"];
-			stage.descr = eventJson[i]["descr"];
-			stage.is_routine = eventJson[i]["is_routine"].AsBool;
-			stage.start_time = eventJson[i]["start_time"].AsInt;
-			stage.end_time = eventJson[i]["end_time"].AsInt;
+			Stage stage = new Stage(eventJson[i]);
 			stage.IsEvent = true;
-			for (int j = 0; j < eventJson[i]["missions"].Count; j++)
-			{
-				JSONNode m = eventJson[i]["missions"][j];
-				Mission mission = new Mission();
-				mission.id = m["id"].AsInt;
-				mission.city = m["city"].AsInt;
-				mission.stage = m["stage"].AsInt;
-				mission.order = m["order"].AsInt;
-				mission.name = m["name"];
-				mission.mp_cost = m["mp_cost"].AsInt;
-				mission.rank_limit = m["rank_limit"].AsInt;
-				mission.direct_pass_crystal = m["direct_pass_crystal"].AsInt;
-				// SetMissionEnable reaches only the missions of allCityData, so the reply marks
-				// the open missions of an event itself.
-				mission.isEnable = m["isEnable"].AsBool;
-				mission.isClear = m["isClear"].AsBool;
-				stage.missions.Add(mission);
-			}
 			eventList.Add(stage);
 		}
 		

@@ -126,7 +126,6 @@ public class TournamentTests : BattleGraph
 		RunUntil(() => Find<BattleEndCore>() is BattleEndCore e && e.bpLabel.text != "");
 		BattleEndCore end = Find<BattleEndCore>();
 		Assert.Equal(user.Bp.ToString(), end.bpLabel.text);
-		File.AppendAllText("/tmp/tour.log", string.Join(",", user.TourRivals.Values) + " me " + GlobalObjects.battleRelatedData.missionLog.question.Count + " bp " + user.Bp + "\n");
 		Assert.False(user.InTour);
 		Click("button_ok");
 		string left = (GlobalObjects.GetPlayer().tourup_require_bp - user.Bp).ToString();
