@@ -140,7 +140,6 @@ public class AccountTests : GameTest
 	{
 		FB.Logout();
 		GameServer.User bot = Server.State.ByUuid("bot-1");
-		bot.FbId = FB.FriendIds[0];
 		GameServer.User user = Server.State.NewUser("fb-uuid", "玩家", 1);
 		PlayerPrefs.SetString("uuid", user.Uuid);
 		PlayerPrefs.SetInt("userID", user.Id);

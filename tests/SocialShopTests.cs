@@ -202,7 +202,6 @@ public class SocialShopTests : GameTest
 	GameServer.User LoginWithFacebook(Action<GameServer.User> setup = null)
 	{
 		FB.Logout();
-		for (int i = 0; i < 3; i++) Server.State.ByUuid("bot-" + (i + 1)).FbId = i < 2 ? FB.FriendIds[i] : null;
 		GameServer.User user = Server.State.NewUser("fb-uuid", "玩家", 1);
 		PlayerPrefs.SetString("uuid", user.Uuid);
 		PlayerPrefs.SetInt("userID", user.Id);

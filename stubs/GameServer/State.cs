@@ -181,7 +181,8 @@ namespace GameServer
 				bot.Exp = data.Exp[Math.Min(3 + i * 2, data.Exp.Count - 1)];
 				bot.Lv = data.LevelOf(bot.Exp);
 				bot.Comment = "一起冒險吧！";
-				bot.FbId = "fb-bot-" + (i + 1);
+				// The first two are the Facebook stand-in account's friends; the third has no Facebook.
+				bot.FbId = i < 2 ? "10000000000000" + (i + 2) : null;
 			}
 			long day = 86400;
 			AddSerial("WELCOME2015", 2, 50, Server.Now + 365 * day, null);
