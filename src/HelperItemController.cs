@@ -128,7 +128,8 @@ public class HelperItemController : MonoBehaviour
 
 	void Update()
 	{
-		if (isPress && spiritInforPanelController != null && Time.time - pressStartTime > holdingTime) {
+		if (isPress && spiritInforPanelController != null && Time.time - pressStartTime > holdingTime)
+		{
 			spiritInforPanelController.Init(GetHelper().leader, false, false, false);
 			isPress = false;
 		}

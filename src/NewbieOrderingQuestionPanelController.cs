@@ -127,7 +127,7 @@ public class NewbieOrderingQuestionPanelController : MonoBehaviour
             }
             else if (fsm.FsmVariables.GetFsmFloat("duringTime").Value > 15f)
             {
-                // This is called on every frame past 15 s, and stack: true is passed on each call.
+                // This is called on every frame past 15 s, and isLoop: true is passed on each call.
                 audioController.PlayMySE(NewAudioController.SE.Countdown, delayTime: 0, isLoop: true);
                 slider_fg.color = Color.red;
             }

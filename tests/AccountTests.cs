@@ -138,16 +138,8 @@ public class AccountTests : GameTest
 	[Fact]
 	public void FacebookLoginBindsAGuestAccountAndLoadsFriends()
 	{
-		FB.Logout();
 		GameServer.User bot = Server.State.ByUuid("bot-1");
-		GameServer.User user = Server.State.NewUser("fb-uuid", "玩家", 1);
-		PlayerPrefs.SetString("uuid", user.Uuid);
-		PlayerPrefs.SetInt("userID", user.Id);
-		Boot();
-		Click("fbStartButton");
-		RunUntil(() => Shown("已成功登入") != null);
-		Click("positiveButton");
-		RunUntil(() => Find<MainControl>() != null);
+		GameServer.User user = LoginWithFacebook();
 		Assert.Equal(FB.AccessToken, user.FbToken);
 		Assert.True(PlayerPrefsX.GetBool("isFBBind", false));
 		MyPlayer player = GlobalObjects.GetPlayer();
@@ -176,18 +168,7 @@ public class AccountTests : GameTest
 	// The tutorial battle's graphs are not written: these call, in the graph's order, what they call.
 	NewbieMissionCore core;
 	NewbieBattleController Battle => core.GetComponent<NewbieBattleController>();
-	static HutongGames.PlayMaker.FsmVariables Vars(Component c) => c.GetComponent<PlayMakerFSM>().FsmVariables;
 	static NewbieBattleEnemyItem[] Enemies => NewbieMissionCore.enemyItemList.Where(e => e.GetBattleID() == GlobalObjects.battleRelatedData.nowBattleIndex && e.GetNowHP() > 0).ToArray();
-
-	static void Step(Component c, string method, object arg = null)
-	{
-		int from = Log.GetStringBuilder().Length;
-		c.gameObject.SendMessage(method, arg);
-		string said = Log.ToString().Substring(from);
-		Assert.False(said.Contains("Exception"), method + ": " + said);
-	}
-
-	static void Await(Component c, string evt) => RunUntil(() => c.GetComponent<PlayMakerFSM>().SentEvents.Remove(evt));
 
 	static void CloseOwl()
 	{

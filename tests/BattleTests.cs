@@ -11,19 +11,6 @@ public abstract class BattleGraph : GameTest
 	protected BattleController Battle => core.GetComponent<BattleController>();
 	protected static NewBattleSpiritItem[] Cards => Object.FindObjectsOfType<NewBattleSpiritItem>();
 	protected static NewBattleEnemyItem[] Enemies => MissionCore.enemyItemList.Where(e => e && e.GetBattleID() == GlobalObjects.battleRelatedData.nowBattleIndex && e.GetNowHP() > 0).ToArray();
-	protected static HutongGames.PlayMaker.FsmVariables Vars(Component c) => c.GetComponent<PlayMakerFSM>().FsmVariables;
-
-	protected static void Step(Component c, string method, object arg = null)
-	{
-		int from = Log.GetStringBuilder().Length;
-		c.GetComponent<PlayMakerFSM>()?.SentEvents.Clear();
-		c.gameObject.SendMessage(method, arg);
-		string said = Log.ToString().Substring(from);
-		Assert.False(said.Contains("Exception"), method + ": " + said);
-	}
-
-	protected static void Await(Component c, string evt) => RunUntil(() => c.GetComponent<PlayMakerFSM>().SentEvents.Remove(evt));
-
 	/// <summary>MissionCore's graph from the scene's start up to the cards.</summary>
 	protected void Open()
 	{
@@ -110,7 +97,8 @@ public abstract class BattleGraph : GameTest
 		Await(core, "AnimationFinished");
 	}
 
-	protected static void Dialog(string button, string text = "")
+	/// <summary>Waits until a label shows the text, then clicks the button.</summary>
+	protected static void Answer(string button, string text = "")
 	{
 		RunUntil(() => Object.FindObjectsOfType<UILabel>().Any(l => l.text.Contains(text)));
 		Engine.Frames(30);
@@ -206,7 +194,7 @@ public class BattleTests : BattleGraph
 		Step(Battle, "BattleLose");
 		Await(core, "AnimationFinished");
 		Step(Battle, "CheckIfContinue");
-		Dialog("positiveButton", "消耗10瓶聖水");
+		Answer("positiveButton", "消耗10瓶聖水");
 		Await(core, "True");
 		Assert.Equal(10, user.Crystal);
 		Assert.Equal(10, GlobalObjects.GetPlayer().crystal);
@@ -214,7 +202,7 @@ public class BattleTests : BattleGraph
 		Step(Battle, "ReviveSpirit");
 		Assert.All(Cards, c => Assert.True(c.GetNowHP() > 0));
 		Click("RetireButton");
-		Dialog("positiveButton");
+		Answer("positiveButton");
 		RunUntil(() => Find<CityControl>() != null);
 		Assert.Equal(0, user.MissionId);
 		Assert.Null(GlobalObjects.battleRelatedData);
@@ -226,12 +214,12 @@ public class BattleTests : BattleGraph
 		GameServer.User user = StartMission(111);
 		GlobalObjects.GetPlayer().crystal = user.Crystal = 9;
 		Step(Battle, "CheckIfContinue");
-		Dialog("positiveButton", "聖水不足");
+		Answer("positiveButton", "聖水不足");
 		Engine.Frames(30);
 		Assert.True(Battle.shopPanel.activeSelf);
 		Battle.shopPanelESCButton.SendMessage("OnClick");
-		Dialog("negativeButton");
-		Dialog("positiveButton", "放棄的話");
+		Answer("negativeButton");
+		Answer("positiveButton", "放棄的話");
 		RunUntil(() => core.GetComponent<PlayMakerFSM>().SentEvents.Contains("False"));
 		Assert.Equal(9, user.Crystal);
 	}
@@ -260,7 +248,7 @@ public class BattleTests : BattleGraph
 		for (int b = 0; b < 3; b++) Fight();
 		Step(core, "MissionComplete");
 		RunUntil(() => Find<BattleEndCore>() != null);
-		Dialog("positiveButton", "加為你的好友");
+		Answer("positiveButton", "加為你的好友");
 		RunUntil(() => Object.FindObjectsOfType<UILabel>().Any(l => l.text.StartsWith("已成功將")));
 		BattleEndCore end = Find<BattleEndCore>();
 		Assert.Equal((GlobalObjects.GetPlayer().coin - coin).ToString(), end.label_gold.text);
@@ -270,7 +258,7 @@ public class BattleTests : BattleGraph
 		Click("positiveButton");
 		end.button_ok.SendMessage("OnClick");
 		RunUntil(() => Find<CityControl>() != null);
-		Assert.Contains(111, GlobalObjects.allCityData[0].FindMission(111) is Mission m && m.isClear ? new[] { 111 } : new int[0]);
+		Assert.True(GlobalObjects.allCityData[0].FindMission(111).isClear);
 		Assert.Contains(GlobalObjects.GetPlayer().spiritsArray, s => s.id == 23);
 	}
 }

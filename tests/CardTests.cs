@@ -19,8 +19,6 @@ public class CardTests : GameTest
 		Engine.Frames(5);
 	}
 
-	static void Tap(Component c) { c.gameObject.SendMessage("OnClick"); Engine.Frame(); }
-
 	static SpiritItemController Item(int cardId) => UnityEngine.Object.FindObjectsOfType<SpiritItemController>().First(i => i.GetSpiritsData()[0].id == cardId);
 
 	[Fact]
@@ -37,8 +35,6 @@ public class CardTests : GameTest
 		Assert.Equal("6/20", deck.deckCostLabel.text);
 	}
 
-	static string Dialog() => Find<DialogControl>()?.labelMessage.text ?? "";
-
 	[Fact]
 	public void DeckOverTheLimitOrEmptyIsNotSaved()
 	{
@@ -49,11 +45,11 @@ public class CardTests : GameTest
 		Tap(Item(319));
 		Assert.Equal("[FF0000]27[-]/20", deck.deckCostLabel.text);
 		Assert.False(deck.confirmButton.isEnabled);
-		Tap(deck.nextDeckButton.transform);
+		Tap(deck.nextDeckButton);
 		Assert.StartsWith("隊伍空間不足", Dialog());
 		Click("negativeButton");
 		RunUntil(() => deck.deckNumLabel.text == "隊伍 2");
-		Tap(deck.nextDeckButton.transform);
+		Tap(deck.nextDeckButton);
 		RunUntil(() => Dialog().StartsWith("隊伍不能沒人啊OAQ"));
 		Assert.False(deck.confirmButton.isEnabled);
 		Assert.Single(user.Decks[0]);
@@ -133,7 +129,7 @@ public class CardTests : GameTest
 	public void SellTurnsCardsIntoCoins()
 	{
 		GameServer.User user = Open(u => Server.State.AddCard(u, 21, 1, true), 20);
-		Tap(Find<SpiritsCore>().sellButton.transform);
+		Tap(Find<SpiritsCore>().sellButton);
 		SpiritSellController sell = Find<SpiritsCore>().spiritSellController;
 		Tap(Item(20));
 		Tap(Item(21));
@@ -188,15 +184,15 @@ public class CardTests : GameTest
 		SpiritInforPanelController info = deck.spiritInforPanelController;
 		deck.leaderContainer.GetComponentInChildren<TeamMemberItemController>().gameObject.SendMessage("OnPress", true);
 		RunUntil(() => info.nameLabel.text == "水史萊姆");
-		Tap(info.favButton.transform);
+		Tap(info.favButton);
 		RunUntil(() => info.favButton.GetComponent<UIButton>().normalSprite == "spirits_btn_51");
 		Assert.True(user.Cards[1].Fav);
 		Assert.True(GlobalObjects.GetPlayer().spiritsArray.Single(c => c.id == 20).is_fav);
-		Tap(info.appearButton.transform);
+		Tap(info.appearButton);
 		RunUntil(() => Find<CardAppearItemController>() != null);
 		CardAppearItemController row = UnityEngine.Object.FindObjectsOfType<CardAppearItemController>().Single(r => r.missionNameLabel.text == "任務1-1-1");
 		Assert.Equal("[75FF3E]可進入[-]", row.statusLabel.text);
-		Tap(row.buttonSprite.transform);
+		Tap(row.buttonSprite);
 		RunUntil(() => Find<CityControl>() != null);
 		Assert.Equal((1, 0, "QuestsCity"), (GlobalObjects.nowCityId, GlobalObjects.nowMissionId, GlobalObjects.nowScene));
 		Assert.Null(Find<SpiritsCore>());
@@ -208,7 +204,7 @@ public class CardTests : GameTest
 		GameServer.User user = Open(u => Server.State.AddCard(u, 21, 1, true));
 		Click("deckButton");
 		Tap(Item(21));
-		Tap(Find<SealUnLockUIController>().holyWaterSealButton.transform);
+		Tap(Find<SealUnLockUIController>().holyWaterSealButton);
 		Click("positiveButton");
 		RunUntil(() => !GlobalObjects.GetPlayer().spiritsArray[1].is_lock);
 		Assert.Equal((15, false), (user.Crystal, user.Cards[1].Lock));
@@ -222,7 +218,7 @@ public class CardTests : GameTest
 		Open(u => u.Cleared.UnionWith(new[] { 111, 112, 113, 121, 122, 123 }), 20, 21);
 		SpiritsCore hub = Find<SpiritsCore>();
 		Assert.True(hub.collectionButton.GetComponent<UIButton>().isEnabled);
-		Tap(hub.collectionButton.transform);
+		Tap(hub.collectionButton);
 		RunUntil(() => hub.collectionController.numberLabel.text != "");
 		Assert.Equal("3/" + GlobalObjects.allCardData.Count, hub.collectionController.numberLabel.text);
 		RunUntil(() => hub.collectionController.topPanelController.activeSelf);

@@ -79,14 +79,51 @@ public abstract class GameTest : IDisposable
 		return user;
 	}
 
+	/// <summary>A Facebook login from the title, with the first two other players as the account's Facebook friends.</summary>
+	protected GameServer.User LoginWithFacebook(Action<GameServer.User> setup = null)
+	{
+		FB.Logout();
+		GameServer.User user = Server.State.NewUser("fb-uuid", "玩家", 1);
+		PlayerPrefs.SetString("uuid", user.Uuid);
+		PlayerPrefs.SetInt("userID", user.Id);
+		NewbieFlagManager.CompleteAllFlag();
+		setup?.Invoke(user);
+		Boot();
+		Click("fbStartButton");
+		RunUntil(() => Dialog().Contains("已成功登入"));
+		Click("positiveButton");
+		RunUntil(() => Find<MainControl>() != null && GlobalObjects.GetPlayer().fbInvitableUserList != null);
+		return user;
+	}
+
 	/// <summary>Clicks the newest live object of that name, as NGUI's camera does.</summary>
 	protected static void Click(string name)
 	{
 		GameObject go = UnityEngine.Object.FindObjectsOfType<Transform>().LastOrDefault(t => t.name == name)?.gameObject;
 		Assert.True(go != null, "no live object named " + name);
-		go.SendMessage("OnClick");
-		Engine.Frame();
+		Tap(go);
 	}
 
+	protected static void Tap(GameObject go) { go.SendMessage("OnClick"); Engine.Frame(); }
+
+	protected static void Tap(Component c) => Tap(c.gameObject);
+
 	protected static T Find<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
+
+	/// <summary>The message of the dialog shown, or "".</summary>
+	protected static string Dialog() => Find<DialogControl>()?.labelMessage.text ?? "";
+
+	// The PlayMaker graphs are not written: a test calls, in the graph's order, the methods that the graph calls.
+	protected static HutongGames.PlayMaker.FsmVariables Vars(Component c) => c.GetComponent<PlayMakerFSM>().FsmVariables;
+
+	protected static void Step(Component c, string method, object arg = null)
+	{
+		int from = Log.GetStringBuilder().Length;
+		c.GetComponent<PlayMakerFSM>()?.SentEvents.Clear();
+		c.gameObject.SendMessage(method, arg);
+		string said = Log.ToString().Substring(from);
+		Assert.False(said.Contains("Exception"), method + ": " + said);
+	}
+
+	protected static void Await(Component c, string evt) => RunUntil(() => c.GetComponent<PlayMakerFSM>().SentEvents.Remove(evt));
 }

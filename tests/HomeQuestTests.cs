@@ -137,7 +137,7 @@ public class HomeQuestTests : GameTest
 		Click("Quests");
 		RunUntil(() => Find<QuestsCore_New>() != null);
 		Singleton<AndroidBackManager>.Instance.OnBackButtonClick();
-		Assert.Equal("是否要退出遊戲？", Find<DialogControl>().labelMessage.text);
+		Assert.Equal("是否要退出遊戲？", Dialog());
 		Click("positiveButton");
 		RunUntil(() => Engine.QuitRequested);
 	}
@@ -176,7 +176,7 @@ public class HomeQuestTests : GameTest
 		Engine.Frames(30);
 	}
 
-	static void RunUntilDialog(string message) => RunUntil(() => Find<DialogControl>()?.labelMessage.text.Contains(message) == true);
+	static void RunUntilDialog(string message) => RunUntil(() => Dialog().Contains(message));
 
 	[Fact]
 	public void CityStageMissionHelperDeckStartsTheBattle()

@@ -8,8 +8,6 @@ public class ServicesTests : GameTest
 {
 	static AudioSource Sound(string name) => GameObject.Find(name)?.GetComponent<AudioSource>();
 
-	static string Dialog() => Find<DialogControl>()?.labelMessage.text;
-
 	static T Run<T>(T api, Action<T> start) where T : APIBase
 	{
 		int status = 1;

@@ -4,8 +4,6 @@ using UnityEngine;
 
 public class SocialShopTests : GameTest
 {
-	static string Said => Find<DialogControl>()?.labelMessage.text ?? "";
-	static void Tap(GameObject go) { go.SendMessage("OnClick"); Engine.Frame(); }
 	static InvokeItemController Pool(InvokeObject.InvokeType type) => UnityEngine.Object.FindObjectsOfType<InvokeItemController>().First(i => i.invoke.type == type);
 
 	InvokeCore OpenInvoke()
@@ -56,7 +54,7 @@ public class SocialShopTests : GameTest
 		RunUntil(() => Find<OwlDialogControl>()?.dialogLabel.text.Length > 0);
 		Tap(Find<OwlDialogControl>().maskSprite);
 		Tap(core.newbieTips1501Btn);
-		RunUntil(() => user.FirstInvokeDone && Said.Contains("50聖水"));
+		RunUntil(() => user.FirstInvokeDone && Dialog().Contains("50聖水"));
 		Click("positiveButton");
 		Summon(core);
 		RunUntil(() => user.Cards.Count == 2 && NewbieFlagManager.GetFlag(NewbieFlagManager.FlagType.InvokeCrystle));
@@ -70,11 +68,11 @@ public class SocialShopTests : GameTest
 		NewbieFlagManager.CompleteAllFlag();
 		OpenInvoke();
 		Tap(Pool(InvokeObject.InvokeType.Friendship).friendshipInvokeButton);
-		Assert.Contains("背包容量不足", Said);
+		Assert.Contains("背包容量不足", Dialog());
 		Tap(Pool(InvokeObject.InvokeType.Friendship).megaFriendshipInvokeButton);
-		Assert.Contains("2000 友情點數進行召喚，但您只有100", Said);
+		Assert.Contains("2000 友情點數進行召喚，但您只有100", Dialog());
 		Tap(Pool(InvokeObject.InvokeType.Crystal).crystalInvokeButton);
-		Assert.Contains("沒有足夠的聖水", Said);
+		Assert.Contains("沒有足夠的聖水", Dialog());
 		Click("positiveButton");
 		RunUntil(() => Find<ShopListController>() != null);
 	}
@@ -96,8 +94,8 @@ public class SocialShopTests : GameTest
 	public void TakingACardGiftRefreshesTheCards()
 	{
 		GameServer.User user = OpenGifts(40, (1, 5, "卡片"), (3, 500, "金幣"));
-		Tap(Gift("卡片").gameObject);
-		RunUntil(() => Said.StartsWith("已領取") && Gift("卡片") == null && Gift("金幣") != null);
+		Tap(Gift("卡片"));
+		RunUntil(() => Dialog().StartsWith("已領取") && Gift("卡片") == null && Gift("金幣") != null);
 		Assert.Equal(2, GlobalObjects.GetPlayer().spiritsArray.Count);
 		Assert.Contains(user.Cards, c => c.CardId == 5);
 		Assert.Single(user.Gifts);
@@ -107,10 +105,10 @@ public class SocialShopTests : GameTest
 	public void AGiftIsRefusedWithAFullBagOrFullMp()
 	{
 		GameServer.User user = OpenGifts(1, (1, 5, "卡片"), (5, 0, "麵包"));
-		Tap(Gift("卡片").gameObject);
-		Assert.Contains("背包已滿", Said);
-		Tap(Gift("麵包").gameObject);
-		Assert.Equal("目前體力已滿，不能使用麵包。", Said);
+		Tap(Gift("卡片"));
+		Assert.Contains("背包已滿", Dialog());
+		Tap(Gift("麵包"));
+		Assert.Equal("目前體力已滿，不能使用麵包。", Dialog());
 		Engine.Frames(10);
 		Assert.Equal(2, user.Gifts.Count);
 	}
@@ -120,7 +118,7 @@ public class SocialShopTests : GameTest
 	{
 		GameServer.User user = OpenGifts(40, (5, 0, "麵包"), (2, 30, "聖水"), (1, 5, "卡片"));
 		Tap(Find<GiftListControl>().takeAllButton);
-		RunUntil(() => Said == "已領取2個禮物。");
+		RunUntil(() => Dialog() == "已領取2個禮物。");
 		Assert.Equal(50, GlobalObjects.GetPlayer().crystal);
 		Assert.Equal(2, GlobalObjects.GetPlayer().spiritsArray.Count);
 		Assert.Equal(5, user.Gifts.Single().Type);
@@ -132,13 +130,13 @@ public class SocialShopTests : GameTest
 	{
 		GameServer.User user = OpenGifts(40);
 		Tap(Find<GiftListControl>().takeAllButton);
-		Assert.Equal("沒有禮物可以領取。", Said);
+		Assert.Equal("沒有禮物可以領取。", Dialog());
 		Server.State.AddGift(user, 5, 0, "麵包");
 		MenuButtonsController.SetGiftPanelActive(false);
 		Tap(MenuButtonsController.instance.openGiftButton);
 		RunUntil(() => Find<GiftBarPanelControl>() != null);
 		Tap(Find<GiftListControl>().takeAllButton);
-		Assert.Equal("麵包無法使用一次全領。", Said);
+		Assert.Equal("麵包無法使用一次全領。", Dialog());
 	}
 
 	/// <summary>Opens the friend list; its row shows these players, as the add-friend search would (it has no UI, J58).</summary>
@@ -173,12 +171,12 @@ public class SocialShopTests : GameTest
 		Tap(OpenScene<FriendsCore>("Friends").friendListButton);
 		FriendPanelController row = Find<FriendPanelController>();
 		Tap(row.deleteButton);
-		RunUntil(() => Said == "刪除好友成功！" && GlobalObjects.GetPlayer().followingList.Count == 0);
+		RunUntil(() => Dialog() == "刪除好友成功！" && GlobalObjects.GetPlayer().followingList.Count == 0);
 		Assert.Empty(user.Following);
 		Tap(row.addButton);
-		RunUntil(() => Said == "新增好友成功！" && GlobalObjects.GetPlayer().followingList.Count == 1);
+		RunUntil(() => Dialog() == "新增好友成功！" && GlobalObjects.GetPlayer().followingList.Count == 1);
 		Assert.Equal(1001, user.Following.Single());
-		Tap(row.gameObject);
+		Tap(row);
 		StatusPanelController status = Find<StatusPanelController>();
 		Assert.Equal("小明", status.nameLabel.text);
 		Assert.False(Find<FriendsCore>().friendListPanel.activeSelf);
@@ -192,27 +190,10 @@ public class SocialShopTests : GameTest
 		user.Following.Remove(1002);
 		Server.State.FollowingLimit = 1;
 		Tap(FriendRow(FriendPanelController.FriendPanelType.Add, listed[0]).addButton);
-		RunUntil(() => Said.StartsWith("已達好友上限"));
+		RunUntil(() => Dialog().StartsWith("已達好友上限"));
 		Tap(FriendRow(FriendPanelController.FriendPanelType.Add, listed[1]).addButton);
-		RunUntil(() => Said == "請不要加自己為好友啊啊啊~~");
+		RunUntil(() => Dialog() == "請不要加自己為好友啊啊啊~~");
 		Assert.Equal(new[] { user.Id }, user.Following);
-	}
-
-	/// <summary>A Facebook login from the title, with the first two other players as the account's Facebook friends.</summary>
-	GameServer.User LoginWithFacebook(Action<GameServer.User> setup = null)
-	{
-		FB.Logout();
-		GameServer.User user = Server.State.NewUser("fb-uuid", "玩家", 1);
-		PlayerPrefs.SetString("uuid", user.Uuid);
-		PlayerPrefs.SetInt("userID", user.Id);
-		NewbieFlagManager.CompleteAllFlag();
-		setup?.Invoke(user);
-		Boot();
-		Click("fbStartButton");
-		RunUntil(() => Said.Contains("已成功登入"));
-		Click("positiveButton");
-		RunUntil(() => Find<MainControl>() != null && GlobalObjects.GetPlayer().fbInvitableUserList != null);
-		return user;
 	}
 
 	[Fact]
@@ -242,7 +223,7 @@ public class SocialShopTests : GameTest
 		RunUntil(() => Find<RequestMPFriendPanelController>() != null);
 		Tap(core.requestMPPanel.selectAllButton);
 		Tap(core.requestMPPanel.sendButton);
-		RunUntil(() => Said == "已成功送出請求。");
+		RunUntil(() => Dialog() == "已成功送出請求。");
 		Assert.Equal(new[] { 1001, 1002 }, Server.State.Requests.Where(r => r.Type == 1).Select(r => r.To).OrderBy(i => i));
 		Assert.All(Server.State.Requests, r => Assert.Equal(user.Id, r.From));
 	}
@@ -303,7 +284,7 @@ public class SocialShopTests : GameTest
 		{
 			OnePF.OpenIAB.TestPurchaseSucceeds = true;
 			Tap(pack);
-			RunUntil(() => Said == "聖水購買成功！");
+			RunUntil(() => Dialog() == "聖水購買成功！");
 		}
 		finally { OnePF.OpenIAB.TestPurchaseSucceeds = false; }
 		Assert.Equal(85, user.Crystal);
@@ -325,7 +306,7 @@ public class SocialShopTests : GameTest
 		GameServer.User user = LoginAsGuest();
 		Tap(MenuButtonsController.instance.openSNButton);
 		EnterSerial(Find<SNPanelControl>(), "WELCOME2015");
-		RunUntil(() => Said == "請前往主頁的禮物列表中領取禮物。");
+		RunUntil(() => Dialog() == "請前往主頁的禮物列表中領取禮物。");
 		Assert.Contains(user.Gifts, g => g.Type == 2 && g.Value == 50);
 		Assert.Equal(user.Gifts.Count, GlobalObjects.giftCount);
 		Click("positiveButton");
@@ -340,20 +321,20 @@ public class SocialShopTests : GameTest
 		Tap(MenuButtonsController.instance.openSNButton);
 		SNPanelControl panel = Find<SNPanelControl>();
 		EnterSerial(panel, "OLDCODE");
-		Assert.StartsWith("序號已過期", Said);
+		Assert.StartsWith("序號已過期", Dialog());
 		EnterSerial(panel, "USEDCODE");
-		Assert.StartsWith("序號已領過", Said);
+		Assert.StartsWith("序號已領過", Dialog());
 		EnterSerial(panel, "FREECOIN");
 		EnterSerial(panel, "FREECOIN2");
-		Assert.StartsWith("此帳號已兌換過此活動", Said);
+		Assert.StartsWith("此帳號已兌換過此活動", Dialog());
 		EnterSerial(panel, "NOSUCHCODE");
-		Assert.Equal("序號錯誤1次：請輸入正確的序號。", Said);
+		Assert.Equal("序號錯誤1次：請輸入正確的序號。", Dialog());
 		EnterSerial(panel, "NOSUCHCODE");
 		EnterSerial(panel, "NOSUCHCODE");
-		Assert.StartsWith("已輸入錯誤3次", Said);
+		Assert.StartsWith("已輸入錯誤3次", Dialog());
 		int gifts = user.Gifts.Count;
 		EnterSerial(panel, "WELCOME2015");
-		Assert.StartsWith("已輸入錯誤3次", Said);
+		Assert.StartsWith("已輸入錯誤3次", Dialog());
 		Assert.Equal(gifts, user.Gifts.Count);
 	}
 }

@@ -29,7 +29,7 @@ public class TournamentTests : BattleGraph
 		Click("button_enter_special");
 		Engine.Frames(60);
 		Click("button_tournament");
-		Dialog("positiveButton", "建議在網路穩定");
+		Answer("positiveButton", "建議在網路穩定");
 		RunUntil(() => Find<TournamentRankingCore>() != null);
 		Engine.Frames(30);
 	}
@@ -159,8 +159,8 @@ public class TournamentTests : BattleGraph
 	{
 		Lobby(u => u.BagLimit = u.Cards.Count);
 		Click("button_tournament");
-		Dialog("positiveButton", "建議在網路穩定");
-		Dialog("positiveButton", "已達到背包格數上限");
+		Answer("positiveButton", "建議在網路穩定");
+		Answer("positiveButton", "已達到背包格數上限");
 		RunUntil(() => Find<SpiritsCore>() != null);
 		user.BagLimit = 40;
 		user.Mp = 3;
@@ -168,8 +168,8 @@ public class TournamentTests : BattleGraph
 		Click("tournamentButton");
 		RunUntil(() => Find<TournamentCore>() is TournamentCore t && t.rewardLabel.text != "");
 		Click("button_tournament");
-		Dialog("positiveButton", "建議在網路穩定");
-		Dialog("positiveButton", "請先努力提昇等級");
+		Answer("positiveButton", "建議在網路穩定");
+		Answer("positiveButton", "請先努力提昇等級");
 		Assert.Null(GlobalObjects.battleRelatedData);
 		Assert.Equal(3, user.Mp);
 	}

@@ -1,6 +1,6 @@
 // Stand-in for the AWS Mobile SDK for Unity 2.x (Core, Cognito credentials, Mobile Analytics, SNS): nothing is sent
-// anywhere. Analytics events and session calls are recorded; the SNS client keeps endpoints in memory, records
-// each request and calls its callback at once.
+// anywhere. Analytics events and session calls are recorded; the SNS client keeps endpoints and subscriptions in
+// memory and calls its callback at once.
 using System;
 using System.Collections.Generic;
 using Amazon.Runtime;
@@ -8,28 +8,17 @@ using Amazon.SimpleNotificationService.Model;
 
 namespace Amazon
 {
-	public class RegionEndpoint
-	{
-		public static readonly RegionEndpoint USEast1 = new RegionEndpoint("us-east-1");
-		RegionEndpoint(string systemName) { SystemName = systemName; }
-		public string SystemName { get; private set; }
-	}
+	public class RegionEndpoint { public static readonly RegionEndpoint USEast1 = new RegionEndpoint(); }
 }
 
 namespace Amazon.Runtime
 {
 	public abstract class AWSCredentials { }
 	public class AsyncOptions { }
-	public abstract class AmazonWebServiceRequest { }
-	public abstract class AmazonWebServiceResponse { }
 
 	public class AmazonServiceResult<TRequest, TResponse>
 	{
-		public AmazonServiceResult(TRequest request, TResponse response, Exception exception)
-		{
-			Request = request; Response = response; Exception = exception;
-		}
-		public TRequest Request { get; private set; }
+		public AmazonServiceResult(TResponse response, Exception exception) { Response = response; Exception = exception; }
 		public TResponse Response { get; private set; }
 		public Exception Exception { get; private set; }
 	}
@@ -39,22 +28,14 @@ namespace Amazon.Runtime
 
 namespace Amazon.CognitoIdentity
 {
-	public class CognitoAWSCredentials : AWSCredentials
-	{
-		public CognitoAWSCredentials(string identityPoolId, RegionEndpoint region) { IdentityPoolId = identityPoolId; }
-		public string IdentityPoolId { get; private set; }
-	}
+	public class CognitoAWSCredentials : AWSCredentials { public CognitoAWSCredentials(string identityPoolId, RegionEndpoint region) { } }
 }
 
 namespace Amazon.MobileAnalytics.MobileAnalyticsManager
 {
 	public class CustomEvent
 	{
-		public CustomEvent(string eventType)
-		{
-			if (eventType == null) throw new ArgumentNullException("eventType");
-			EventType = eventType;
-		}
+		public CustomEvent(string eventType) { EventType = eventType; }
 		public string EventType { get; private set; }
 		public readonly Dictionary<string, string> Attributes = new Dictionary<string, string>();
 		public void AddAttribute(string attributeName, string attributeValue) { Attributes[attributeName] = attributeValue; }
@@ -82,28 +63,28 @@ namespace Amazon.MobileAnalytics.MobileAnalyticsManager
 
 namespace Amazon.SimpleNotificationService.Model
 {
-	public class CreatePlatformEndpointRequest : AmazonWebServiceRequest
+	public class CreatePlatformEndpointRequest
 	{
 		public string CustomUserData { get; set; }
 		public string PlatformApplicationArn { get; set; }
 		public string Token { get; set; }
 	}
-	public class CreatePlatformEndpointResponse : AmazonWebServiceResponse { public string EndpointArn { get; set; } }
-	public class GetEndpointAttributesRequest : AmazonWebServiceRequest { public string EndpointArn { get; set; } }
-	public class GetEndpointAttributesResponse : AmazonWebServiceResponse { public Dictionary<string, string> Attributes { get; set; } }
-	public class SetEndpointAttributesRequest : AmazonWebServiceRequest
+	public class CreatePlatformEndpointResponse { public string EndpointArn { get; set; } }
+	public class GetEndpointAttributesRequest { public string EndpointArn { get; set; } }
+	public class GetEndpointAttributesResponse { public Dictionary<string, string> Attributes { get; set; } }
+	public class SetEndpointAttributesRequest
 	{
 		public string EndpointArn { get; set; }
 		public Dictionary<string, string> Attributes { get; set; }
 	}
-	public class SetEndpointAttributesResponse : AmazonWebServiceResponse { }
-	public class SubscribeRequest : AmazonWebServiceRequest
+	public class SetEndpointAttributesResponse { }
+	public class SubscribeRequest
 	{
 		public string Endpoint { get; set; }
 		public string Protocol { get; set; }
 		public string TopicArn { get; set; }
 	}
-	public class SubscribeResponse : AmazonWebServiceResponse { public string SubscriptionArn { get; set; } }
+	public class SubscribeResponse { }
 }
 
 namespace Amazon.SimpleNotificationService
@@ -118,22 +99,19 @@ namespace Amazon.SimpleNotificationService
 
 	public class AmazonSimpleNotificationServiceClient : IAmazonSimpleNotificationService
 	{
-		// Shared by all clients, as the service would be: each request in order, endpoint attributes by ARN,
-		// and subscriptions as "topicArn endpointArn".
-		public static readonly List<AmazonWebServiceRequest> Requests = new List<AmazonWebServiceRequest>();
-		public static readonly Dictionary<string, Dictionary<string, string>> Endpoints = new Dictionary<string, Dictionary<string, string>>();
+		// Shared by all clients, as the service would be: endpoint attributes by ARN, and subscriptions as "topicArn endpointArn".
+		static readonly Dictionary<string, Dictionary<string, string>> Endpoints = new Dictionary<string, Dictionary<string, string>>();
 		public static readonly List<string> Subscriptions = new List<string>();
 
 		public AmazonSimpleNotificationServiceClient(AWSCredentials credentials, RegionEndpoint region) { }
 
-		static void Answer<TReq, TResp>(TReq request, AmazonServiceCallback<TReq, TResp> callback, Func<TResp> work) where TReq : AmazonWebServiceRequest
+		static void Answer<TReq, TResp>(AmazonServiceCallback<TReq, TResp> callback, Func<TResp> work)
 		{
-			Requests.Add(request);
 			TResp response = default(TResp);
 			Exception error = null;
 			try { response = work(); }
 			catch (Exception e) { error = e; }
-			if (callback != null) callback(new AmazonServiceResult<TReq, TResp>(request, response, error));
+			if (callback != null) callback(new AmazonServiceResult<TReq, TResp>(response, error));
 		}
 
 		static Dictionary<string, string> Endpoint(string arn)
@@ -146,7 +124,7 @@ namespace Amazon.SimpleNotificationService
 		// The endpoint ARN is made from the application ARN and the device token.
 		public void CreatePlatformEndpointAsync(CreatePlatformEndpointRequest request, AmazonServiceCallback<CreatePlatformEndpointRequest, CreatePlatformEndpointResponse> callback, AsyncOptions options = null)
 		{
-			Answer(request, callback, () =>
+			Answer(callback, () =>
 			{
 				if (string.IsNullOrEmpty(request.Token)) throw new ArgumentException("InvalidParameter: Token is required");
 				string arn = request.PlatformApplicationArn.Replace(":app/", ":endpoint/") + "/" + request.Token;
@@ -159,12 +137,12 @@ namespace Amazon.SimpleNotificationService
 
 		public void GetEndpointAttributesAsync(GetEndpointAttributesRequest request, AmazonServiceCallback<GetEndpointAttributesRequest, GetEndpointAttributesResponse> callback, AsyncOptions options = null)
 		{
-			Answer(request, callback, () => new GetEndpointAttributesResponse { Attributes = new Dictionary<string, string>(Endpoint(request.EndpointArn)) });
+			Answer(callback, () => new GetEndpointAttributesResponse { Attributes = new Dictionary<string, string>(Endpoint(request.EndpointArn)) });
 		}
 
 		public void SetEndpointAttributesAsync(SetEndpointAttributesRequest request, AmazonServiceCallback<SetEndpointAttributesRequest, SetEndpointAttributesResponse> callback, AsyncOptions options = null)
 		{
-			Answer(request, callback, () =>
+			Answer(callback, () =>
 			{
 				Dictionary<string, string> attributes = Endpoint(request.EndpointArn);
 				foreach (KeyValuePair<string, string> pair in request.Attributes) attributes[pair.Key] = pair.Value;
@@ -174,11 +152,11 @@ namespace Amazon.SimpleNotificationService
 
 		public void SubscribeAsync(SubscribeRequest request, AmazonServiceCallback<SubscribeRequest, SubscribeResponse> callback, AsyncOptions options = null)
 		{
-			Answer(request, callback, () =>
+			Answer(callback, () =>
 			{
 				Endpoint(request.Endpoint);
 				Subscriptions.Add(request.TopicArn + " " + request.Endpoint);
-				return new SubscribeResponse { SubscriptionArn = request.TopicArn + ":" + Subscriptions.Count };
+				return new SubscribeResponse();
 			});
 		}
 	}

@@ -1,6 +1,5 @@
 // Stand-in for the Everyplay SDK (gameplay video recording, 1.x): no video is made; the recording flag, the
 // metadata and the sharing requests are kept so a test can look at them.
-using System;
 using System.Collections.Generic;
 
 public static class Everyplay
@@ -16,7 +15,6 @@ public static class Everyplay
 	public static void SetMetadata(string key, object val) { Metadata[key] = val; }
 	public static void ShowSharingModal() { SharingModalShown++; }
 
-	[Obsolete("Use the static Everyplay methods instead.")]
 	public static EveryplayLegacy SharedInstance { get { return new EveryplayLegacy(); } }
 }
 

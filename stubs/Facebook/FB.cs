@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Facebook
 {
-	public enum HttpMethod { GET, POST, DELETE }
+	public enum HttpMethod { GET, POST }
 }
 
 public delegate void InitDelegate();
@@ -31,8 +31,7 @@ public static class FB
 	public static List<string> InvitableIds = new List<string> { "invitable-token-1", "invitable-token-2", "invitable-token-3" };
 	// Test-only: when set, the next FB.Login is cancelled by the player (no error, not logged in); it then clears.
 	public static bool TestCancelNextLogin;
-	// What the game sent: API queries, app requests ({"message", "to"}), in order.
-	public static readonly List<string> Queries = new List<string>();
+	// What the game sent: app requests ({"message", "to"}), in order.
 	public static readonly List<JSONNode> AppRequests = new List<JSONNode>();
 	static int requestCount;
 
@@ -72,7 +71,6 @@ public static class FB
 
 	public static void API(string query, Facebook.HttpMethod method, FacebookDelegate callback = null, Dictionary<string, string> formData = null)
 	{
-		Queries.Add(method + " " + query);
 		if (callback != null) callback(Answer(query));
 	}
 

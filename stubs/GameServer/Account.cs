@@ -55,8 +55,7 @@ namespace GameServer
 				u.DailyCount = -1;
 			u.SessionKey = Guid.NewGuid().ToString("N");
 			State.RegenMp(u);
-			string host = c.Host ?? "127.0.0.1";
-			string site = (host.StartsWith("127.") || host.StartsWith("localhost") ? "http://" : "https://") + host;
+			string site = "http://" + c.Host;
 			return new JsonObject
 			{
 				["session_key"] = u.SessionKey, ["pic_url"] = site + "/img/", ["news_url"] = site + "/news/", ["data_url"] = site + "/data/",

@@ -6,7 +6,8 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		const int TourId = 1, TourMpCost = 5;
+		const int TourId = 1, TourMpCost = 5, TourRivals = 4;
+		const string TourName = "每週擂台";
 
 		/// <summary>Missions open to the player: each in play order up to the first one not cleared, plus the event stages' missions.</summary>
 		List<JsonObject> OpenMissions(User u)
@@ -52,7 +53,7 @@ namespace GameServer
 		{
 			int weak = 19 + city, boss = 22 + city;
 			u.Drops = !drops ? new List<int[]>() : new List<int[]> { new[] { 1, 2, 50 * lv }, new[] { 2, 1, weak }, new[] { 99, 1, boss } };
-			if (ordering && drops)
+			if (ordering)
 				u.Drops.Add(new[] { 3, 2, 100 * lv });
 			JsonArray battles = new JsonArray
 			{
@@ -83,8 +84,6 @@ namespace GameServer
 				throw new ApiError(-112, "UserRankNotEnough");
 			if (u.Mp < mpCost)
 				throw new ApiError(-111, "UserMPNotEnough");
-			if (u.Mp >= u.MpLimit)
-				u.MpTime = Now;
 			u.Mp -= mpCost;
 		}
 
@@ -96,7 +95,6 @@ namespace GameServer
 				throw new ApiError(-93, "InvalidMission");
 			Enter(u, Int(m["mp_cost"]), Int(m["rank_limit"]));
 			u.MissionId = Int(m["id"]);
-			u.InTour = false;
 			u.HelperId = State.Users.ContainsKey(c.I("helper")) ? c.I("helper") : 0;
 			if (u.HelperId != 0)
 			{
@@ -185,21 +183,18 @@ namespace GameServer
 		{
 			User u = c.User;
 			JsonNode log = c.Json("log");
-			if (u == null)
-			{
-				CountAnswers(null, log);
-				return new JsonObject
-				{
-					["reward"] = new JsonObject { ["rank"] = 1, ["coin"] = 0, ["exp"] = 0, ["drop"] = new JsonArray() },
-					["user"] = new JsonObject { ["lv_now"] = 1, ["exp_now"] = 0, ["mp_now"] = 20, ["mp_time"] = Now, ["mp_limit"] = 20, ["deck_limit"] = 20 }
-				};
-			}
-			if (u.MissionId == 0 || u.InTour)
+			if (u != null && u.MissionId <= 0)
 				throw new ApiError(-110, "YouAreNotInAnyMission");
-			// An ordering round's chest (pos 3) counts only when it was opened (drop 1).
-			HashSet<int> reached = new HashSet<int>((log?["battle"] as JsonArray ?? new JsonArray()).Where(b => Int(b["pos"]) != 3 || Int(b["drop"]) == 1).Select(b => Int(b["pos"])));
 			var (right, total) = CountAnswers(u, log);
 			int rank = total == 0 ? 1 : right * 10 >= total * 8 ? 3 : right * 2 >= total ? 2 : 1;
+			// The tutorial's battle: no account yet, so nothing to give and a new player's values.
+			if (u == null)
+				return new JsonObject
+				{
+					["reward"] = new JsonObject { ["rank"] = rank, ["coin"] = 0, ["exp"] = 0, ["drop"] = new JsonArray() }, ["user"] = UserBlock(new User { MpTime = Now })
+				};
+			// An ordering round's chest (pos 3) counts only when it was opened (drop 1).
+			HashSet<int> reached = new HashSet<int>((log?["battle"] as JsonArray ?? new JsonArray()).Where(b => Int(b["pos"]) != 3 || Int(b["drop"]) == 1).Select(b => Int(b["pos"])));
 			JsonObject reward = Reward(u, Data.Mission(u.MissionId), reached, reached.Contains(100), rank);
 			return new JsonObject { ["reward"] = reward, ["user"] = UserBlock(u) };
 		}
@@ -231,18 +226,19 @@ namespace GameServer
 			u.MpBuyDay = Today;
 			u.MpBuyCount = count + 1;
 			u.Mp = Math.Max(u.Mp, u.MpLimit);
-			u.MpTime = Now;
 			return new JsonObject { ["crystal"] = u.Crystal, ["mp_now"] = u.Mp, ["mpbuy_count"] = u.MpBuyCount };
 		}
 
 		int TourRank(User u) { return 1 + State.Users.Values.Count(o => o.TourPoints > u.TourPoints); }
 
+		/// <summary>"reward" lists the coins tour_end gives ranks 1 to 3.</summary>
 		JsonNode Api_tour_list(Call c)
 		{
+			int rivals = Math.Min(TourRivals, State.Users.Count - 1);
 			return new JsonObject
 			{
-				["tour_id"] = TourId, ["mp_cost"] = TourMpCost, ["reward"] = Ints(new[] { 300, 200, 100 }), ["banner"] = "banner/tour_" + TourId + ".png",
-				["rule_url"] = "http://" + c.Host + "/rules/", ["special_name"] = "每週擂台", ["special_end_time"] = WeekEnd,
+				["tour_id"] = TourId, ["mp_cost"] = TourMpCost, ["reward"] = Ints(new[] { 1, 2, 3 }.Select(r => 100 * (rivals + 2 - r))), ["banner"] = "banner/tour_" + TourId + ".png",
+				["rule_url"] = "http://" + c.Host + "/rules/", ["special_name"] = TourName, ["special_end_time"] = WeekEnd,
 				["special_rank_now"] = TourRank(c.User), ["special_pt_now"] = c.User.TourPoints
 			};
 		}
@@ -254,12 +250,11 @@ namespace GameServer
 			if (c.I("id") != TourId)
 				throw new ApiError(-94, "InvalidTourament");
 			Enter(u, TourMpCost, 0);
-			u.InTour = true;
 			u.MissionId = -1;
 			JsonArray battles = Battles(u, 2, Data.TourOf(u.Bp) + 1, false, false);
 			u.TourRivals.Clear();
 			JsonArray rivals = new JsonArray();
-			foreach (User o in State.Users.Values.Where(o => o != u).OrderBy(_ => State.Random.Next()).Take(4))
+			foreach (User o in State.Users.Values.Where(o => o != u).OrderBy(_ => State.Random.Next()).Take(TourRivals))
 			{
 				JsonArray ans = new JsonArray();
 				int right = 0;
@@ -299,22 +294,21 @@ namespace GameServer
 			bool complete = (log?["battle"] as JsonArray ?? new JsonArray()).Any(b => Int(b["pos"]) == 100);
 			int right = CountAnswers(u, log).right;
 			int rank = complete ? 1 + u.TourRivals.Values.Count(r => r > right) : u.TourRivals.Count + 1;
-			int places = u.TourRivals.Count + 2 - rank;
+			int places = u.TourRivals.Count + 2 - rank, coin = complete ? 100 * places : 0;
 			int oldTour = Data.TourOf(u.Bp);
 			int bp = Math.Max(complete && rank <= 3 ? 40 - 10 * rank : -10, -u.Bp);
 			int pt = complete ? places * 10 + right : 0;
 			u.Bp += bp;
 			u.TourPoints += pt;
-			u.Coin += complete ? 100 * places : 0;
+			u.Coin += coin;
 			State.AddExp(u, complete ? 20 : 0);
-			u.TourHistory.Add(new TourRecord { Id = u.TourHistory.Count + 1, Name = "每週擂台", Time = Now, Rank = rank, Point = pt });
-			u.InTour = false;
+			u.TourHistory.Add(new TourRecord { Id = u.TourHistory.Count + 1, Name = TourName, Time = Now, Rank = rank, Point = pt });
 			u.MissionId = 0;
 			JsonObject user = UserBlock(u);
 			user["bp_now"] = u.Bp - Data.Bp[oldTour - 1];
 			return new JsonObject
 			{
-				["reward"] = new JsonObject { ["rank"] = rank, ["coin"] = complete ? 100 * places : 0, ["exp"] = complete ? 20 : 0, ["drop"] = new JsonArray() },
+				["reward"] = new JsonObject { ["rank"] = rank, ["coin"] = coin, ["exp"] = complete ? 20 : 0, ["drop"] = new JsonArray() },
 				["bp"] = bp, ["pt"] = pt, ["pt_total"] = u.TourPoints, ["user"] = user
 			};
 		}

@@ -40,7 +40,7 @@ namespace GameServer
 
 		JsonNode Api_card_sell(Call c)
 		{
-			List<Card> cards = c.Ints("ids").Select(p => State.PoolCard(c.User, p)).ToList();
+			List<Card> cards = PoolCards(c, "ids");
 			if (cards.Any(InDeck(c.User)))
 				throw new ApiError(-92, "InvalidRequest");
 			foreach (Card card in cards)
@@ -51,13 +51,16 @@ namespace GameServer
 			return new JsonObject { ["coin_now"] = c.User.Coin, ["card_list"] = CardList(c.User) };
 		}
 
+		/// <summary>The caller's cards whose pool ids the field lists (-221 if one is not theirs).</summary>
+		List<Card> PoolCards(Call c, string key) { return c.Ints(key).Select(p => State.PoolCard(c.User, p)).ToList(); }
+
 		static Func<Card, bool> InDeck(User u) { return card => u.Decks.Any(d => d.Contains(card.PoolId)); }
 
 		/// <summary>Materials feed exp to the target; the coin cost is EnhanceController's (rank factor x lv x (deck_cost+30) per material).</summary>
 		JsonNode Api_card_enh(Call c)
 		{
 			Card target = State.PoolCard(c.User, c.I("target_id"));
-			List<Card> materials = c.Ints("source_id").Select(p => State.PoolCard(c.User, p)).ToList();
+			List<Card> materials = PoolCards(c, "source_id");
 			if (materials.Count == 0 || materials.Contains(target) || materials.Any(InDeck(c.User)))
 				throw new ApiError(-92, "InvalidRequest");
 			if (target.Lv >= Data.CardInt(target.CardId, "rank") * 10)
@@ -82,7 +85,7 @@ namespace GameServer
 		JsonNode Api_card_evo(Call c)
 		{
 			Card target = State.PoolCard(c.User, c.I("target_id"));
-			List<Card> materials = c.Ints("source_id").Select(p => State.PoolCard(c.User, p)).ToList();
+			List<Card> materials = PoolCards(c, "source_id");
 			JsonObject entry = Data.Cards[target.CardId];
 			int next = Int(entry["evo_next"]);
 			List<int> need = entry["evo_material"].AsArray().Select(Int).OrderBy(i => i).ToList();
@@ -103,7 +106,7 @@ namespace GameServer
 
 		JsonNode Api_card_fav(Call c)
 		{
-			List<Card> cards = c.Ints("ids").Select(p => State.PoolCard(c.User, p)).ToList();
+			List<Card> cards = PoolCards(c, "ids");
 			cards.ForEach(card => card.Fav = c.I("fav") == 1);
 			return Ints(cards.Select(card => card.PoolId));
 		}

@@ -211,16 +211,6 @@ namespace GameServer
 			return 0;
 		}
 
-		public static double Num(JsonNode n)
-		{
-			if (n is JsonValue v)
-			{
-				if (v.TryGetValue(out double d)) return d;
-				if (v.TryGetValue(out string s) && double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d)) return d;
-			}
-			return 0;
-		}
-
 		public static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 	}
 }

@@ -36,7 +36,7 @@ namespace GameServer
 				["bp_now"] = u.Bp - Data.Bp[Data.TourOf(u.Bp) - 1], ["invite_code"] = u.InviteCode, ["daily_count"] = u.DailyCount,
 				["free_draw"] = u.LastFreeDrawDay != Today, ["mpbuy_count"] = MpBuyCount(u),
 				["follower_count"] = State.Users.Values.Count(o => o.Following.Contains(u.Id)), ["following_count"] = u.Following.Count,
-				["is_advance_user"] = u.AdvanceUser ? 1 : 0, ["answerRateList"] = AnswerRates(u)
+				["answerRateList"] = AnswerRates(u)
 			};
 		}
 
@@ -63,7 +63,7 @@ namespace GameServer
 			{
 				["user_id"] = o.Id, ["name"] = o.Name, ["lv"] = o.Lv, ["comment"] = o.Comment, ["fb_id"] = o.FbId ?? "0",
 				["captain_card"] = leader?.CardId ?? 1, ["captain_card_lv"] = leader?.Lv ?? 1, ["help_count"] = o.HelpDay == Today ? o.HelpCount : 0,
-				["isFollowing"] = following, ["isFollower"] = follower, ["isMutual"] = following && follower, ["isEncouraged"] = false,
+				["isFollowing"] = following, ["isFollower"] = follower, ["isMutual"] = following && follower,
 				["answer_rate"] = AnswerRates(o).ToJsonString()
 			};
 		}
@@ -79,7 +79,7 @@ namespace GameServer
 
 		JsonArray Questions(int count)
 		{
-			return Arr(Data.Questions.Where(q => q["order"] == null).OrderBy(_ => State.Random.Next()).Take(count), q => QuestionJson(q));
+			return Arr(Data.Questions.Where(q => q["order"] == null).OrderBy(_ => State.Random.Next()).Take(count), QuestionJson);
 		}
 
 		static JsonObject QuestionJson(JsonObject q)

@@ -88,10 +88,7 @@ namespace GameServer
 				else if (g.Type == 4)
 					u.FriendPoint += g.Value;
 				else if (g.Type == 5)
-				{
 					u.Mp = Math.Max(u.Mp, u.MpLimit);
-					u.MpTime = Now;
-				}
 				u.Gifts.Remove(g);
 			}
 			return new JsonObject { ["coin_now"] = u.Coin, ["crystal_now"] = u.Crystal, ["fp_now"] = u.FriendPoint, ["mp_now"] = u.Mp };
@@ -116,7 +113,7 @@ namespace GameServer
 		{
 			return new JsonObject
 			{
-				["Id"] = r.Id, ["FromUserId"] = r.From, ["ToUserId"] = r.To, ["RequestType"] = r.Type == 2 ? 2 : r.Type == 3 ? 3 : 1,
+				["Id"] = r.Id, ["FromUserId"] = r.From, ["ToUserId"] = r.To, ["RequestType"] = r.Type,
 				["RequestValue"] = r.Value, ["CreateTime"] = r.Created, ["GrantTime"] = r.GrantTime
 			};
 		}
@@ -137,7 +134,8 @@ namespace GameServer
 		JsonNode Api_request_send(Call c)
 		{
 			User u = c.User;
-			foreach (FriendRequest r in State.Requests.Where(r => c.Ints("mp_check").Contains(r.Id)).ToList())
+			List<int> check = c.Ints("mp_check"), unlock = c.Ints("unlock_check");
+			foreach (FriendRequest r in State.Requests.Where(r => check.Contains(r.Id)).ToList())
 			{
 				if (r.To == u.Id && !r.Granted)
 				{
@@ -150,7 +148,7 @@ namespace GameServer
 					State.Requests.Remove(r);
 				}
 			}
-			foreach (FriendRequest r in State.Requests.Where(r => r.To == u.Id && r.Type == 3 && c.Ints("unlock_check").Contains(r.Id)).ToList())
+			foreach (FriendRequest r in State.Requests.Where(r => r.To == u.Id && r.Type == 3 && unlock.Contains(r.Id)).ToList())
 			{
 				Card card = State.Users[r.From].Cards.Find(x => x.PoolId.ToString() == r.Value.Split('_')[0]);
 				if (card != null && !card.UnlockFriends.Contains(u.Id))

@@ -15,7 +15,7 @@ namespace GameServer
 		public List<JsonObject> Missions = new List<JsonObject>();
 		public List<JsonObject> EventStages = new List<JsonObject>();
 		public List<int> Exp, SpiritExp, Bp;
-		public List<JsonObject> Questions = new List<JsonObject>();
+		public List<JsonObject> Questions;
 
 		public Catalog(string dir)
 		{
@@ -125,7 +125,7 @@ namespace GameServer
 	{
 		public int Id;
 		public string Uuid, Name, Comment = "", InviteCode, FbToken, FbId, SessionKey;
-		public bool Banned, AdvanceUser;
+		public bool Banned;
 		public int Lv = 1, Exp, Coin = 3000, Crystal = 20, FriendPoint = 400;
 		public int Mp = 20, MpLimit = 20, BagLimit = 40, DeckLimit = 20, ActiveDeck, Bp, MpBuyCount, DailyCount = -1, HelpCount;
 		public long MpTime, LastLoginDay, LastFreeDrawDay, MpBuyDay, HelpDay;
@@ -144,10 +144,10 @@ namespace GameServer
 		public List<TourRecord> TourHistory = new List<TourRecord>();
 		/// <summary>Answers right / total by question category 1..6.</summary>
 		public int[] Right = new int[7], Total = new int[7];
-		/// <summary>The battle in progress: mission id (0 none), tournament flag, helper, and its drops as
+		/// <summary>The battle in progress: mission id (0 none, -1 the tournament), helper, and its drops as
 		/// [battle pos, type (1 card, 2 coins), value].</summary>
 		public int MissionId, HelperId;
-		public bool InTour;
+		public bool InTour { get { return MissionId == -1; } }
 		public List<int[]> Drops = new List<int[]>();
 		/// <summary>Per rival of the tournament in progress: user id and right answers.</summary>
 		public Dictionary<int, int> TourRivals = new Dictionary<int, int>();

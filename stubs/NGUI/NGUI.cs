@@ -51,11 +51,7 @@ public class UIEventListener : MonoBehaviour
 	void OnClick() { if (onClick != null) onClick(gameObject); }
 	void OnPress(bool isPressed) { if (onPress != null) onPress(gameObject, isPressed); }
 
-	public static UIEventListener Get(GameObject go)
-	{
-		UIEventListener listener = go.GetComponent<UIEventListener>();
-		return listener != null ? listener : go.AddComponent<UIEventListener>();
-	}
+	public static UIEventListener Get(GameObject go) { return go.GetComponent<UIEventListener>() ?? go.AddComponent<UIEventListener>(); }
 }
 
 public class UICamera : MonoBehaviour
@@ -66,13 +62,11 @@ public class UICamera : MonoBehaviour
 
 public class UIRoot : MonoBehaviour { public float pixelSizeAdjustment { get { return 1f; } } }
 
-public class UIRect : MonoBehaviour { }
-
-public class UIWidget : UIRect
+public class UIWidget : MonoBehaviour
 {
-	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+	public enum Pivot { Center }
 	public Color color { get; set; } = Color.white;
-	public Pivot pivot { get; set; } = Pivot.Center;
+	public Pivot pivot { get; set; }
 	public int depth { get; set; }
 	public int width { get; set; } = 100;
 	public int height { get; set; } = 100;
@@ -91,7 +85,7 @@ public class UILabel : UIWidget
 	public bool applyGradient { get; set; }
 }
 
-public class UIPanel : UIRect
+public class UIPanel : MonoBehaviour
 {
 	public int depth { get; set; }
 	// No clipping region is kept, so nothing is ever out of bounds.
@@ -115,19 +109,12 @@ public class UIInput : MonoBehaviour { public string value { get; set; } = ""; }
 public class UIPopupList : MonoBehaviour { public string value { get; set; } = ""; }
 public class UISpriteAnimation : MonoBehaviour { public string namePrefix { get; set; } }
 
-public class UIWidgetContainer : MonoBehaviour { }
-public class UIProgressBar : UIWidgetContainer { public float value { get; set; } }
-public class UISlider : UIProgressBar { }
+public class UISlider : MonoBehaviour { public float value { get; set; } }
 public class UIScrollBar : UISlider { public float barSize { get; set; } = 1f; }
 
-public class UIButtonColor : UIWidgetContainer
+public class UIButton : MonoBehaviour
 {
 	public Color disabledColor = Color.white;
-	public virtual void UpdateColor(bool instant) { }
-}
-
-public class UIButton : UIButtonColor
-{
 	public string disabledSprite;
 	string normal;
 	bool on = true;
@@ -140,6 +127,8 @@ public class UIButton : UIButtonColor
 		set { on = value; Show(value ? normal : disabledSprite); }
 	}
 
+	public void UpdateColor(bool instant) { }
+
 	void Show(string sprite)
 	{
 		UISprite s = GetComponent<UISprite>();
@@ -150,8 +139,8 @@ public class UIButton : UIButtonColor
 // Tweens jump straight to their end: PlayForward shows "to", PlayReverse and ResetToBeginning show "from".
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut, BounceIn, BounceOut }
-	public enum Style { Once, Loop, PingPong }
+	public enum Method { Linear, EaseIn }
+	public enum Style { Once, PingPong }
 	public Method method;
 	public Style style;
 	public float duration = 1f;
@@ -169,8 +158,7 @@ public class TweenPosition : UITweener
 
 	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
 	{
-		TweenPosition tp = go.GetComponent<TweenPosition>();
-		if (tp == null) tp = go.AddComponent<TweenPosition>();
+		TweenPosition tp = go.GetComponent<TweenPosition>() ?? go.AddComponent<TweenPosition>();
 		tp.from = go.transform.localPosition;
 		tp.to = pos;
 		tp.duration = duration;
@@ -204,8 +192,7 @@ public class SpringPanel : MonoBehaviour
 	// Moves the panel to its target at once.
 	public static SpringPanel Begin(GameObject go, Vector3 pos, float strength)
 	{
-		SpringPanel sp = go.GetComponent<SpringPanel>();
-		if (sp == null) sp = go.AddComponent<SpringPanel>();
+		SpringPanel sp = go.GetComponent<SpringPanel>() ?? go.AddComponent<SpringPanel>();
 		sp.strength = strength;
 		go.transform.localPosition = pos;
 		return sp;

@@ -29,12 +29,11 @@ namespace OnePF
 		// TEST-ONLY switch (false by default): set only by a test's own code, never by the game, host or server.
 		// While it is false every purchase fails with "unpaid".
 		public static bool TestPurchaseSucceeds;
-		// Recorded: mapSku calls as "sku,store,storeSku", and the purchases made and not yet consumed.
-		public static readonly List<string> MappedSkus = new List<string>();
+		// The purchases made and not yet consumed.
 		public static readonly List<Purchase> Owned = new List<Purchase>();
 		static int count;
 
-		public static void mapSku(string sku, string storeName, string storeSku) { MappedSkus.Add(sku + "," + storeName + "," + storeSku); }
+		public static void mapSku(string sku, string storeName, string storeSku) { }
 
 		public static void purchaseProduct(string sku, string developerPayload = "")
 		{

@@ -33,7 +33,7 @@ namespace HutongGames.PlayMaker
 
 	public class FsmEventTarget
 	{
-		public enum EventTarget { Self, GameObject, GameObjectFSM, FSMComponent, BroadcastAll, HostFSM, SubFSMs }
+		public enum EventTarget { Self, BroadcastAll }
 		public EventTarget target;
 	}
 
@@ -66,7 +66,6 @@ public class PlayMakerFSM : MonoBehaviour
 
 public class PlayMakerGlobals
 {
-	static PlayMakerGlobals instance;
-	public static PlayMakerGlobals Instance { get { return instance ?? (instance = new PlayMakerGlobals()); } }
+	public static PlayMakerGlobals Instance { get; } = new PlayMakerGlobals();
 	public FsmVariables Variables { get; } = new FsmVariables();
 }

@@ -15,7 +15,7 @@ namespace SimpleJSON
 		public virtual JSONNode this[string aKey] { get { return new JSONLazyCreator(this, aKey); } set { } }
 		public virtual string Value { get { return ""; } set { } }
 		public virtual int Count { get { return 0; } }
-		public virtual void Add(string aKey, JSONNode aItem) { }
+		internal virtual void Add(string aKey, JSONNode aItem) { }
 		public virtual void Add(JSONNode aItem) { Add(null, aItem); }
 
 		public JSONArray AsArray { get { return this as JSONArray; } }
@@ -160,7 +160,7 @@ namespace SimpleJSON
 			set { if (aIndex < 0 || aIndex >= list.Count) list.Add(value); else list[aIndex] = value; }
 		}
 		public override int Count { get { return list.Count; } }
-		public override void Add(string aKey, JSONNode aItem) { list.Add(aItem); }
+		internal override void Add(string aKey, JSONNode aItem) { list.Add(aItem); }
 		public override string ToString() { return list.Count == 0 ? "[]" : "[ " + string.Join(", ", list) + " ]"; }
 	}
 
@@ -179,7 +179,7 @@ namespace SimpleJSON
 			set { if (aIndex >= 0 && aIndex < items.Count) items[aIndex] = new KeyValuePair<string, JSONNode>(items[aIndex].Key, value); else Add(null, value); }
 		}
 		public override int Count { get { return items.Count; } }
-		public override void Add(string aKey, JSONNode aItem)
+		internal override void Add(string aKey, JSONNode aItem)
 		{
 			if (string.IsNullOrEmpty(aKey)) aKey = System.Guid.NewGuid().ToString();
 			int i = Find(aKey);
@@ -219,7 +219,7 @@ namespace SimpleJSON
 			set { var o = new JSONClass(); o.Add(aKey, value); Set(o); }
 		}
 		public override string Value { get { return ""; } set { Set(new JSONData(value)); } }
-		public override void Add(string aKey, JSONNode aItem)
+		internal override void Add(string aKey, JSONNode aItem)
 		{
 			JSONNode n = aKey == null ? (JSONNode)new JSONArray() : new JSONClass();
 			n.Add(aKey, aItem);

@@ -17,14 +17,14 @@ namespace UnityEngine
 		public string Tag = "Untagged";
 		public bool Active = true;
 		public List<SceneObject> Children = new List<SceneObject>();
-		/// <summary>Inspector values of the components' serialized fields, by field name.</summary>
+		// Inspector values of the components' serialized fields, by field name.
 		public Dictionary<string, object> Values = new Dictionary<string, object>();
 		public SceneObject(string name, params Type[] components) { Name = name; Components = components; }
 	}
 
 	public static class Engine
 	{
-		public const float Step = 1f / 30f;
+		internal const float Step = 1f / 30f;
 		static readonly Dictionary<string, SceneObject[]> scenes = new Dictionary<string, SceneObject[]>();
 		static readonly List<GameObject> objects = new List<GameObject>();
 		static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -41,9 +41,9 @@ namespace UnityEngine
 		static string persistent, streaming;
 		static Dictionary<string, string> hostMap;
 
-		public static int FrameCount { get; private set; }
+		internal static int FrameCount { get; private set; }
 		public static string LoadedLevel { get; private set; }
-		public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+		internal static readonly string ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 		public static string PersistentDataPath { get => persistent ??= TempDir("persistent"); set => persistent = value; }
 		public static string StreamingAssetsPath { get => streaming ??= TempDir("streaming"); set => streaming = value; }
 		public static Dictionary<string, string> HostMap
@@ -167,10 +167,10 @@ namespace UnityEngine
 				if (ft == typeof(string)) { f.SetValue(c, string.Empty); continue; }
 				if (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))) { f.SetValue(c, Items(c, f.Name, ft)); continue; }
 				if (ft.Namespace == "UnityEngine" && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null) { f.SetValue(c, Activator.CreateInstance(ft)); continue; }
-				bool isGo = ft == typeof(GameObject), isComp = typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract;
 				if (ft == typeof(Material)) { f.SetValue(c, new Material { name = f.Name }); continue; }
-				if (!(isGo || isComp || ft == typeof(AudioClip))) continue;
 				if (ft == typeof(AudioClip)) { f.SetValue(c, new AudioClip { name = f.Name.TrimStart('_') }); continue; }
+				bool isGo = ft == typeof(GameObject), isComp = typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract;
+				if (!isGo && !isComp) continue;
 				var lower = f.Name.ToLowerInvariant();
 				bool prefab = lower.Contains("prefab") || lower.Contains("preb") || lower.Contains("prb");
 				var named = c.transform.Find(f.Name);

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android }
+	public enum RuntimePlatform { Android }
 	public enum SystemLanguage { ChineseTraditional, English }
 	public enum KeyCode { E, Escape }
 	public enum TextureFormat { RGB24 }
@@ -94,7 +94,6 @@ namespace UnityEngine
 	// any other (blank) clip is recorded, and counts as playing only in the frame it started.
 	public class Animation : Behaviour
 	{
-		public readonly List<string> Played = new List<string>();
 		readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 		readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
 		string current;
@@ -103,7 +102,7 @@ namespace UnityEngine
 		AnimationClip Clip => current != null && clips.TryGetValue(current, out var c) && c.length > 0 ? c : null;
 		public bool Play(string animation)
 		{
-			Played.Add(current = animation);
+			current = animation;
 			playFrame = Engine.FrameCount;
 			started = Time.time;
 			if (Clip != null) Engine.Animated.Add(this);
@@ -151,14 +150,12 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		public readonly List<string> Triggers = new List<string>();
-		public readonly Dictionary<string, object> Parameters = new Dictionary<string, object>();
 		int changed = Engine.FrameCount;
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { settled = Engine.FrameCount > changed };
 		public bool IsInTransition(int layerIndex) => false;
-		public void SetBool(string name, bool value) { Parameters[name] = value; changed = Engine.FrameCount; }
-		public void SetInteger(string name, int value) { Parameters[name] = value; changed = Engine.FrameCount; }
-		public void SetTrigger(string name) { Triggers.Add(name); changed = Engine.FrameCount; }
+		public void SetBool(string name, bool value) => changed = Engine.FrameCount;
+		public void SetInteger(string name, int value) => changed = Engine.FrameCount;
+		public void SetTrigger(string name) => changed = Engine.FrameCount;
 	}
 
 	public class Camera : Behaviour

@@ -27,7 +27,7 @@ namespace UnityEngine
 			lock (inFlight) inFlight.Add(task);
 		}
 
-		public bool isDone => task.IsCompleted;
+		internal bool isDone => task.IsCompleted;
 		public float progress => isDone ? 1f : 0f;
 		public string error => isDone ? task.Result.error : null;
 		internal byte[] bytes => isDone ? task.Result.body ?? new byte[0] : new byte[0];

@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class iTween
 {
-	public enum LoopType { none, loop, pingPong }
+	public enum LoopType { none, pingPong }
 
 	// Reads "position" or "x"/"y"/"z" (world space, as iTween does unless "islocal" is set).
 	public static void MoveTo(GameObject target, Hashtable args)
