@@ -74,8 +74,8 @@ public class NewbieMissionCore : MonoBehaviour
         // 1.
         GlobalObjects.SetMissionData(missionData, mission, null, false);
 
-        // Back is disabled for the whole tutorial. The completion callback sets it to false again
-        // before leaving.
+        // Back is disabled for the whole tutorial. The completion callback turns it back on before
+        // leaving.
         Singleton<AndroidBackManager>.Instance.IsBackClickable = false;
 	}
 
@@ -419,7 +419,7 @@ public class NewbieMissionCore : MonoBehaviour
             NewbieFlagManager.LoadFlag();
             NewbieFlagManager.SetFlagOn(NewbieFlagManager.FlagType.Battle);
             NewbieFlagManager.SaveFlag();
-            Singleton<AndroidBackManager>.Instance.IsBackClickable = false;
+            Singleton<AndroidBackManager>.Instance.IsBackClickable = true;
             // The story scene loads only after the end tip's callback runs.
             Application.LoadLevel("Story");
         });

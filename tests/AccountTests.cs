@@ -266,6 +266,7 @@ public class AccountTests : GameTest
 		RunUntil(() => Engine.LoadedLevel == "Story");
 		NewbieFlagManager.LoadFlag();
 		Assert.True(NewbieFlagManager.GetFlag(NewbieFlagManager.FlagType.Battle));
+		Assert.True(Singleton<AndroidBackManager>.Instance.IsBackClickable);
 	}
 
 	[Fact]
