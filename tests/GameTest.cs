@@ -48,7 +48,14 @@ public abstract class GameTest : IDisposable
 		Server.Stop();
 	}
 
-	protected static void RunUntil(Func<bool> done, int maxFrames = 3000) => Assert.True(Engine.RunUntil(done, maxFrames), "the game did not get there in " + maxFrames + " frames; scene " + Engine.LoadedLevel + "; log:\n" + Tail());
+	/// <summary>Runs frames until done; some of the game's waits are on the wall clock (TimeSwitch), so it also gives them 5 real seconds.</summary>
+	protected static void RunUntil(Func<bool> done, int maxFrames = 3000)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		bool got = Engine.RunUntil(done, maxFrames);
+		while (!got && clock.Elapsed.TotalSeconds < 5) { Thread.Sleep(5); got = Engine.RunUntil(done, 1); }
+		Assert.True(got, "the game did not get there in " + maxFrames + " frames; scene " + Engine.LoadedLevel + "; log:\n" + Tail());
+	}
 
 	static string Tail() { string text = Log.ToString(); return text.Substring(Math.Max(0, text.Length - 3000)); }
 

@@ -20,9 +20,7 @@ public class StartTests : GameTest
 		Boot();
 		GameObject tip = Find<TitleSceneControl>().newbieTips100;
 		Assert.False(tip.activeSelf);
-		// The intro waits on the wall clock (TimeSwitch), not on game time.
-		for (int i = 0; i < 600 && !tip.activeSelf; i++) { Engine.Frame(); Thread.Sleep(10); }
-		Assert.True(tip.activeSelf);
+		RunUntil(() => tip.activeSelf, 1);
 		RunUntil(() => GameObject.Find("B001_login") != null, 300);
 	}
 }
