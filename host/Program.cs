@@ -1,6 +1,7 @@
 // The start: does Unity's part for the game's scripts. It registers the scene table, sets the
 // settings (server host map, data folders), loads the first scene, runs frames and reads typed
-// commands: click <object name>, list, frames <n>, quit.
+// commands: click <object name>, type <object name> <text>, press <object name> [frames], back [frames], list,
+// frames <n>, quit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,21 +19,53 @@ Engine.Frames(30);
 for (string line; !Engine.QuitRequested && (line = Console.ReadLine()) != null && line.Trim() != "quit"; )
 {
 	string[] words = line.Trim().Split(' ', 2);
+	string[] more = words.Length == 2 ? words[1].Split(' ', 2) : new string[0];
+	int frames = 1;
 	if (words[0] == "click" && words.Length == 2) Click(words[1]);
+	else if (words[0] == "type" && words.Length == 2) Type(more[0], more.Length == 2 ? more[1] : "");
+	else if (words[0] == "press" && words.Length == 2 && (more.Length == 1 || int.TryParse(more[1], out frames))) Press(more[0], frames);
+	else if (words[0] == "back" && (words.Length == 1 || int.TryParse(words[1], out frames))) Engine.HoldKey(KeyCode.Escape, frames);
 	else if (words[0] == "list") List();
 	else if (words[0] == "frames" && words.Length == 2 && int.TryParse(words[1], out int n)) Engine.Frames(n);
-	else Console.WriteLine("commands: click <object name> | list | frames <n> | quit");
+	else Console.WriteLine("commands: click <object name> | type <object name> <text> | press <object name> [frames] | back [frames] | list | frames <n> | quit");
 	Engine.Frames(30);
+}
+
+// A plain name means the newest live object of that name (the dialog just opened); a path goes to GameObject.Find.
+static GameObject Named(string name)
+{
+	GameObject go = name.Contains('/') ? GameObject.Find(name) : UnityEngine.Object.FindObjectsOfType<Transform>().LastOrDefault(t => t.name == name)?.gameObject;
+	if (go == null) Console.WriteLine("no live object named " + name);
+	return go;
 }
 
 static void Click(string name)
 {
-	// A plain name means the newest live object of that name (the dialog just opened); a path goes to GameObject.Find.
-	GameObject go = name.Contains('/') ? GameObject.Find(name) : UnityEngine.Object.FindObjectsOfType<Transform>().LastOrDefault(t => t.name == name)?.gameObject;
+	GameObject go = Named(name);
 	UIButton button = UnityEngine.Object.FindObjectsOfType<UIButton>().FirstOrDefault(b => b.gameObject == go);
-	if (go == null) Console.WriteLine("no live object named " + name);
-	else if (button != null && !button.isEnabled) Console.WriteLine(name + " is disabled");
-	else go.SendMessage("OnClick");
+	if (button != null && !button.isEnabled) Console.WriteLine(name + " is disabled");
+	else go?.SendMessage("OnClick");
+}
+
+// Sets what the player typed into the object's UIInput, or picked in its UIPopupList.
+static void Type(string name, string text)
+{
+	GameObject go = Named(name);
+	UIInput input = UnityEngine.Object.FindObjectsOfType<UIInput>().FirstOrDefault(i => i.gameObject == go);
+	UIPopupList popup = UnityEngine.Object.FindObjectsOfType<UIPopupList>().FirstOrDefault(p => p.gameObject == go);
+	if (input != null) input.value = text;
+	else if (popup != null) popup.value = text;
+	else if (go != null) Console.WriteLine(name + " takes no text");
+}
+
+// Presses the object and holds it for the frames given, then lets go.
+static void Press(string name, int frames)
+{
+	GameObject go = Named(name);
+	if (go == null) return;
+	go.SendMessage("OnPress", true);
+	Engine.Frames(frames);
+	go.SendMessage("OnPress", false);
 }
 
 static void List()

@@ -131,12 +131,12 @@ public class HomeQuestTests : GameTest
 	{
 		LoginAsGuest();
 		Click("openStatusButton");
-		Singleton<AndroidBackManager>.Instance.OnBackButtonClick();
+		Engine.HoldKey(KeyCode.Escape, 1);
 		Assert.False(MenuButtonsController.instance.statusPanel.activeSelf);
 		Assert.True(MenuButtonsController.instance.menuPanel.activeSelf);
 		Click("Quests");
 		RunUntil(() => Find<QuestsCore_New>() != null);
-		Singleton<AndroidBackManager>.Instance.OnBackButtonClick();
+		Engine.HoldKey(KeyCode.Escape, 1);
 		Assert.Equal("是否要退出遊戲？", Dialog());
 		Click("positiveButton");
 		RunUntil(() => Engine.QuitRequested);

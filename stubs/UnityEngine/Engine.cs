@@ -98,13 +98,23 @@ namespace UnityEngine
 			foreach (var d in destroys.Where(d => d.due <= Time.now + 1e-6).ToArray()) { destroys.Remove(d); DestroyNow(d.obj); }
 		}
 
+		// Holds the key down for the frames given (one at least), then lets it go on the next frame.
+		public static void HoldKey(KeyCode key, int frames)
+		{
+			Input.Down[key] = FrameCount + 1;
+			Frames(Math.Max(frames, 1));
+			Input.Down.Remove(key);
+			Input.Up[key] = FrameCount + 1;
+			Frame();
+		}
+
 		public static void Reset()
 		{
 			for (int pass = 0; pass < 3; pass++) foreach (var go in LiveObjects()) if (go.transform.parent == null) DestroyNow(go);
 			foreach (var go in LiveObjects()) foreach (var c in go.components) c.destroyed = go.destroyed = true;
 			objects.Clear(); behaviours.Clear(); Animated.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); loads.Clear();
 			Time.now = Time.real = 0; Time.deltaTime = 0; Time.timeScale = 1; fixedDue = 0; FrameCount = 0;
-			LoadedLevel = null; QuitRequested = false; OpenedUrls.Clear();
+			LoadedLevel = null; QuitRequested = false; OpenedUrls.Clear(); Input.Down.Clear(); Input.Up.Clear();
 			PlayerPrefs.Forget(); Resources.Forget(); WWW.Forget();
 		}
 

@@ -45,13 +45,15 @@ namespace UnityEngine
 		public static void LogError(object message, Object context) => Console.Error.WriteLine("Error: " + message);
 	}
 
+	// No touches or mouse; the keys that the host holds (Engine.HoldKey): down on the first frame held, up on the frame after.
 	public static class Input
 	{
+		internal static readonly Dictionary<KeyCode, int> Down = new Dictionary<KeyCode, int>(), Up = new Dictionary<KeyCode, int>();
 		public static Vector3 mousePosition => Vector3.zero;
 		public static int touchCount => 0;
-		public static bool GetKey(KeyCode key) => false;
-		public static bool GetKeyDown(KeyCode key) => false;
-		public static bool GetKeyUp(KeyCode key) => false;
+		public static bool GetKey(KeyCode key) => Down.ContainsKey(key);
+		public static bool GetKeyDown(KeyCode key) => Down.TryGetValue(key, out int frame) && frame == Engine.FrameCount;
+		public static bool GetKeyUp(KeyCode key) => Up.TryGetValue(key, out int frame) && frame == Engine.FrameCount;
 		public static bool GetMouseButtonDown(int button) => false;
 	}
 
