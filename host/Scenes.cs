@@ -27,6 +27,18 @@ public static class SceneTable
 	static SceneObject Cam(params Type[] more) => T("MainCamera", "Main Camera", more.Prepend(typeof(Camera)).ToArray());
 	static SceneObject[] Battle => new[] { Cam(typeof(Skybox), typeof(CameraShakeController)), O("Camera", typeof(Camera)),
 		O("EnemyAndChest Camera", typeof(Camera)), O("CameraRoot"), O("AnsPanel"), O("Balls"), O("ChestContainer") };
+	// The battle card prefab (the core's spiritPrefab): each effect object holds one effect per element, which the card
+	// finds by name (Common.DeepFind), and a card aims at no enemy (customTarget) until the player drags it onto one.
+	static GameObject Card<T>() where T : Component
+	{
+		GameObject prefab = Resources.Load<GameObject>("spiritPrefab/" + typeof(T).Name);
+		dynamic card = prefab.GetComponent<T>();
+		foreach (GameObject effect in new GameObject[] { card.tattooObject, card.showAtkEffectGO, card.showSpecEffectGO, card.skillEffectGO, card.readyEffectGO })
+			ByElement(effect);
+		if (card is NewbieBattleSpiritItem) card.customTarget = null;
+		return prefab;
+	}
+	static void ByElement(GameObject effect) { foreach (string color in new[] { "Red", "Blue", "Yellow" }) effect.transform.Find(color).gameObject.SetActive(false); }
 
 	static void Scene(string name, params SceneObject[] roots)
 	{
@@ -39,6 +51,8 @@ public static class SceneTable
 
 	public static void Register()
 	{
+		// The effect prefab's enemy entry effect holds one effect per element too.
+		ByElement(Resources.Load<GameObject>("EffectControl").GetComponent<EffectControl>().showEnemyPreb);
 		Scene("Start", O("LoadTitleScene", typeof(LoadTitleScene)), O("FBController", typeof(FBController)),
 			O("AWSAnalyticsController", typeof(AWSAnalyticsController)), O("FlurryController", typeof(FlurryController)),
 			O("AppsFlyerController", typeof(AppsFlyerController)));
@@ -47,8 +61,9 @@ public static class SceneTable
 		Scene("Newbie", Cam(), O("NewbieControl", typeof(NewbieControl), typeof(MAComponent)));
 		Scene("NewbieBattle", Battle.Concat(new[] { O("Cards"), O("Enemy0Effect", typeof(NewbieEnemyEffectPoolController)), O("Enemy1Effect", typeof(NewbieEnemyEffectPoolController)),
 			new SceneObject("Questions") { Children = "123".Select(c => O(c.ToString(), typeof(NewbieBattleQuestionItem), typeof(PlayMakerFSM))).ToList() },
-			new SceneObject("Selections") { Children = "1234".Select(c => O(c.ToString(), typeof(NewbieBattleSelectionItem), typeof(UIButton), typeof(PlayMakerFSM), typeof(MAComponent))).ToList() },
-			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent)).Set("cardsParent", "Cards"),
+			new SceneObject("Selections") { Children = "1234".Select(c => O(c.ToString(), typeof(NewbieBattleSelectionItem), typeof(UIButton), typeof(UILabel), typeof(PlayMakerFSM), typeof(MAComponent))).ToList() },
+			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph))
+				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()),
 			O("QuestionPanelController", typeof(NewbieQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(MAComponent)),
 			O("RetireButton", typeof(NewbieRetireButtonController), typeof(PlayMakerFSM), typeof(MAComponent)) }).ToArray());
@@ -94,12 +109,12 @@ public static class SceneTable
 			O("backButton", typeof(ChangeSceneButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true));
 		Scene("NewBattle", Battle.Concat(Enumerable.Range(0, 3).Select(i => O("Enemy" + i + "Effect", typeof(EnemyEffectPoolController))))
 			.Concat(Enumerable.Range(0, 3).Select(i => O("Question" + i, typeof(NewBattleQuestionItem), typeof(PlayMakerFSM), typeof(MAComponent))))
-			.Concat(Enumerable.Range(0, 4).Select(i => O("Selection" + i, typeof(NewBattleSelectionItem), typeof(UIButton), typeof(PlayMakerFSM), typeof(MAComponent))))
+			.Concat(Enumerable.Range(0, 4).Select(i => O("Selection" + i, typeof(NewBattleSelectionItem), typeof(UIButton), typeof(UILabel), typeof(PlayMakerFSM), typeof(MAComponent))))
 			.Concat(Enumerable.Range(0, 4).Select(i => O("OrderingSelection" + i, typeof(OrderingSelectionController), typeof(PlayMakerFSM), typeof(MAComponent)))).Concat(new[] { O("RewardBG"),
 			O("ComboPanelController", typeof(ComboPanelController)), O("RetireButton", typeof(RetireButtonController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("OrderQController", typeof(OrderQController), typeof(PlayMakerFSM)),
 			O("OrderingQuestionPanelController", typeof(OrderingQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
-			O("MissionCore", typeof(MissionCore), typeof(BattleController), typeof(PlayMakerFSM), typeof(MAComponent)),
+			O("MissionCore", typeof(MissionCore), typeof(BattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph)).Set("spiritPrefab", Card<NewBattleSpiritItem>()),
 			O("QuestionPanelController", typeof(NewQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("CompetitorController", typeof(CompetitorController)) }).ToArray());
 		Scene("BattleEnding", Cam(), O("BattleEndCore", typeof(BattleEndCore), typeof(MAComponent)));

@@ -165,10 +165,8 @@ public class AccountTests : GameTest
 
 	static UILabel Shown(string text) => UnityEngine.Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.gameObject.activeInHierarchy && l.text.Contains(text));
 
-	// The tutorial battle's graphs are not written: these call, in the graph's order, what they call.
-	NewbieMissionCore core;
-	NewbieBattleController Battle => core.GetComponent<NewbieBattleController>();
-	static NewbieBattleEnemyItem[] Enemies => NewbieMissionCore.enemyItemList.Where(e => e.GetBattleID() == GlobalObjects.battleRelatedData.nowBattleIndex && e.GetNowHP() > 0).ToArray();
+	// The tutorial battle, played as the player plays it through the host's stand-in for its graphs (BattleGraph).
+	static string State => Find<NewbieMissionCore>() ? NewbieBattleController.GetNowState() : "";
 
 	static void CloseOwl()
 	{
@@ -176,94 +174,38 @@ public class AccountTests : GameTest
 			if (Find<OwlDialogControl>()?.dialogLabel.text.Length > 0) Click("maskSprite");
 	}
 
-	/// <summary>The tutorial battle's opening (NewbieMissionCore's graph) up to the first enemies.</summary>
-	void OpenTutorial()
+	/// <summary>Boots and opens the tutorial battle, whose graph runs up to its first question.</summary>
+	static void OpenTutorial()
 	{
 		Boot();
 		NewbieBattleTipsController.Progress = NewbieBattleTipsController.OwlTips.None;
 		Load("NewbieBattle");
-		Engine.Frame();
-		core = Find<NewbieMissionCore>();
-		foreach (string step in new[] { "FSMInit", "MissionInit", "SceneInit", "SceneInitFinish", "ShowScene", "QuestionCheck", "QuestionCheckFinished", "DownloadNeededSprite", "DownloadFinished" })
-			if (step.EndsWith("Finish") || step.EndsWith("Finished")) Await(core, step); else Step(core, step);
-		// The card prefab holds one effect per element under each effect object, and no target of its own.
-		NewbieBattleSpiritItem card = core.spiritPrefab.GetComponent<NewbieBattleSpiritItem>();
-		foreach (GameObject g in new[] { card.tattooObject, card.showAtkEffectGO, card.showSpecEffectGO, card.skillEffectGO, card.readyEffectGO, EffectControl.Instance.showEnemyPreb })
-			foreach (string color in new[] { "Red", "Blue", "Yellow" })
-				g.transform.Find(color);
-		card.customTarget = null;
-		Step(core, "InstantiateCards");
-		Spawn();
+		RunUntil(() => State == BattleGraph.SelectQuestion);
 	}
 
-	/// <summary>One question: the tile of most elements (icons 05-08 over 02-04), the right answer, the cards' attacks, the enemies' turn, a new question on the tile.</summary>
-	void Round()
+	/// <summary>One question: the tile of most elements (icons 05-08 over 02-04), then an answer.</summary>
+	static void Round(bool right)
 	{
-		NewbieBattleQuestionItem tile = UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>().OrderByDescending(t => Vars(t).GetFsmString("type").Value).First();
-		Step(tile, "SetQuestion");
-		NewbieQuestionPanelController panel = Find<NewbieQuestionPanelController>();
-		foreach (string step in new[] { "ResetText", "Init", "ShowText" }) Step(panel, step);
-		string order = Vars(tile).GetFsmString("ansOrderString").Value;
-		var answers = UnityEngine.Object.FindObjectsOfType<NewbieBattleSelectionItem>().OrderBy(a => a.name).ToArray();
-		for (int k = 0; k < 4; k++) Step(answers[k], "SetAnswer", order[k] - '0');
-		Vars(panel).GetFsmString("ansOrderString").Value = order;
-		Vars(panel).GetFsmInt("selectAnsId").Value = order.IndexOf('0');
-		foreach (var a in answers) Step(a, "UpdateButtonColor", a.IsRightAns());
-		Step(panel, "SetQuestionLog");
-		foreach (var c in UnityEngine.Object.FindObjectsOfType<NewbieBattleSpiritItem>())
-		{
-			c.UpdateSpeCD();
-			Step(c, "CheckIsAbleToAttack");
-			if (!Vars(c).GetFsmBool("isAbleToAttack").Value) continue;
-			foreach (string step in new[] { "PrepareToAtk", "CheckAnswerSkill", "Attack" }) Step(c, step);
-			Await(c, "AttackFinished");
-		}
-		Engine.Frames(30);
-		foreach (var e in Enemies)
-		{
-			Step(e, "DecreaseTurn");
-			if (!Vars(e).GetFsmBool("isAttack").Value) continue;
-			Step(e, "Attack");
-			Await(e, "AttackFinished");
-		}
-		Step(tile, "Init");
-		CloseOwl();
-	}
-
-	/// <summary>A battle's start: its enemies, the owl's tips, the question tiles; in battle 2 the player aims a card.</summary>
-	void Spawn()
-	{
-		Step(core, "CheckIsBattle");
-		Step(Battle, "EnemyInstatiate");
-		CloseOwl();
-		foreach (var t in UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>()) Step(t, "Init");
-		if (GlobalObjects.battleRelatedData.nowBattleIndex != 2) return;
-		Step(Enemies[0], "AimedAnimation");
-		CloseOwl();
+		RunUntil(() => State == BattleGraph.SelectQuestion);
+		Tap(UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>().OrderByDescending(t => t.GetComponent<PlayMakerFSM>().FsmVariables.GetFsmString("type").Value).First());
+		RunUntil(() => State == BattleGraph.SelectAnswer);
+		Tap(UnityEngine.Object.FindObjectsOfType<NewbieBattleSelectionItem>().First(a => a.IsRightAns() == right));
 	}
 
 	[Fact]
 	public void TutorialBattleIsWonAndGoesToTheStory()
 	{
 		OpenTutorial();
-		Assert.Equal("新手教學", core.stageNameLabel.text);
-		for (int b = 0; b < 3; b++)
+		Assert.Equal("新手教學", Find<NewbieMissionCore>().stageNameLabel.text);
+		BattleRelatedData data = GlobalObjects.battleRelatedData;
+		for (int n = 0; Engine.LoadedLevel != "Story"; n++)
 		{
-			if (b > 0) Spawn();
-			for (int n = 0; Enemies.Length > 0; n++)
-			{
-				Assert.True(n < 10, "battle " + b + " does not end");
-				Round();
-			}
-			Step(Battle, "BattleWin");
-			CloseOwl();
-			Await(core, "AnimationFinished");
+			Assert.True(n < 40, "the tutorial does not end");
+			RunUntil(() => Engine.LoadedLevel == "Story" || State == BattleGraph.SelectQuestion || Find<OwlDialogControl>() != null);
+			if (Find<OwlDialogControl>() != null) CloseOwl();
+			else if (State == BattleGraph.SelectQuestion) Round(true);
 		}
-		Assert.Equal(3, GlobalObjects.battleRelatedData.missionLog.battle.Count);
-		Step(core, "MissionComplete");
-		RunUntil(() => Find<OwlDialogControl>() != null);
-		CloseOwl();
-		RunUntil(() => Engine.LoadedLevel == "Story");
+		Assert.Equal(new[] { 1, 2, 99, 100 }, data.missionLog.battle.Select(b => b.pos));
 		NewbieFlagManager.LoadFlag();
 		Assert.True(NewbieFlagManager.GetFlag(NewbieFlagManager.FlagType.Battle));
 		Assert.True(Singleton<AndroidBackManager>.Instance.IsBackClickable);
@@ -281,15 +223,15 @@ public class AccountTests : GameTest
 		Assert.Equal(1f, Time.timeScale);
 
 		OpenTutorial();
-		Step(Battle, "BattleLose");
-		Await(core, "AnimationFinished");
-		Step(Battle, "CheckIfContinue");
-		RunUntil(() => Shown("聖水不足") != null);
+		while (Shown("聖水不足") == null)
+		{
+			foreach (BattleEnemy e in GlobalObjects.GetEnemyData()) { e.atk_now = 99999; e.current_atk_cd = 1; }
+			Round(false);
+			RunUntil(() => Shown("聖水不足") != null || State == BattleGraph.SelectQuestion);
+		}
 		Click("negativeButton");
 		RunUntil(() => Shown("放棄任務") != null);
 		Click("positiveButton");
-		Await(core, "False");
-		Step(Battle, "MissionEnd");
 		RunUntil(() => Engine.LoadedLevel == "TitleScene");
 	}
 }

@@ -1,100 +1,42 @@
-// Battle and results jobs (J24-J28). The battle's PlayMaker graphs are not written: Step calls, in the graph's order,
-// the methods that the graph calls on MissionCore, BattleController, the question panel and items (BattleGraph, shared).
+// Battle and results jobs (J24-J28), played as the player plays them: the host's stand-in for the battle graphs
+// (BattleGraph) runs the battle scene; a test clicks a question tile and an answer when the graph waits for them.
 using System.Linq;
+using HutongGames.PlayMaker;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-/// <summary>The battle graph's steps, shared by the mission and tournament tests.</summary>
-public abstract class BattleGraph : GameTest
+/// <summary>The player's side of a mission or tournament battle, shared by the mission and tournament tests.</summary>
+public abstract class BattleTest : GameTest
 {
-	protected MissionCore core;
-	protected BattleController Battle => core.GetComponent<BattleController>();
+	protected static MissionCore Core => Find<MissionCore>();
 	protected static NewBattleSpiritItem[] Cards => Object.FindObjectsOfType<NewBattleSpiritItem>();
-	protected static NewBattleEnemyItem[] Enemies => MissionCore.enemyItemList.Where(e => e && e.GetBattleID() == GlobalObjects.battleRelatedData.nowBattleIndex && e.GetNowHP() > 0).ToArray();
-	/// <summary>MissionCore's graph from the scene's start up to the cards.</summary>
-	protected void Open()
+	protected static string State => Core ? BattleController.GetNowState() : "";
+
+	/// <summary>When the graph asks for a question, picks the first tile and answers it right or wrong.</summary>
+	protected static void Round(bool right)
 	{
-		Engine.Frame();
-		core = Find<MissionCore>();
-		foreach (string step in new[] { "FSMInit", "MissionInit", "SceneInit", "SceneInitFinish", "ShowScene", "QuestionCheck", "QuestionCheckFinished",
-			"DownloadNeededSprite", "DownloadFinished" })
-			if (step.EndsWith("Finish") || step.EndsWith("Finished")) Await(core, step); else Step(core, step);
-		// The card prefab holds one effect per element under each effect object, as does the enemy's entry effect
-		// (found by Common.DeepFind).
-		NewBattleSpiritItem card = core.spiritPrefab.GetComponent<NewBattleSpiritItem>();
-		foreach (GameObject g in new[] { card.tattooObject, card.showAtkEffectGO, card.showSpecEffectGO, card.skillEffectGO, card.readyEffectGO, EffectControl.Instance.showEnemyPreb })
-			foreach (string color in new[] { "Red", "Blue", "Yellow" })
-				g.transform.Find(color);
-		Step(core, "InstantiateCards");
+		RunUntil(() => State == BattleGraph.SelectQuestion);
+		Click("Question0");
+		RunUntil(() => State == BattleGraph.SelectAnswer);
+		Tap(Object.FindObjectsOfType<NewBattleSelectionItem>().First(a => a.IsRightAns() == right));
 	}
 
-	protected void Spawn()
+	/// <summary>Answers right until the condition holds.</summary>
+	protected static void Win(Func<bool> until)
 	{
-		Step(core, "CheckIsBattle");
-		Step(Battle, "EnemyInstatiate");
-		Engine.Frames(60);
-	}
-
-	/// <summary>One question: tiles, the chosen question in the panel, an answer, the cards' attacks, the enemies' turn.</summary>
-	protected void Round(bool right)
-	{
-		NewBattleQuestionItem[] tiles = Object.FindObjectsOfType<NewBattleQuestionItem>();
-		foreach (var t in tiles) Step(t, "Init");
-		Step(tiles[0], "SetQuestion");
-		NewQuestionPanelController panel = Find<NewQuestionPanelController>();
-		foreach (string step in new[] { "ResetText", "Init", "ShowText" }) Step(panel, step);
-		string order = Vars(tiles[0]).GetFsmString("ansOrderString").Value;
-		NewBattleSelectionItem[] answers = Object.FindObjectsOfType<NewBattleSelectionItem>().OrderBy(s => s.name).ToArray();
-		for (int k = 0; k < 4; k++) Step(answers[k], "SetAnswer", order[k] - '0');
-		Vars(panel).GetFsmBool("isTiming").Value = true;
-		Engine.Frames(30);
-		Vars(panel).GetFsmBool("isTiming").Value = false;
-		Vars(panel).GetFsmString("ansOrderString").Value = order;
-		Vars(panel).GetFsmInt("selectAnsId").Value = order.IndexOf(right ? '0' : '1');
-		foreach (var a in answers) Step(a, "UpdateButtonColor", a.IsRightAns());
-		Step(panel, "SetQuestionLog");
-		Step(Find<ComboPanelController>(), "UpdateCombo", right);
-		foreach (var c in Cards.Where(_ => right))
-		{
-			c.UpdateSpeCD();
-			Step(c, "CheckIsAbleToAttack");
-			if (!Vars(c).GetFsmBool("isAbleToAttack").Value) continue;
-			Step(c, "PrepareToAtk");
-			Step(c, "CheckAnswerSkill");
-			if (Vars(c).GetFsmBool("isAnswerSkillCast").Value) Step(c, "CastAnswerSkill");
-			Step(c, "Attack");
-			Await(c, "AttackFinished");
-		}
-		Engine.Frames(30);
-		foreach (var e in Enemies)
-		{
-			Step(e, "DecreaseTurn");
-			if (!Vars(e).GetFsmBool("isAttack").Value) continue;
-			Step(e, "Attack");
-			Await(e, "AttackFinished");
-		}
-		foreach (var c in Cards) Step(c, "UpdateBuffRounds");
-	}
-
-	/// <summary>Fights the battle in play to its end, answering right; opens a dropped chest; the win (BattleController).</summary>
-	protected void Fight()
-	{
-		Spawn();
-		Vars(core).GetFsmInt("battleRound").Value = 0;
-		while (Enemies.Length > 0)
-		{
-			Vars(core).GetFsmInt("battleRound").Value++;
+		for (RunUntil(() => until() || State == BattleGraph.SelectQuestion); !until(); RunUntil(() => until() || State == BattleGraph.SelectQuestion))
 			Round(true);
-		}
-		Engine.Frames(30);
-		foreach (ChestController chest in Object.FindObjectsOfType<ChestController>())
+	}
+
+	/// <summary>The enemies hit hard and at once (the test's own strong foes) and the player answers wrong, until the
+	/// condition holds.</summary>
+	protected static void Lose(Func<bool> until)
+	{
+		for (RunUntil(() => until() || State == BattleGraph.SelectQuestion); !until(); RunUntil(() => until() || State == BattleGraph.SelectQuestion))
 		{
-			Step(chest, "OpenChest");
-			Engine.Frames(60);
-			Step(chest, "DestroyChest");
+			foreach (BattleEnemy e in GlobalObjects.GetEnemyData()) { e.atk_now = 99999; e.current_atk_cd = 1; }
+			Round(false);
 		}
-		Step(Battle, "BattleWin");
-		Await(core, "AnimationFinished");
 	}
 
 	/// <summary>Waits until a label shows the text, then clicks the button.</summary>
@@ -106,10 +48,10 @@ public abstract class BattleGraph : GameTest
 	}
 }
 
-public class BattleTests : BattleGraph
+public class BattleTests : BattleTest
 {
 	/// <summary>Logs in with a deck of the three elements and the given missions cleared, starts a mission as the stage
-	/// panel does and opens the battle scene.</summary>
+	/// panel does and opens the battle scene, whose graph runs up to the first question.</summary>
 	GameServer.User StartMission(int id, params int[] cleared)
 	{
 		GameServer.User user = LoginAsGuest();
@@ -123,65 +65,38 @@ public class BattleTests : BattleGraph
 		api.Start();
 		RunUntil(() => GlobalObjects.battleRelatedData != null);
 		Load("NewBattle");
-		Open();
+		RunUntil(() => State == BattleGraph.SelectQuestion);
 		return user;
 	}
 
-	/// <summary>An ordering round (OrderQController's graph): the answers picked in the right order or not, the chest.</summary>
-	void Ordering(bool right)
-	{
-		OrderQController q = Find<OrderQController>();
-		OrderingQuestionPanelController panel = Find<OrderingQuestionPanelController>();
-		Step(q, "Init");
-		foreach (string step in new[] { "ResetText", "Init", "ShowText" }) Step(panel, step);
-		string order = Vars(q).GetFsmString("ansOrderString").Value;
-		OrderingSelectionController[] answers = Object.FindObjectsOfType<OrderingSelectionController>().OrderBy(s => s.name).ToArray();
-		for (int k = 0; k < 4; k++) Step(answers[k], "SetAnswer", order[k] - '0');
-		for (int n = 1; n <= 4; n++)
-			Vars(q).GetFsmInt("orderingAns" + n).Value = Vars(panel).GetFsmInt("orderingAns" + n).Value = right ? n - 1 : 4 - n;
-		Step(panel, "SetQuestionLog");
-		Step(q, "IsOrderingCorrect");
-		Await(q, right ? "True" : "False");
-		Step(q, "ChestInstantiate");
-		Step(q, right ? "OpenChest" : "DestroyChest");
-		Engine.Frames(90);
-	}
-
-	/// <summary>The enemies hit hard and at once, so the cards fall (the test's own strong foes).</summary>
-	void Overpower()
-	{
-		for (int i = 0; i < 4 && Cards.Any(c => c.GetNowHP() > 0); i++)
-		{
-			foreach (BattleEnemy e in GlobalObjects.GetEnemyData()) { e.atk_now = 99999; e.current_atk_cd = 1; }
-			Round(false);
-		}
-		Engine.Frames(30);
-	}
+	static bool Dialog(string text) => Object.FindObjectsOfType<UILabel>().Any(l => l.text.Contains(text));
 
 	[Fact]
 	public void MissionIsPlayedToItsResults()
 	{
 		StartMission(111);
-		for (int b = 0; b < 3; b++) Fight();
+		MissionCore core = Core;
 		BattleRelatedData data = GlobalObjects.battleRelatedData;
+		Win(() => Engine.LoadedLevel == "BattleEnding");
 		Assert.True(data.missionData.question.Count >= 10, "question_more keeps ten questions");
 		Assert.True(data.topAnsCombo >= 3 && data.missionLog.question.All(q => q.a == 1));
 		Assert.Equal(new[] { 20, 23 }, data.rewardCardIDs);
 		Assert.Equal("x 2", core.getCardLabel.text);
-		Step(core, "MissionComplete");
-		RunUntil(() => Engine.LoadedLevel == "BattleEnding");
+		Assert.Equal(new[] { 1, 2, 99, 100 }, data.missionLog.battle.Select(b => b.pos));
 	}
 
 	[Fact]
 	public void OrderingRoundOpensItsChest()
 	{
 		StartMission(113, 111, 112);
-		Fight();
-		Fight();
-		Ordering(true);
-		Assert.Equal(new[] { 1, 2, 3, 4 }, GlobalObjects.battleRelatedData.missionLog.question_seq[0].a);
-		Assert.Equal(GlobalObjects.battleRelatedData.missionData.battle[2].drop.value, GlobalObjects.battleRelatedData.showGetGold);
-		Assert.Equal(3, GlobalObjects.battleRelatedData.nowBattleIndex);
+		FsmVariables ordering = Find<OrderQController>().GetComponent<PlayMakerFSM>().FsmVariables;
+		Win(() => ordering.GetFsmString("ansOrderString").Value != "");
+		for (char n = '0'; n < '4'; n++) Click("OrderingSelection" + ordering.GetFsmString("ansOrderString").Value.IndexOf(n));
+		BattleRelatedData data = GlobalObjects.battleRelatedData;
+		RunUntil(() => data.showGetGold == data.missionData.battle[2].drop.value);
+		Assert.Equal(new[] { 1, 2, 3, 4 }, data.missionLog.question_seq[0].a);
+		Assert.Equal(3, data.nowBattleIndex);
+		RunUntil(() => State == BattleGraph.SelectQuestion);
 	}
 
 	[Fact]
@@ -189,18 +104,12 @@ public class BattleTests : BattleGraph
 	{
 		GameServer.User user = StartMission(111);
 		GlobalObjects.battleRelatedData.helper = null;
-		Spawn();
-		Overpower();
-		Step(Battle, "BattleLose");
-		Await(core, "AnimationFinished");
-		Step(Battle, "CheckIfContinue");
+		Lose(() => Dialog("消耗10瓶聖水"));
 		Answer("positiveButton", "消耗10瓶聖水");
-		Await(core, "True");
+		RunUntil(() => Cards.All(c => c.GetNowHP() > 0));
 		Assert.Equal(10, user.Crystal);
 		Assert.Equal(10, GlobalObjects.GetPlayer().crystal);
-		foreach (var c in Cards) Step(c, "Revive");
-		Step(Battle, "ReviveSpirit");
-		Assert.All(Cards, c => Assert.True(c.GetNowHP() > 0));
+		RunUntil(() => State == BattleGraph.SelectQuestion);
 		Click("RetireButton");
 		Answer("positiveButton");
 		RunUntil(() => Find<CityControl>() != null);
@@ -209,19 +118,22 @@ public class BattleTests : BattleGraph
 	}
 
 	[Fact]
-	public void ContinueNeedsTenCrystals()
+	public void ContinueNeedsTenCrystalsElseTheMissionIsGivenUp()
 	{
 		GameServer.User user = StartMission(111);
+		GlobalObjects.battleRelatedData.helper = null;
 		GlobalObjects.GetPlayer().crystal = user.Crystal = 9;
-		Step(Battle, "CheckIfContinue");
+		Lose(() => Dialog("聖水不足"));
 		Answer("positiveButton", "聖水不足");
 		Engine.Frames(30);
-		Assert.True(Battle.shopPanel.activeSelf);
-		Battle.shopPanelESCButton.SendMessage("OnClick");
-		Answer("negativeButton");
+		BattleController battle = Find<BattleController>();
+		Assert.True(battle.shopPanel.activeSelf);
+		battle.shopPanelESCButton.SendMessage("OnClick");
+		Answer("negativeButton", "聖水不足");
 		Answer("positiveButton", "放棄的話");
-		RunUntil(() => core.GetComponent<PlayMakerFSM>().SentEvents.Contains("False"));
+		RunUntil(() => Find<CityControl>() != null);
 		Assert.Equal(9, user.Crystal);
+		Assert.Equal(0, user.MissionId);
 	}
 
 	[Fact]
@@ -229,15 +141,9 @@ public class BattleTests : BattleGraph
 	{
 		StartMission(111);
 		OtherPlayer helper = GlobalObjects.battleRelatedData.helper;
-		Spawn();
-		Overpower();
-		int alive = Cards.Count(c => c.GetNowHP() > 0);
-		Step(Battle, "IsHelperExist");
-		Await(core, "True");
-		Step(Battle, "HelperReplace");
-		Assert.Null(GlobalObjects.battleRelatedData.helper);
+		Lose(() => GlobalObjects.battleRelatedData.helper == null);
 		Assert.Contains(GlobalObjects.battleRelatedData.battleSpirits, s => s.id == helper.leader.id && s.current_hp > 0);
-		Assert.Equal(alive + 1, Cards.Count(c => c.GetNowHP() > 0));
+		Assert.Equal(1, Cards.Count(c => c.GetNowHP() > 0));
 	}
 
 	[Fact]
@@ -245,9 +151,7 @@ public class BattleTests : BattleGraph
 	{
 		GameServer.User user = StartMission(111);
 		int coin = GlobalObjects.GetPlayer().coin, helperId = GlobalObjects.battleRelatedData.helper.user_id;
-		for (int b = 0; b < 3; b++) Fight();
-		Step(core, "MissionComplete");
-		RunUntil(() => Find<BattleEndCore>() != null);
+		Win(() => Find<BattleEndCore>() != null);
 		Answer("positiveButton", "加為你的好友");
 		RunUntil(() => Object.FindObjectsOfType<UILabel>().Any(l => l.text.StartsWith("已成功將")));
 		BattleEndCore end = Find<BattleEndCore>();

@@ -1,11 +1,11 @@
-// Tournament jobs (J29-J33): the lobby, the rounds (one battle each, played through BattleGraph), the ranking between
+// Tournament jobs (J29-J33): the lobby, the rounds (one battle each, played as in BattleTest), the ranking between
 // rounds, the end with its BP and points panels, and the history.
 using System.Linq;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-public class TournamentTests : BattleGraph
+public class TournamentTests : BattleTest
 {
 	GameServer.User user;
 
@@ -34,21 +34,19 @@ public class TournamentTests : BattleGraph
 		Engine.Frames(30);
 	}
 
-	/// <summary>From the ranking, the next round's battle (MissionCore's graph up to the cards).</summary>
+	/// <summary>From the ranking, the next round's battle, up to its first question.</summary>
 	void Next()
 	{
 		Click("button_next");
 		RunUntil(() => Engine.LoadedLevel == "NewBattle");
-		Open();
+		RunUntil(() => State == BattleGraph.SelectQuestion);
 	}
 
 	/// <summary>A round: its battle fought to the win, then the ranking again.</summary>
 	void NextRound()
 	{
 		Next();
-		Fight();
-		Step(core, "MissionComplete");
-		RunUntil(() => Find<TournamentRankingCore>() != null);
+		Win(() => Find<TournamentRankingCore>() != null);
 		Engine.Frames(30);
 	}
 
@@ -66,7 +64,7 @@ public class TournamentTests : BattleGraph
 		Assert.True(user.InTour);
 		Assert.Equal(15, user.Mp);
 		Next();
-		Assert.Equal(4, Vars(core).GetFsmInt("spiritCount").Value);
+		Assert.Equal(4, Vars(Core).GetFsmInt("spiritCount").Value);
 		Assert.Equal(4, Cards.Length);
 	}
 
@@ -75,9 +73,7 @@ public class TournamentTests : BattleGraph
 	{
 		Enter();
 		Next();
-		Spawn();
 		CompetitorController rivals = Find<CompetitorController>();
-		Step(rivals, "InitCompetitorObject");
 		CompetitorIconController[] icons = rivals.competitorParent.GetComponentsInChildren<CompetitorIconController>();
 		List<float>[] answers = GlobalObjects.battleRelatedData.tournamentData.competitor.Skip(1).Select(c => c.ans[0][0]).OrderBy(a => a[1]).ToArray();
 		Assert.Equal(3, icons.Length);
@@ -89,13 +85,8 @@ public class TournamentTests : BattleGraph
 			Assert.Equal(answers[i][1] < clock.Value ? -285f + i * 80 : 465f + i * 80, icons[i].transform.localPosition.x);
 		Assert.True(icons[0].answerSprite.gameObject.activeSelf);
 		Assert.Equal(answers[0][0] == 1 ? "battle_frame_18" : "battle_frame_19", icons[0].answerSprite.spriteName);
-		clock.Value = 20;
-		Engine.Frames(30);
 		Round(true);
-		Step(rivals, "CompetitorLeave");
-		Step(Battle, "IsCompetitorAnimationEnd");
-		Await(core, "AnimationFinished");
-		Assert.All(icons, icon => Assert.Equal(-700f, icon.transform.localPosition.x));
+		RunUntil(() => icons.All(icon => icon.transform.localPosition.x == -700f));
 	}
 
 	[Fact]
@@ -113,7 +104,7 @@ public class TournamentTests : BattleGraph
 		Assert.Equal(data.tournamentData.competitor.Select(c => c.ans_turns[0]).OrderBy(t => t), rows.Select(r => int.Parse(r.turnLabel.text)));
 		Assert.Equal("1234", string.Concat(Enumerable.Range(0, 4).Select(i => data.tournamentData.GetRankJSON()["data"][0][i]["rank"].Value)));
 		Next();
-		Assert.Equal(1, Vars(core).GetFsmInt("encountConut").Value);
+		Assert.Equal(1, Vars(Core).GetFsmInt("encountConut").Value);
 	}
 
 	[Fact]
