@@ -156,6 +156,8 @@ public class BattleGraph : MonoBehaviour
 		fsm.Fsm.ActiveStateName = SelectQuestion;
 		while ((tile = tiles.FirstOrDefault(t => t.gameObject == clicked)) == null)
 		{
+			// Each tile shows its elements' icon (a special skill may change them).
+			foreach (Component t in tiles) t.GetComponent<UILabel>().text = Vars(t).GetFsmString("type").Value;
 			// A special skill may end the battle while the player chooses.
 			if (Enemies.Length == 0) break;
 			yield return null;

@@ -35,7 +35,11 @@ public static class SceneTable
 		dynamic card = prefab.GetComponent<T>();
 		foreach (GameObject effect in new GameObject[] { card.tattooObject, card.showAtkEffectGO, card.showSpecEffectGO, card.skillEffectGO, card.readyEffectGO })
 			ByElement(effect);
-		if (card is NewbieBattleSpiritItem) card.customTarget = null;
+		if (card is NewbieBattleSpiritItem)
+		{
+			UnityEngine.Object.DestroyImmediate(card.customTarget.gameObject);
+			card.customTarget = null;
+		}
 		return prefab;
 	}
 	static void ByElement(GameObject effect) { foreach (string color in new[] { "Red", "Blue", "Yellow" }) effect.transform.Find(color).gameObject.SetActive(false); }
@@ -60,7 +64,7 @@ public static class SceneTable
 		Scene("TitleScene", Cam(), new SceneObject("TitleSceneControl", typeof(TitleSceneControl), typeof(MAComponent)) { Children = { Off("newbieTips100"), O("clearButton", typeof(ClearCacheButton), typeof(MAComponent)) } });
 		Scene("Newbie", Cam(), O("NewbieControl", typeof(NewbieControl), typeof(MAComponent)));
 		Scene("NewbieBattle", Battle.Concat(new[] { O("Cards"), O("Enemy0Effect", typeof(NewbieEnemyEffectPoolController)), O("Enemy1Effect", typeof(NewbieEnemyEffectPoolController)),
-			new SceneObject("Questions") { Children = "123".Select(c => O(c.ToString(), typeof(NewbieBattleQuestionItem), typeof(PlayMakerFSM))).ToList() },
+			new SceneObject("Questions") { Children = "123".Select(c => O(c.ToString(), typeof(NewbieBattleQuestionItem), typeof(UILabel), typeof(PlayMakerFSM))).ToList() },
 			new SceneObject("Selections") { Children = "1234".Select(c => O(c.ToString(), typeof(NewbieBattleSelectionItem), typeof(UIButton), typeof(UILabel), typeof(PlayMakerFSM), typeof(MAComponent))).ToList() },
 			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph))
 				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()),
@@ -108,7 +112,7 @@ public static class SceneTable
 		Scene("TournamentRecord", Cam(), O("NoRecord", typeof(UILabel)), O("TournamentRecordCore", typeof(TournamentRecordCore), typeof(MAComponent)),
 			O("backButton", typeof(ChangeSceneButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true));
 		Scene("NewBattle", Battle.Concat(Enumerable.Range(0, 3).Select(i => O("Enemy" + i + "Effect", typeof(EnemyEffectPoolController))))
-			.Concat(Enumerable.Range(0, 3).Select(i => O("Question" + i, typeof(NewBattleQuestionItem), typeof(PlayMakerFSM), typeof(MAComponent))))
+			.Concat(Enumerable.Range(0, 3).Select(i => O("Question" + i, typeof(NewBattleQuestionItem), typeof(UILabel), typeof(PlayMakerFSM), typeof(MAComponent))))
 			.Concat(Enumerable.Range(0, 4).Select(i => O("Selection" + i, typeof(NewBattleSelectionItem), typeof(UIButton), typeof(UILabel), typeof(PlayMakerFSM), typeof(MAComponent))))
 			.Concat(Enumerable.Range(0, 4).Select(i => O("OrderingSelection" + i, typeof(OrderingSelectionController), typeof(PlayMakerFSM), typeof(MAComponent)))).Concat(new[] { O("RewardBG"),
 			O("ComboPanelController", typeof(ComboPanelController)), O("RetireButton", typeof(RetireButtonController), typeof(PlayMakerFSM), typeof(MAComponent)),
