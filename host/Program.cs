@@ -9,7 +9,7 @@ using UnityEngine;
 
 SceneTable.Register();
 if (Environment.GetEnvironmentVariable("GAME_HOST_MAP") == null)
-	Engine.HostMap = new Dictionary<string, string> { ["api.qs.gameserver.example"] = "127.0.0.1:8400", ["api-member.feedback-service.example"] = "127.0.0.1:8400", ["api.mixpanel.com"] = "127.0.0.1:8400" };
+	Engine.HostMap = new Dictionary<string, string> { ["api.qs.gameserver.example"] = "127.0.0.1:8400", ["api-member.feedback-service.example"] = "127.0.0.1:8400", ["api.mixpanel.com"] = "127.0.0.1:8400", ["graph.facebook.com"] = "127.0.0.1:8400" };
 Engine.PersistentDataPath = Path.GetFullPath(Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? "run/data");
 Directory.CreateDirectory(Engine.PersistentDataPath);
 Engine.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");

@@ -104,10 +104,10 @@ public class AccountTests : GameTest
 		RunUntil(() => Find<MainControl>() != null);
 		GameServer.User user = Server.State.ByUuid(PlayerPrefs.GetString("uuid", ""));
 		Assert.Equal("小綠", user.Name);
-		Assert.Equal(card, user.Cards.Single().CardId);
+		Assert.Equal(card, user.Cards[0].CardId);
 		Assert.Equal(user.Id, PlayerPrefs.GetInt("userID", 0));
 		Assert.Equal(user.SessionKey, GlobalObjects.GetSessionKey());
-		Assert.Equal(card, GlobalObjects.GetPlayer().spiritsArray.Single().id);
+		Assert.Equal(card, GlobalObjects.GetPlayer().spiritsArray[0].id);
 	}
 
 	[Fact]
@@ -140,7 +140,7 @@ public class AccountTests : GameTest
 	{
 		GameServer.User bot = Server.State.ByUuid("bot-1");
 		GameServer.User user = LoginWithFacebook();
-		Assert.Equal(FB.AccessToken, user.FbToken);
+		Assert.Equal((FB.AccessToken, FB.AccountId), (user.FbToken, user.FbId));
 		Assert.True(PlayerPrefsX.GetBool("isFBBind", false));
 		MyPlayer player = GlobalObjects.GetPlayer();
 		Assert.Equal(FB.AccountId, player.myFB.id);

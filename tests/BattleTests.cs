@@ -188,6 +188,7 @@ public class BattleTests : BattleGraph
 	public void LostBattleContinuesWithCrystalsThenIsGivenUp()
 	{
 		GameServer.User user = StartMission(111);
+		int coin = user.Coin;
 		GlobalObjects.battleRelatedData.helper = null;
 		Spawn();
 		Overpower();
@@ -205,6 +206,7 @@ public class BattleTests : BattleGraph
 		Answer("positiveButton");
 		RunUntil(() => Find<CityControl>() != null);
 		Assert.Equal(0, user.MissionId);
+		Assert.Equal(coin, user.Coin);
 		Assert.Null(GlobalObjects.battleRelatedData);
 	}
 

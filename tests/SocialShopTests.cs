@@ -224,7 +224,7 @@ public class SocialShopTests : GameTest
 		Tap(core.requestMPPanel.selectAllButton);
 		Tap(core.requestMPPanel.sendButton);
 		RunUntil(() => Dialog() == "已成功送出請求。");
-		Assert.Equal(new[] { 1001, 1002 }, Server.State.Requests.Where(r => r.Type == 1).Select(r => r.To).OrderBy(i => i));
+		Assert.Equal(new[] { 1001, 1002, 1003 }, Server.State.Requests.Where(r => r.Type == 1).Select(r => r.To).OrderBy(i => i));
 		Assert.All(Server.State.Requests, r => Assert.Equal(user.Id, r.From));
 	}
 

@@ -119,18 +119,22 @@ public class TournamentTests : BattleGraph
 	[Fact]
 	public void TournamentEndGivesBPAndPointsThenBackToTheLobby()
 	{
+		Lobby(u => u.Bp = 90);
 		Enter();
 		for (int r = 0; r < 3; r++) NextRound();
 		Assert.Equal("比賽結果", Find<TournamentRankingCore>().titleLabel.text);
 		Click("button_confirm");
 		RunUntil(() => Find<BattleEndCore>() is BattleEndCore e && e.bpLabel.text != "");
 		BattleEndCore end = Find<BattleEndCore>();
-		Assert.Equal(user.Bp.ToString(), end.bpLabel.text);
+		// The server pays the rank that the game shows; past a level, BP counts from the new level (100 BP).
+		Assert.Equal(end.rankLabel.text, user.TourHistory[0].Rank.ToString());
+		Assert.Equal((user.Bp - 90).ToString(), end.bpLabel.text);
+		Assert.Equal(user.Bp - 100, GlobalObjects.GetPlayer().bp_now);
 		Assert.False(user.InTour);
 		Click("button_ok");
-		string left = (GlobalObjects.GetPlayer().tourup_require_bp - user.Bp).ToString();
+		string left = (200 - GlobalObjects.GetPlayer().bp_now).ToString();
 		RunUntil(() => !end.resultPanel.activeSelf && end.bpRequireLabel.text == left);
-		Assert.Equal("擂台 1 級", end.tourLabel.text);
+		Assert.Equal("擂台 2 級", end.tourLabel.text);
 		Click("button_ok");
 		RunUntil(() => !end.panel_bp.activeSelf && end.ptTotalLabel.text != "");
 		Assert.Equal((user.TourHistory[0].Point.ToString(), user.TourPoints.ToString()), (end.ptGetLabel.text, end.ptTotalLabel.text));

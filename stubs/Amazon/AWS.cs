@@ -1,6 +1,6 @@
 // Stand-in for the AWS Mobile SDK for Unity 2.x (Core, Cognito credentials, Mobile Analytics, SNS): nothing is sent
 // anywhere. Analytics events and session calls are recorded; the SNS client keeps endpoints and subscriptions in
-// memory and calls its callback at once.
+// memory and, as the service answers over the network, calls its callback on a later frame.
 using System;
 using System.Collections.Generic;
 using Amazon.Runtime;
@@ -107,11 +107,16 @@ namespace Amazon.SimpleNotificationService
 
 		static void Answer<TReq, TResp>(AmazonServiceCallback<TReq, TResp> callback, Func<TResp> work)
 		{
-			TResp response = default(TResp);
-			Exception error = null;
-			try { response = work(); }
-			catch (Exception e) { error = e; }
-			if (callback != null) callback(new AmazonServiceResult<TReq, TResp>(response, error));
+			var answer = new UnityEngine.GameObject("AmazonSNSAnswer").AddComponent<AmazonSNSAnswer>();
+			UnityEngine.Object.DontDestroyOnLoad(answer.gameObject);
+			answer.answer = () =>
+			{
+				TResp response = default(TResp);
+				Exception error = null;
+				try { response = work(); }
+				catch (Exception e) { error = e; }
+				if (callback != null) callback(new AmazonServiceResult<TReq, TResp>(response, error));
+			};
 		}
 
 		static Dictionary<string, string> Endpoint(string arn)
@@ -159,5 +164,17 @@ namespace Amazon.SimpleNotificationService
 				return new SubscribeResponse();
 			});
 		}
+	}
+}
+
+// The service's answer: delivered when the next frame starts this behaviour.
+public class AmazonSNSAnswer : UnityEngine.MonoBehaviour
+{
+	internal Action answer;
+
+	void Start()
+	{
+		answer();
+		Destroy(gameObject);
 	}
 }

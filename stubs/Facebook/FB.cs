@@ -1,6 +1,8 @@
-// Stand-in for the Facebook SDK for Unity (6.x, FBResult era): one stand-in account that FB.Login signs in and
-// FB.API answers from (me, friends, invitable friends, pictures as default avatars); app requests and posts are
-// recorded. Callbacks are called at once.
+// Stand-in for the Facebook SDK for Unity (6.x, FBResult era): the stand-in accounts 100000000000001 to
+// 100000000000009 are all friends of each other; FB.Login signs in the one that GAME_FB_ACCOUNT names (default
+// 100000000000001) and FB.API answers from it (me with its picture, friends and invitable friends as default
+// avatars). App requests and posts are recorded. Callbacks are called at once.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using SimpleJSON;
@@ -25,9 +27,9 @@ public class FBResult
 public static class FB
 {
 	// The stand-in account; a test may change it before logging in.
-	public static string AccountId = "100000000000001";
+	public static string AccountId = Environment.GetEnvironmentVariable("GAME_FB_ACCOUNT") ?? "100000000000001";
 	public static string AccountName = "Stand-in Player";
-	public static List<string> FriendIds = new List<string> { "100000000000002", "100000000000003" };
+	public static List<string> FriendIds = Enumerable.Range(1, 9).Select(i => "10000000000000" + i).Where(id => id != AccountId).ToList();
 	public static List<string> InvitableIds = new List<string> { "invitable-token-1", "invitable-token-2", "invitable-token-3" };
 	// Test-only: when set, the next FB.Login is cancelled by the player (no error, not logged in); it then clears.
 	public static bool TestCancelNextLogin;
@@ -59,6 +61,7 @@ public static class FB
 		{
 			IsLoggedIn = true;
 			UserId = AccountId;
+			// The server stand-in reads the account id back from the token, as the real server asks Facebook.
 			AccessToken = "token-" + AccountId;
 			json["is_logged_in"].AsBool = true;
 			json["user_id"] = UserId;
@@ -113,14 +116,14 @@ public static class FB
 		return json;
 	}
 
-	// Pictures are default avatars (is_silhouette), so nothing is downloaded for them.
+	// The friends' pictures are default avatars (is_silhouette), so nothing is downloaded for them.
 	static JSONNode User(string id, string name)
 	{
 		var json = new JSONClass();
 		json["id"] = id;
 		json["name"] = name;
 		json["picture"]["data"]["url"] = "https://graph.facebook.com/" + id + "/picture";
-		json["picture"]["data"]["is_silhouette"].AsBool = true;
+		json["picture"]["data"]["is_silhouette"].AsBool = id != AccountId;
 		return json;
 	}
 }

@@ -25,6 +25,15 @@ namespace GameServer
 			if (old != null)
 				old.Uuid = null;
 			User user = State.NewUser(uuid, name, Starters[first - 1]);
+			// What the Spirits tutorials read: a deck of four whose fourth ([3]) makes way for a stronger card [6]
+			// (DeckController) and is then fed to the first card [0] (EnhanceController); after that, [8] is at its
+			// level cap with its evolution stone among [6] and [7] (EvolveController).
+			foreach (int id in new[] { 20, 21, 22, 43, 45, 23, 30, 30, 9 })
+			{
+				Card card = State.AddCard(user, id, id == 9 ? 10 : 1);
+				if (user.Decks[0].Count < 4)
+					user.Decks[0].Add(card.PoolId);
+			}
 			if (inviter != null)
 				State.AddGift(inviter, 2, 10, "邀請好友 " + name + " 的獎勵");
 			return new JsonObject { ["user_id"] = user.Id };
@@ -69,7 +78,8 @@ namespace GameServer
 			if (c.S("type") != "fb" || token == "" || State.Users.Values.Any(u => u.FbToken == token && u != c.User))
 				throw new ApiError(-2, "InvalidFacebookToken");
 			c.User.FbToken = token;
-			c.User.FbId = c.User.FbId ?? "fb-" + c.User.Id;
+			// The Facebook account the token belongs to (the stand-in's tokens are "token-" + the account id).
+			c.User.FbId = token.Substring(token.IndexOf('-') + 1);
 			return new JsonObject { ["user_id"] = c.User.Id };
 		}
 

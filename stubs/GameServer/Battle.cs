@@ -25,15 +25,12 @@ namespace GameServer
 
 		JsonNode Api_stage_list(Call c)
 		{
-			long weekStart = WeekEnd - 604800;
 			return new JsonObject
 			{
 				["mission_list"] = Arr(OpenMissions(c.User), m => new JsonObject { ["id"] = Int(m["id"]), ["is_clear"] = c.User.Cleared.Contains(Int(m["id"])) }),
 				["event_list"] = Arr(Data.EventStages, s =>
 				{
 					JsonObject e = s.DeepClone().AsObject();
-					e["start_time"] = weekStart;
-					e["end_time"] = WeekEnd;
 					foreach (JsonNode m in e["missions"].AsArray())
 					{
 						m["isClear"] = c.User.Cleared.Contains(Int(m["id"]));
@@ -41,7 +38,7 @@ namespace GameServer
 					}
 					return e;
 				}),
-				["helper_list"] = Arr(State.Users.Values.Where(o => o != c.User && !c.User.Following.Contains(o.Id)).Take(10), o => OtherJson(o, c.User))
+				["helper_list"] = Arr(State.Users.Values.Where(o => o != c.User && !c.User.Following.Contains(o.Id) && (c.User.FbId == null || o.FbId == null)).Take(10), o => OtherJson(o, c.User))
 			};
 		}
 
@@ -151,13 +148,13 @@ namespace GameServer
 			return (right, total);
 		}
 
-		/// <summary>Gives the reward of a mission: coins, exp, the drops of the battles reached (a card to the
-		/// bag, or as a gift when the bag is full) and the clear flag when complete.</summary>
+		/// <summary>Gives the reward of a mission: when complete, coins, exp, the drops of the battles reached (a card
+		/// to the bag, or as a gift when the bag is full) and the clear flag; giving up loses them all (RetireButtonController's dialog).</summary>
 		JsonObject Reward(User u, JsonObject m, ICollection<int> reached, bool complete, int rank)
 		{
 			int cost = Int(m["mp_cost"]), coin = complete ? 30 * cost : 0, exp = complete ? 10 * cost : 0;
 			JsonArray drop = new JsonArray();
-			foreach (int[] d in u.Drops.Where(d => reached.Contains(d[0]) && (complete || d[0] != 99)))
+			foreach (int[] d in u.Drops.Where(d => complete && reached.Contains(d[0])))
 			{
 				if (d[1] == 2)
 					coin += d[2];
@@ -257,19 +254,19 @@ namespace GameServer
 			foreach (User o in State.Users.Values.Where(o => o != u).OrderBy(_ => State.Random.Next()).Take(TourRivals))
 			{
 				JsonArray ans = new JsonArray();
-				int right = 0;
+				float time = 0;
 				for (int b = 0; b < battles.Count; b++)
 				{
 					JsonArray round = new JsonArray();
 					for (int q = 0; q < 5; q++)
 					{
-						int ok = State.Random.Next(10) < 6 ? 1 : 0;
-						right += ok;
-						round.Add(new JsonArray(ok, Math.Round(2 + State.Random.NextDouble() * 6, 1)));
+						double t = Math.Round(2 + State.Random.NextDouble() * 6, 1);
+						time += (float)t;
+						round.Add(new JsonArray(State.Random.Next(10) < 6 ? 1 : 0, t));
 					}
 					ans.Add(round);
 				}
-				u.TourRivals[o.Id] = right;
+				u.TourRivals[o.Id] = (battles.Count * 5, time);
 				Card leader = Leader(o);
 				rivals.Add(new JsonObject
 				{
@@ -284,7 +281,8 @@ namespace GameServer
 			};
 		}
 
-		/// <summary>Ranks the player among the rivals by right answers; BP +30/+20/+10 for the top three, -10 otherwise.</summary>
+		/// <summary>Ranks the player among the rivals as TournamentRankingCore does: fewest answers, then least time; BP
+		/// +30/+20/+10 for the top three, -10 otherwise.</summary>
 		JsonNode Api_tour_end(Call c)
 		{
 			User u = c.User;
@@ -292,10 +290,12 @@ namespace GameServer
 				throw new ApiError(-110, "YouAreNotInAnyMission");
 			JsonNode log = c.Json("log");
 			bool complete = (log?["battle"] as JsonArray ?? new JsonArray()).Any(b => Int(b["pos"]) == 100);
-			int right = CountAnswers(u, log).right;
-			int rank = complete ? 1 + u.TourRivals.Values.Count(r => r > right) : u.TourRivals.Count + 1;
+			int right = CountAnswers(u, log).right, turns = (log?["question"] as JsonArray)?.Count ?? 0;
+			float time = 0;
+			foreach (JsonNode q in log?["question"] as JsonArray ?? new JsonArray())
+				time += Float(q["time"]);
+			int rank = complete ? 1 + u.TourRivals.Values.Count(r => r.turns < turns || r.turns == turns && r.time < time) : u.TourRivals.Count + 1;
 			int places = u.TourRivals.Count + 2 - rank, coin = complete ? 100 * places : 0;
-			int oldTour = Data.TourOf(u.Bp);
 			int bp = Math.Max(complete && rank <= 3 ? 40 - 10 * rank : -10, -u.Bp);
 			int pt = complete ? places * 10 + right : 0;
 			u.Bp += bp;
@@ -305,7 +305,7 @@ namespace GameServer
 			u.TourHistory.Add(new TourRecord { Id = u.TourHistory.Count + 1, Name = TourName, Time = Now, Rank = rank, Point = pt });
 			u.MissionId = 0;
 			JsonObject user = UserBlock(u);
-			user["bp_now"] = u.Bp - Data.Bp[oldTour - 1];
+			user["bp_now"] = u.Bp - Data.Bp[Data.TourOf(u.Bp) - 1];
 			return new JsonObject
 			{
 				["reward"] = new JsonObject { ["rank"] = rank, ["coin"] = coin, ["exp"] = complete ? 20 : 0, ["drop"] = new JsonArray() },

@@ -1,5 +1,6 @@
 // Stands in for the game's server: HTTP on 127.0.0.1 answering the game's POST forms to /<name>.php,
-// the feedback service's /game/feedback, Mixpanel's /track/, the master data under /data/ and a blank PNG for /img/.
+// the feedback service's /game/feedback, Mixpanel's /track/, the master data under /data/ and a blank PNG for /img/
+// and for Facebook's /<id>/picture.
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -105,7 +106,7 @@ namespace GameServer
 				string path = ctx.Request.Url.AbsolutePath;
 				byte[] body;
 				using (MemoryStream ms = new MemoryStream()) { ctx.Request.InputStream.CopyTo(ms); body = ms.ToArray(); }
-				if (path.StartsWith("/img/"))
+				if (path.StartsWith("/img/") || path.EndsWith("/picture"))
 					Reply(ctx, 200, "image/png", Png);
 				else if (path.StartsWith("/data/"))
 				{
@@ -209,6 +210,11 @@ namespace GameServer
 				if (v.TryGetValue(out string s) && double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d)) return (int)d;
 			}
 			return 0;
+		}
+
+		public static float Float(JsonNode n)
+		{
+			return float.TryParse(n?.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : 0;
 		}
 
 		public static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }

@@ -149,8 +149,8 @@ namespace GameServer
 		public int MissionId, HelperId;
 		public bool InTour { get { return MissionId == -1; } }
 		public List<int[]> Drops = new List<int[]>();
-		/// <summary>Per rival of the tournament in progress: user id and right answers.</summary>
-		public Dictionary<int, int> TourRivals = new Dictionary<int, int>();
+		/// <summary>Per rival of the tournament in progress: user id, answers and their total time.</summary>
+		public Dictionary<int, (int turns, float time)> TourRivals = new Dictionary<int, (int turns, float time)>();
 	}
 
 	public class State
@@ -181,8 +181,8 @@ namespace GameServer
 				bot.Exp = data.Exp[Math.Min(3 + i * 2, data.Exp.Count - 1)];
 				bot.Lv = data.LevelOf(bot.Exp);
 				bot.Comment = "一起冒險吧！";
-				// The first two are the Facebook stand-in account's friends; the third has no Facebook.
-				bot.FbId = i < 2 ? "10000000000000" + (i + 2) : null;
+				// Facebook stand-in accounts 2 to 4, friends of the others.
+				bot.FbId = "10000000000000" + (i + 2);
 			}
 			long day = 86400;
 			AddSerial("WELCOME2015", 2, 50, Server.Now + 365 * day, null);
