@@ -212,6 +212,7 @@ namespace GameServer
 			return 0;
 		}
 
+		/// <summary>A JSON scalar as float, whether sent as a number or a quoted string.</summary>
 		public static float Float(JsonNode n)
 		{
 			return float.TryParse(n?.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : 0;
