@@ -1,6 +1,7 @@
 // The scene table: what Unity's scene files would hold, per scene name that the game loads: the root
 // objects (name, tag, components), the scene's controller and the objects that the code finds by name or tag.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -23,7 +24,24 @@ public static class SceneTable
 	// A city map's signboards: one StageItem per stage, named after the stage id (city, order).
 	static SceneObject Kanbans(int city) => new SceneObject("kanbanList" + city) { Children = Enumerable.Range(1, 3).Select(i => new SceneObject("Stage" + city + i, typeof(StageItem)) {
 		Children = { O("Sprite", typeof(UISprite)), O("SpriteNow", typeof(UISprite)) } }.Set("stagePanelController", "StagePanelController")).ToList() };
+	// Tutorial tips, off until the code shows them.
+	static SceneObject Tips(this SceneObject so, params int[] ids) { so.Children.AddRange(ids.Select(i => Off("newbieTips" + i))); return so; }
+	// A child holding these objects, to which the object's fields of their names point.
+	static SceneObject Holding(this SceneObject so, string holder, params SceneObject[] held)
+	{
+		so.Children.Add(new SceneObject(holder) { Children = held.ToList() });
+		foreach (SceneObject h in held) so.Set(h.Name, h.Name);
+		return so;
+	}
+	// The parts that the card views share, by the names of the fields that point at them.
+	static SceneObject Shared(this SceneObject so) => new[] { "poolController", "spiritInforPanelController", "topPanelController", "centerPanelController",
+		"cardAppearListController", "collectionCenterPoolPanel" }.Aggregate(so, (s, name) => s.Set(name, name))
+		.Set("newbieSpiritInforPanelController", "spiritInforPanelController").Set("topPanelControl", "topPanelController");
+	static SceneObject TourButton(string name) => O(name, typeof(ChangeSceneButton), typeof(UIButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true);
 	static SceneObject T(string tag, string name, params Type[] components) => new SceneObject(name, components) { Tag = tag };
+	// A web page panel, switched off: its tween, played to its end, opens its web view (NGUI's On Finished).
+	static SceneObject WebPanel(string name) => Off(name, typeof(WebviewPanelController), typeof(TweenScale)).Set("onFinished",
+		(Func<Component, object>)(c => new List<EventDelegate> { new EventDelegate(c.GetComponent<WebviewPanelController>(), "OpenWebview") }));
 	static SceneObject Cam(params Type[] more) => T("MainCamera", "Main Camera", more.Prepend(typeof(Camera)).ToArray());
 	static SceneObject[] Battle => new[] { Cam(typeof(Skybox), typeof(CameraShakeController)), O("Camera", typeof(Camera)),
 		O("EnemyAndChest Camera", typeof(Camera)), O("CameraRoot"), O("AnsPanel"), O("Balls"), O("ChestContainer") };
@@ -33,7 +51,7 @@ public static class SceneTable
 		if (additive.Contains(name))
 			foreach (SceneObject root in roots) root.Tag = name;
 		else
-			roots = new[] { O("UI Root", typeof(UIRoot)), T("Audio", "NewAudioController", typeof(NewAudioController)) }.Concat(roots).ToArray();
+			roots = roots.Prepend(O("UI Root", typeof(UIRoot))).ToArray();
 		Engine.RegisterScene(name, roots);
 	}
 
@@ -41,7 +59,7 @@ public static class SceneTable
 	{
 		Scene("Start", O("LoadTitleScene", typeof(LoadTitleScene)), O("FBController", typeof(FBController)),
 			O("AWSAnalyticsController", typeof(AWSAnalyticsController)), O("FlurryController", typeof(FlurryController)),
-			O("AppsFlyerController", typeof(AppsFlyerController)));
+			O("AppsFlyerController", typeof(AppsFlyerController)), new SceneObject("NewAudioController", typeof(NewAudioController)) { Tag = "Audio", Keep = true });
 		Scene("Logo", Cam(), O("LogoControl", typeof(LogoControl), typeof(MAComponent)));
 		Scene("TitleScene", Cam(), new SceneObject("TitleSceneControl", typeof(TitleSceneControl), typeof(MAComponent)) { Children = { Off("newbieTips100"), O("clearButton", typeof(ClearCacheButton), typeof(MAComponent)) } });
 		Scene("Newbie", Cam(), O("NewbieControl", typeof(NewbieControl), typeof(MAComponent)));
@@ -59,34 +77,50 @@ public static class SceneTable
 		Scene("PreMain", Cam(typeof(Animator), typeof(SceneCameraController)), O("CardCamera", typeof(Camera)), O("GiftPanel"),
 			new SceneObject("CommonObjectsController", typeof(CommonObjectsController), typeof(PreMainControl)) { Children = { Many("townName", 3), Numbered<CityItem>("citys", "CityItem") } },
 			new SceneObject("MenuButtonsController", typeof(MenuButtonsController), typeof(MAComponent)) { Children = {
-				Off("optionPanel", typeof(OptionsControl)), Off("helpPanel", typeof(HelpPanelControl)),
+				new SceneObject("optionPanel", typeof(OptionsControl), typeof(SystemMenuEscControl)) { Active = false, Children = {
+					O("fbButton", typeof(FBButtonScript), typeof(UIButton), typeof(MAComponent)), O("resetButton", typeof(ClearCacheButton), typeof(MAComponent)) } }.Set("menuPanel", "menuPanel"),
+				Off("helpPanel", typeof(HelpPanelControl), typeof(SystemMenuEscControl)).Set("menuPanel", "menuPanel"),
 				new SceneObject("menuButtons") { Children = new[] { "Main", "Quests", "Spirits", "Invoke", "Shop", "Friends" }
-					.Select(s => O(s, typeof(MenuButtonScript), typeof(UIButton), typeof(BoxCollider)).Set("sceneName", s)).ToList() },
+					// The Spirits button also takes a card view back to the hub (every object has a Transform: nothing more).
+					.Select(s => O(s, typeof(MenuButtonScript), typeof(UIButton), typeof(BoxCollider), s == "Spirits" ? typeof(SpiritMenuButton) : typeof(Transform)).Set("sceneName", s)).ToList() },
 				O("tournamentButton", typeof(ChangeSceneButton), typeof(UIButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true),
-				Off("menuPanel", typeof(MenuPanelControl)), Off("newsPanel", typeof(WebviewPanelController)), Off("giftPanel", typeof(GiftListControl), typeof(MAComponent)),
+				Off("menuPanel", typeof(MenuPanelControl)), Off("newsPanel", typeof(WebviewPanelController)), Off("giftPanel", typeof(GiftListControl), typeof(SystemMenuEscControl), typeof(MAComponent)).Set("menuPanel", "menuPanel"),
 				new SceneObject("statusPanel", typeof(MyStatusPanelController), typeof(SystemMenuEscControl)) { Active = false, Children = { Many("starsList", 6) } }.Set("menuPanel", "menuPanel"),
 				Off("snPanel", typeof(SNPanelControl), typeof(SystemMenuEscControl), typeof(MAComponent)).Set("menuPanel", "menuPanel") } }
-				.Set("spiritSceneButton", "Spirits").Set("shopSceneButton", "Shop").Set("invokeSceneButton", "Invoke"),
+				.Set("spiritSceneButton", "Spirits").Set("shopSceneButton", "Shop").Set("invokeSceneButton", "Invoke").Tips(401, 402),
 			O("InforPanelController", typeof(InforPanelController), typeof(MAComponent)));
-		Scene("Main", new SceneObject("MainControl", typeof(MainControl), typeof(MAComponent)) { Children = { O("MainQuestsButton", typeof(MainQuestsButton)) } });
-		Scene("Quests", new SceneObject("QuestsCore_New", typeof(QuestsCore_New), typeof(MAComponent)) { Children = { Numbered<CityButton>("cities", "City") } });
-		Scene("QuestsCity", Off("StagePanelController", typeof(StagePanelController), typeof(MAComponent)),
+		Scene("Main", new SceneObject("MainControl", typeof(MainControl), typeof(MAComponent)) { Children = { O("MainQuestsButton", typeof(MainQuestsButton)),
+			Off("requestListPopup", typeof(RequestListController), typeof(MAComponent)).Set("m_escControll", null), Off("inviteRequestListPopup", typeof(InviteRequestListController)) } });
+		Scene("Quests", new SceneObject("QuestsCore_New", typeof(QuestsCore_New), typeof(MAComponent)) { Children = { Numbered<CityButton>("cities", "City"), TourButton("tourBtn") } });
+		Scene("QuestsCity", new SceneObject("StagePanelController", typeof(StagePanelController), typeof(MAComponent)) { Active = false, Children = {
+				new SceneObject("deckSelectPanelController", typeof(DeckSelectPanelController)) { Active = false, Children = { O("missionStartButton", typeof(BoxCollider)) } } } }
+				.Set("missionStartButton", "missionStartButton"),
 			new SceneObject("CityControl", typeof(CityControl), typeof(MAComponent)) { Children = { Many("cityMaps", 3), Many("cityMapsBg", 3), Kanbans(1), Kanbans(2), Kanbans(3),
-				O("eventButton", typeof(StageItem), typeof(UIButton)).Set("stagePanelController", "StagePanelController") } });
+				O("eventButton", typeof(StageItem), typeof(UIButton)).Set("stagePanelController", "StagePanelController"), TourButton("tournamentButton") } });
+		// The card views share one pool (in the center panel), top panel and card panel; the card panel and the "where it
+		// appears" list sit beside the views, so they stay shown when the views' panels hide.
 		Scene("Spirits", new SceneObject("SpiritsCore", typeof(SpiritsCore), typeof(SpiritSceneController), typeof(MAComponent)) { Children = {
-			// The "where it appears" list sits beside the card panels, so it stays shown when they hide.
-			new SceneObject("deckController", typeof(DeckController), typeof(CardAppearListController), typeof(MAComponent)) { Children = {
-				new SceneObject("poolController") { Children = { Many("sortButtons", 9), Off("spiritInforPanelController", typeof(SpiritInforPanelController)) } } } },
-			new SceneObject("enhanceController") { Children = { Anim("enhObjectController", typeof(EnhanceObjectController)) } },
-			new SceneObject("evolveController") { Children = { Anim("evoObjectController", typeof(EvolveObjectController)) } } } });
+			O("deckController", typeof(DeckController), typeof(MAComponent)).Shared().Tips(403, 404, 405, 406, 407),
+			new SceneObject("enhanceController", typeof(EnhanceController)) { Children = { Anim("enhObjectController", typeof(EnhanceObjectController)) } }.Shared().Tips(502, 503, 504),
+			new SceneObject("evolveController", typeof(EvolveController)) { Children = { Anim("evoObjectController", typeof(EvolveObjectController)) } }.Shared().Tips(1602),
+			O("spiritSellController", typeof(SpiritSellController)).Shared(), O("collectionController", typeof(CollectionController)).Shared().Set("centerPanel", "collectionCenterPanel"),
+			Off("topPanelController", typeof(TopPanelConrtoller), typeof(MAComponent))
+				.Set("centerPanel", "centerPanelController").Set("collectionCenterPanel", "collectionCenterPanel").Set("spiritsScene", "spiritsScene"),
+			new SceneObject("centerPanelController", typeof(CenterPanelController)) { Active = false, Children = {
+				new SceneObject("poolController", typeof(PoolController)) { Children = { Many("sortButtons", 9) } }.Shared() } }.Shared(),
+			new SceneObject("collectionCenterPanel") { Active = false, Children = { O("collectionCenterPoolPanel") } },
+			Off("spiritInforPanelController", typeof(SpiritInforPanelController), typeof(Animator), typeof(MAComponent)).Shared(),
+			Off("cardAppearListController", typeof(CardAppearListController)) } }.Tips(402, 501, 1601)
+			.Holding("spiritsScene", O("deckButton"), O("enhanceButton"), O("evolveButton"), O("sellButton"), O("collectionButton", typeof(UIButton)),
+				O("increaseSpiritsLimitButton"), O("labelPoolLimit", typeof(UILabel), typeof(TweenColor))));
 		Scene("Invoke", new SceneObject("InvokeCore", typeof(InvokeCore), typeof(MAComponent)) { Children = { Off("touchDetectionMask"), Off("invoke1Anim", typeof(Animator)),
 			Off("invoke10Anim", typeof(Animator)), Many("invoke10Renderer", 10, typeof(Renderer)), Many("invoke10CardBackRenderer", 10, typeof(Renderer)),
-			new SceneObject("spiritInforPanel10Controller") { Active = false, Children = { Many("spiritSprites", 10) } } } });
-		Scene("Shop", O("ShopListController", typeof(ShopListController), typeof(MAComponent)));
+			new SceneObject("spiritInforPanel10Controller") { Active = false, Children = { Many("spiritSprites", 10) } } } }.Tips(1301, 1401, 1501));
+		Scene("Shop", new SceneObject("ShopListController", typeof(ShopListController), typeof(MAComponent)) { Children = { WebPanel("termsPanel"), WebPanel("detailPanel") } });
 		Scene("Friends", new SceneObject("FriendsCore", typeof(FriendsCore), typeof(MAComponent)) { Children = {
 			Off("friendListPanel", typeof(FriendListController)).Set("statusPanelController", "friendStatusPanel"),
 			new SceneObject("friendStatusPanel", typeof(StatusPanelController), typeof(TweenScale)) { Active = false, Children = { Many("starsList", 6) } },
-			Off("requestMessagePanel", typeof(RequestListController), typeof(MAComponent)), Off("requestMPPanel", typeof(RequestMPListController), typeof(MAComponent)),
+			Off("requestMessagePanel", typeof(RequestListController), typeof(MAComponent)).Set("escButtonForPopup", null), Off("requestMPPanel", typeof(RequestMPListController), typeof(MAComponent)),
 			Off("fbInvitePanel", typeof(InvitableListController)) } }.Set("requestListController", "requestMessagePanel"));
 		Scene("Tournament", O("TournamentCore", typeof(TournamentCore), typeof(MAComponent)), O("recordButton", typeof(ChangeSceneButton)).Set("sceneName", "TournamentRecord"));
 		Scene("TournamentRanking", Cam(), O("TournamentRankingCore", typeof(TournamentRankingCore), typeof(MAComponent)));

@@ -64,6 +64,7 @@ public class AccountTests : GameTest
 	[Fact]
 	public void NicknameGoesToSelectCard()
 	{
+		Boot();
 		Load("Nickname");
 		Engine.Frames(2);
 		NicknameControl nick = Find<NicknameControl>();

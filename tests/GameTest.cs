@@ -46,6 +46,9 @@ public abstract class GameTest : IDisposable
 	{
 		Engine.Reset();
 		Server.Stop();
+		string said = Log.ToString();
+		int at = said.IndexOf("Exception in ");
+		Assert.True(at < 0, "the game logged a script exception:\n" + said.Substring(Math.Max(0, at), Math.Min(3000, said.Length - Math.Max(0, at))));
 	}
 
 	/// <summary>Runs frames until done; some of the game's waits are on the wall clock (TimeSwitch), so it also gives them 5 real seconds.</summary>

@@ -136,7 +136,17 @@ public class UIButton : MonoBehaviour
 	}
 }
 
-// Tweens jump straight to their end: PlayForward shows "to", PlayReverse and ResetToBeginning show "from".
+// A method of a component, called by name: what a scene sets as a tween's "On Finished" notification.
+public class EventDelegate
+{
+	public MonoBehaviour target;
+	public string methodName;
+	public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
+	public static void Execute(List<EventDelegate> list) { foreach (EventDelegate d in list.ToArray()) if (d.target != null) Engine.Call(d.target, d.methodName); }
+}
+
+// Tweens jump straight to their end: PlayForward shows "to", PlayReverse and ResetToBeginning show "from"; having
+// played, they call onFinished.
 public abstract class UITweener : MonoBehaviour
 {
 	public enum Method { Linear, EaseIn }
@@ -144,10 +154,11 @@ public abstract class UITweener : MonoBehaviour
 	public Method method;
 	public Style style;
 	public float duration = 1f;
+	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	protected abstract void Show(bool atEnd);
-	public void PlayForward() { enabled = true; Show(true); }
-	public void PlayReverse() { enabled = true; Show(false); }
+	public void PlayForward() { enabled = true; Show(true); EventDelegate.Execute(onFinished); }
+	public void PlayReverse() { enabled = true; Show(false); EventDelegate.Execute(onFinished); }
 	public void ResetToBeginning() { Show(false); }
 }
 

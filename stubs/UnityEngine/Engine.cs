@@ -16,8 +16,11 @@ namespace UnityEngine
 		public Type[] Components;
 		public string Tag = "Untagged";
 		public bool Active = true;
+		// Kept across scene loads, as DontDestroyOnLoad keeps it.
+		public bool Keep;
 		public List<SceneObject> Children = new List<SceneObject>();
-		// Inspector values of the components' serialized fields, by field name.
+		// Inspector values of the components' serialized fields, by field name (a Func<Component, object>: the value built
+		// from the component, for a serialized class that refers to objects, such as NGUI's EventDelegate).
 		public Dictionary<string, object> Values = new Dictionary<string, object>();
 		public SceneObject(string name, params Type[] components) { Name = name; Components = components; }
 	}
@@ -155,15 +158,16 @@ namespace UnityEngine
 
 		// As Unity's serializer does, null strings, arrays, lists and Unity's plain classes (RectOffset) become empty
 		// (arrays and lists: see Items).
+		// A field that the scene sets to null stays empty.
 		// A reference field points at the child of that name where the scene holds one, or at a parent's component of
 		// its type; else a field named as a prefab ("...Prefab", "...Preb", "...Prb") gets a blank prefab asset (no
 		// lifecycle, like Resources.Load gives); any other one a blank child object; a Material field a blank material; an AudioClip field a blank clip named as its asset would be (the field less its "_").
-		static void Fill(Component c, int depth)
+		static void Fill(Component c, int depth, Dictionary<string, object> set = null)
 		{
 			foreach (var f in SerializedFields(c.GetType()))
 			{
 				var ft = f.FieldType;
-				if (f.GetValue(c) != null) continue;
+				if (f.GetValue(c) != null || (set != null && set.ContainsKey(f.Name))) continue;
 				if (ft == typeof(string)) { f.SetValue(c, string.Empty); continue; }
 				if (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))) { f.SetValue(c, Items(c, f.Name, ft)); continue; }
 				if (ft.Namespace == "UnityEngine" && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null) { f.SetValue(c, Activator.CreateInstance(ft)); continue; }
@@ -443,9 +447,9 @@ namespace UnityEngine
 						foreach (var v in so.Values)
 						{
 							var f = c.GetType().GetField(v.Key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-							f?.SetValue(c, Link(v.Value, f.FieldType, made));
+							f?.SetValue(c, v.Value is Func<Component, object> make ? make(c) : Link(v.Value, f.FieldType, made));
 						}
-				foreach (var (so, go) in made) foreach (var c in go.components.ToArray()) if (!(c is Transform)) Fill(c, 1);
+				foreach (var (so, go) in made) foreach (var c in go.components.ToArray()) if (!(c is Transform)) Fill(c, 1, so.Values);
 			}
 			finally { suspend--; }
 			foreach (var (so, go) in made) if (go.transform.parent == null) SyncTree(go);
@@ -454,7 +458,7 @@ namespace UnityEngine
 
 		static void Create(SceneObject so, Transform parent, List<(SceneObject, GameObject)> made)
 		{
-			var go = new GameObject(so.Name) { tag = so.Tag ?? "Untagged", active = so.Active };
+			var go = new GameObject(so.Name) { tag = so.Tag ?? "Untagged", active = so.Active, keep = so.Keep };
 			go.transform.SetParent(parent, false);
 			made.Add((so, go));
 			foreach (var child in so.Children) Create(child, go.transform, made);

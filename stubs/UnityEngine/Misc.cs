@@ -74,7 +74,9 @@ namespace UnityEngine
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public bool playOnAwake { get; set; }
-		public float volume { get; set; } = 1f;
+		// The serialized volume, which an animation curve on "m_Volume" sets.
+		float m_Volume = 1f;
+		public float volume { get => m_Volume; set => m_Volume = value; }
 		public float time { get; set; }
 		// A blank clip lasts no time: unless looping it has stopped by the next frame.
 		public bool isPlaying => playing && clip != null && (loop || Engine.FrameCount == playFrame);
