@@ -54,11 +54,14 @@ public class AccountTests : GameTest
 	[Fact]
 	public void StorySkipGoesToNickname()
 	{
+		Boot();
 		Load("Story");
 		Engine.Frames(2);
 		Assert.Equal("很久以前，知識的魔力守護著這片大陸。", Find<StoryControl>().storyLabel.text);
+		// The story's music fades in, and out again as the next scene loads.
+		RunUntil(() => GameObject.Find("B018_story")?.GetComponent<AudioSource>().volume == 0.3f);
 		Click("skipBtn");
-		RunUntil(() => Engine.LoadedLevel == "Nickname");
+		RunUntil(() => Engine.LoadedLevel == "Nickname" && GameObject.Find("B018_story") == null);
 	}
 
 	[Fact]

@@ -21,13 +21,10 @@ public class ServicesTests : GameTest
 	[Fact]
 	public void OptionsAreKeptInPrefsAndObeyedByTheAudio()
 	{
-		Boot();
-		// The title's music, as TitleDealyEnd starts it, plays on into the home screen (a new controller there).
-		NewAudioController audio = NewAudioController.GetInstance();
-		audio.PlayMyBGM(NewAudioController.BGM.Login);
-		RunUntil(() => Sound(audio._B001_login.name)?.isPlaying == true);
 		LoginAsGuest();
-		audio = NewAudioController.GetInstance();
+		// The home screen's music (the title's, which plays on), through the one controller that the first scene made.
+		NewAudioController audio = NewAudioController.GetInstance();
+		RunUntil(() => Sound(audio._B001_login?.name)?.isPlaying == true);
 		// A button as the prefabs hold them, with its click sound through the old AudioController.
 		Engine.RegisterScene("Sounds", new SceneObject("clickButton", typeof(ButtonPlaySE)));
 		Application.LoadLevelAdditiveAsync("Sounds");

@@ -270,6 +270,21 @@ public class SocialShopTests : GameTest
 	}
 
 	[Fact]
+	public void AFriendsUnsealHelpOnTheFriendsPageReloadsItAndOffersTheCards()
+	{
+		LoginWithFacebook(u => { GlobalObjects.isShowedRequestListPopoup = true; Request(u.Id, 1002, 3, true).Value = Server.State.AddCard(u, 21, 1, true).PoolId + "_21"; });
+		FriendsCore core = OpenScene<FriendsCore>("Friends");
+		Tap(core.requestMessageButton);
+		RunUntil(() => Find<RequestMessagePanelController>() != null);
+		Tap(core.requestListController.selectAllButton);
+		Tap(core.requestListController.sendButton);
+		RunUntil(() => Dialog().StartsWith("您有朋友來幫你解精靈封印"));
+		Assert.True(core.requestListController.gameObject.activeSelf);
+		Click("positiveButton");
+		RunUntil(() => Find<SpiritsCore>() != null);
+	}
+
+	[Fact]
 	public void ShopPurchasesAreUnpaidUnlessTheStorePays()
 	{
 		GameServer.User user = LoginAsGuest();
