@@ -285,6 +285,19 @@ public class SocialShopTests : GameTest
 	}
 
 	[Fact]
+	public void TheShopsTermsOpenInTheirWebView()
+	{
+		LoginAsGuest();
+		ShopListController shop = OpenScene<ShopListController>("Shop");
+		RunUntil(() => Find<ShopItemController>() != null);
+		Assert.False(shop.termsPanel.activeSelf);
+		Click("termsPrefab(Clone)");
+		UniWebView view = shop.termsPanel.GetComponentInChildren<UniWebView>();
+		Assert.True(view.isShowing);
+		Assert.Equal("http://www.qs.gamesite.example/provision.html", view.loadedUrl);
+	}
+
+	[Fact]
 	public void ShopPurchasesAreUnpaidUnlessTheStorePays()
 	{
 		GameServer.User user = LoginAsGuest();
