@@ -57,6 +57,7 @@ public static class SceneTable
 
 	public static void Register()
 	{
+		// The first scene also holds the one audio controller, kept across loads (MAComponent finds it by its tag).
 		Scene("Start", O("LoadTitleScene", typeof(LoadTitleScene)), O("FBController", typeof(FBController)),
 			O("AWSAnalyticsController", typeof(AWSAnalyticsController)), O("FlurryController", typeof(FlurryController)),
 			O("AppsFlyerController", typeof(AppsFlyerController)), new SceneObject("NewAudioController", typeof(NewAudioController)) { Tag = "Audio", Keep = true });
