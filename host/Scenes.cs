@@ -85,7 +85,8 @@ public static class SceneTable
 					// The Spirits button also takes a card view back to the hub (every object has a Transform: nothing more).
 					.Select(s => O(s, typeof(MenuButtonScript), typeof(UIButton), typeof(BoxCollider), s == "Spirits" ? typeof(SpiritMenuButton) : typeof(Transform)).Set("sceneName", s)).ToList() },
 				O("tournamentButton", typeof(ChangeSceneButton), typeof(UIButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true),
-				Off("menuPanel", typeof(MenuPanelControl)), Off("newsPanel", typeof(WebviewPanelController)), Off("giftPanel", typeof(GiftListControl), typeof(SystemMenuEscControl), typeof(MAComponent)).Set("menuPanel", "menuPanel"),
+				Off("menuPanel", typeof(MenuPanelControl), typeof(PanelBaseControl)).Set("activeMainOption", true).Set("activeSubOption", true).Set("activeInforPanel", true),
+				Off("newsPanel", typeof(WebviewPanelController)), Off("giftPanel", typeof(GiftListControl), typeof(SystemMenuEscControl), typeof(MAComponent)).Set("menuPanel", "menuPanel"),
 				new SceneObject("statusPanel", typeof(MyStatusPanelController), typeof(SystemMenuEscControl)) { Active = false, Children = { Many("starsList", 6) } }.Set("menuPanel", "menuPanel"),
 				Off("snPanel", typeof(SNPanelControl), typeof(SystemMenuEscControl), typeof(MAComponent)).Set("menuPanel", "menuPanel") } }
 				.Set("spiritSceneButton", "Spirits").Set("shopSceneButton", "Shop").Set("invokeSceneButton", "Invoke").Tips(401, 402),

@@ -134,6 +134,9 @@ public class HomeQuestTests : GameTest
 		Engine.HoldKey(KeyCode.Escape, 1);
 		Assert.False(MenuButtonsController.instance.statusPanel.activeSelf);
 		Assert.True(MenuButtonsController.instance.menuPanel.activeSelf);
+		Engine.HoldKey(KeyCode.Escape, 1);
+		Assert.False(MenuButtonsController.instance.menuPanel.activeSelf);
+		Assert.True(MenuButtonsController.instance.mainOptionPanel.activeSelf);
 		Click("Quests");
 		RunUntil(() => Find<QuestsCore_New>() != null);
 		Engine.HoldKey(KeyCode.Escape, 1);
