@@ -103,6 +103,7 @@ public class BattleTests : BattleTest
 	public void LostBattleContinuesWithCrystalsThenIsGivenUp()
 	{
 		GameServer.User user = StartMission(111);
+		int coin = user.Coin;
 		GlobalObjects.battleRelatedData.helper = null;
 		Lose(() => Dialog("消耗10瓶聖水"));
 		Answer("positiveButton", "消耗10瓶聖水");
@@ -114,6 +115,7 @@ public class BattleTests : BattleTest
 		Answer("positiveButton");
 		RunUntil(() => Find<CityControl>() != null);
 		Assert.Equal(0, user.MissionId);
+		Assert.Equal(coin, user.Coin);
 		Assert.Null(GlobalObjects.battleRelatedData);
 	}
 

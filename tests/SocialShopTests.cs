@@ -224,7 +224,7 @@ public class SocialShopTests : GameTest
 		Tap(core.requestMPPanel.selectAllButton);
 		Tap(core.requestMPPanel.sendButton);
 		RunUntil(() => Dialog() == "已成功送出請求。");
-		Assert.Equal(new[] { 1001, 1002 }, Server.State.Requests.Where(r => r.Type == 1).Select(r => r.To).OrderBy(i => i));
+		Assert.Equal(new[] { 1001, 1002, 1003 }, Server.State.Requests.Where(r => r.Type == 1).Select(r => r.To).OrderBy(i => i));
 		Assert.All(Server.State.Requests, r => Assert.Equal(user.Id, r.From));
 	}
 
@@ -267,6 +267,34 @@ public class SocialShopTests : GameTest
 		Assert.True(NewbieFlagManager.GetFlag(NewbieFlagManager.FlagType.InviteRequest));
 		Assert.Equal(user.MpLimit, user.Mp);
 		Assert.Empty(Server.State.Requests);
+	}
+
+	[Fact]
+	public void AFriendsUnsealHelpOnTheFriendsPageReloadsItAndOffersTheCards()
+	{
+		LoginWithFacebook(u => { GlobalObjects.isShowedRequestListPopoup = true; Request(u.Id, 1002, 3, true).Value = Server.State.AddCard(u, 21, 1, true).PoolId + "_21"; });
+		FriendsCore core = OpenScene<FriendsCore>("Friends");
+		Tap(core.requestMessageButton);
+		RunUntil(() => Find<RequestMessagePanelController>() != null);
+		Tap(core.requestListController.selectAllButton);
+		Tap(core.requestListController.sendButton);
+		RunUntil(() => Dialog().StartsWith("您有朋友來幫你解精靈封印"));
+		Assert.True(core.requestListController.gameObject.activeSelf);
+		Click("positiveButton");
+		RunUntil(() => Find<SpiritsCore>() != null);
+	}
+
+	[Fact]
+	public void TheShopsTermsOpenInTheirWebView()
+	{
+		LoginAsGuest();
+		ShopListController shop = OpenScene<ShopListController>("Shop");
+		RunUntil(() => Find<ShopItemController>() != null);
+		Assert.False(shop.termsPanel.activeSelf);
+		Click("termsPrefab(Clone)");
+		UniWebView view = shop.termsPanel.GetComponentInChildren<UniWebView>();
+		Assert.True(view.isShowing);
+		Assert.Equal("http://www.qs.gamesite.example/provision.html", view.loadedUrl);
 	}
 
 	[Fact]
