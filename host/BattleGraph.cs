@@ -93,8 +93,8 @@ public class BattleGraph : MonoBehaviour
 		Send(this, "MissionComplete");
 	}
 
-	// A battle: its enemies come, then rounds until they or the cards have all fallen. Fallen cards bring in the
-	// helper, else the battle is lost: a continue (crystals) revives the cards, giving up ends the mission.
+	// A battle: its enemies come, then rounds until they or the cards have all fallen. The helper takes a fallen card's
+	// place; when all have fallen the battle is lost: a continue (crystals) revives the cards, giving up ends the mission.
 	IEnumerator Battle()
 	{
 		Send(this, "EnemyInstatiate");
@@ -103,17 +103,19 @@ public class BattleGraph : MonoBehaviour
 		int round = 0;
 		while (Enemies.Length > 0)
 		{
-			if (Cards.All(c => Hp(c) <= 0))
+			if (Cards.Any(c => Hp(c) <= 0))
 			{
-				string got = null;
 				Send(this, "IsHelperExist");
 				if (fsm.SentEvents.Contains("True"))
 				{
 					Send(this, "HelperReplace");
 					yield return new WaitForSeconds(1);
 					Send(this, "HelperReplaceFinished");
-					continue;
 				}
+			}
+			if (Cards.All(c => Hp(c) <= 0))
+			{
+				string got = null;
 				Send(this, "BattleLose");
 				yield return Await(this, "AnimationFinished");
 				Send(this, "CheckIfContinue");

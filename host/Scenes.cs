@@ -88,7 +88,7 @@ public static class SceneTable
 			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph))
 				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()),
 			O("QuestionPanelController", typeof(NewbieQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
-			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(MAComponent)),
+			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(UIPanel), typeof(MAComponent)),
 			O("RetireButton", typeof(NewbieRetireButtonController), typeof(PlayMakerFSM), typeof(MAComponent)) }).ToArray());
 		Scene("Story", Cam(), O("StoryControl", typeof(StoryControl), typeof(MAComponent)));
 		Scene("Nickname", Cam(), O("NicknameControl", typeof(NicknameControl), typeof(MAComponent)));

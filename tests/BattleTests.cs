@@ -143,9 +143,9 @@ public class BattleTests : BattleTest
 	{
 		StartMission(111);
 		OtherPlayer helper = GlobalObjects.battleRelatedData.helper;
-		Lose(() => GlobalObjects.battleRelatedData.helper == null);
+		Lose(() => Cards.Any(c => c.GetNowHP() <= 0) || GlobalObjects.battleRelatedData.helper == null);
+		RunUntil(() => GlobalObjects.battleRelatedData.helper == null);
 		Assert.Contains(GlobalObjects.battleRelatedData.battleSpirits, s => s.id == helper.leader.id && s.current_hp > 0);
-		Assert.Equal(1, Cards.Count(c => c.GetNowHP() > 0));
 	}
 
 	[Fact]
