@@ -99,7 +99,6 @@ public class BattleGraph : MonoBehaviour
 	{
 		Send(this, "EnemyInstatiate");
 		yield return new WaitForSeconds(2);
-		foreach (Component tile in All(tileType)) Send(tile, "Init");
 		int round = 0;
 		while (Enemies.Length > 0)
 		{
@@ -129,7 +128,7 @@ public class BattleGraph : MonoBehaviour
 				Send(this, "ReviveSpirit");
 			}
 			fsm.FsmVariables.GetFsmInt("battleRound").Value = Globals.GetFsmInt("battleRound").Value = ++round;
-			yield return Round();
+			yield return Round(round);
 		}
 		yield return new WaitForSeconds(1);
 		foreach (ChestController chest in Object.FindObjectsOfType<ChestController>())
@@ -143,8 +142,8 @@ public class BattleGraph : MonoBehaviour
 	}
 
 	// A round: the player picks a tile and answers its question (or the time runs out); on a right answer the cards of
-	// the tile's elements attack (with their answer skills); then the enemies' turn, and the tile gets a new question.
-	IEnumerator Round()
+	// the tile's elements attack (with their answer skills); then the enemies' turn.
+	IEnumerator Round(int round)
 	{
 		CompetitorController rivals = tournament ? Object.FindObjectOfType<CompetitorController>() : null;
 		if (rivals != null)
@@ -153,6 +152,10 @@ public class BattleGraph : MonoBehaviour
 			Send(rivals, "InitCompetitorObject");
 		}
 		Component[] tiles = All(tileType), answers = All(answerType);
+		// Each round brings new questions on the tiles; the tutorial's tiles are set for each of its battles, and a used
+		// one gets a new question.
+		if (!tutorial || round == 1)
+			foreach (Component t in tiles) Send(t, "Init");
 		Component tile;
 		clicked = null;
 		fsm.Fsm.ActiveStateName = SelectQuestion;
@@ -217,7 +220,7 @@ public class BattleGraph : MonoBehaviour
 			yield return Await(enemy, "AttackFinished");
 		}
 		foreach (Component c in Cards.Concat(Enemies)) Send(c, "UpdateBuffRounds");
-		Send(tile, "Init");
+		if (tutorial) Send(tile, "Init");
 		if (rivals == null) yield break;
 		Send(rivals, "CompetitorLeave");
 		Send(this, "IsCompetitorAnimationEnd");
