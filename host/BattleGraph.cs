@@ -56,7 +56,7 @@ public class BattleGraph : MonoBehaviour
 	// The retire button's "MissionRetire" (sent to every graph) ends the graph; the button ends the mission.
 	void Update()
 	{
-		if (fsm != null && fsm.SentEvents.Contains("MissionRetire")) Destroy(this);
+		if (fsm != null && fsm.SentEvents.Contains("MissionRetire")) DestroyImmediate(this);
 	}
 
 	IEnumerator Start()
