@@ -6,6 +6,7 @@
 // win, lose, continue and give up go on as the code decides.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using HutongGames.PlayMaker;
 using UnityEngine;
@@ -244,7 +245,7 @@ public class BattleGraph : MonoBehaviour
 			Send(answers[k], "ResetNumberSprite");
 		}
 		Vars(panel).GetFsmBool("isTiming").Value = true;
-		var picks = new System.Collections.Generic.List<int>();
+		var picks = new List<int>();
 		clicked = null;
 		while (picks.Count < 4 && !panel.GetComponent<PlayMakerFSM>().SentEvents.Contains("OrderingTimesUp"))
 		{
