@@ -191,7 +191,7 @@ public class AccountTests : GameTest
 	static void Round(bool right)
 	{
 		RunUntil(() => State == BattleGraph.SelectQuestion);
-		Tap(UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>().OrderByDescending(t => t.GetComponent<PlayMakerFSM>().FsmVariables.GetFsmString("type").Value).First());
+		Tap(UnityEngine.Object.FindObjectsOfType<NewbieBattleQuestionItem>().OrderByDescending(t => Vars(t).GetFsmString("type").Value).First());
 		RunUntil(() => State == BattleGraph.SelectAnswer);
 		Tap(UnityEngine.Object.FindObjectsOfType<NewbieBattleSelectionItem>().First(a => a.IsRightAns() == right));
 	}

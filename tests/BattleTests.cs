@@ -1,7 +1,6 @@
 // Battle and results jobs (J24-J28), played as the player plays them: the host's stand-in for the battle graphs
 // (BattleGraph) runs the battle scene; a test clicks a question tile and an answer when the graph waits for them.
 using System.Linq;
-using HutongGames.PlayMaker;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -89,7 +88,7 @@ public class BattleTests : BattleTest
 	public void OrderingRoundOpensItsChest()
 	{
 		StartMission(113, 111, 112);
-		FsmVariables ordering = Find<OrderQController>().GetComponent<PlayMakerFSM>().FsmVariables;
+		HutongGames.PlayMaker.FsmVariables ordering = Vars(Find<OrderQController>());
 		Win(() => ordering.GetFsmString("ansOrderString").Value != "");
 		for (char n = '0'; n < '4'; n++) Click("OrderingSelection" + ordering.GetFsmString("ansOrderString").Value.IndexOf(n));
 		BattleRelatedData data = GlobalObjects.battleRelatedData;

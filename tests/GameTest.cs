@@ -123,17 +123,6 @@ public abstract class GameTest : IDisposable
 	/// <summary>The message of the dialog shown, or "".</summary>
 	protected static string Dialog() => Find<DialogControl>()?.labelMessage.text ?? "";
 
-	// The PlayMaker graphs are not written: a test calls, in the graph's order, the methods that the graph calls.
+	// A PlayMaker graph's variables (the host's BattleGraph stands in for the battle graphs).
 	protected static HutongGames.PlayMaker.FsmVariables Vars(Component c) => c.GetComponent<PlayMakerFSM>().FsmVariables;
-
-	protected static void Step(Component c, string method, object arg = null)
-	{
-		int from = Log.GetStringBuilder().Length;
-		c.GetComponent<PlayMakerFSM>()?.SentEvents.Clear();
-		c.gameObject.SendMessage(method, arg);
-		string said = Log.ToString().Substring(from);
-		Assert.False(said.Contains("Exception"), method + ": " + said);
-	}
-
-	protected static void Await(Component c, string evt) => RunUntil(() => c.GetComponent<PlayMakerFSM>().SentEvents.Remove(evt));
 }
