@@ -20,10 +20,10 @@ for (string line; !Engine.QuitRequested && (line = Console.ReadLine()) != null &
 {
 	string[] words = line.Trim().Split(' ', 2);
 	string[] more = words.Length == 2 ? words[1].Split(' ', 2) : new string[0];
-	int frames = 1;
+	int frames = 1, hold = 0;
 	if (words[0] == "click" && words.Length == 2) Click(words[1]);
 	else if (words[0] == "type" && words.Length == 2) Type(more[0], more.Length == 2 ? more[1] : "");
-	else if (words[0] == "press" && words.Length == 2 && (more.Length == 1 || int.TryParse(more[1], out frames))) Press(more[0], frames);
+	else if (words[0] == "press" && words.Length == 2 && (more.Length == 1 || int.TryParse(more[1], out hold))) Press(more[0], hold);
 	else if (words[0] == "back" && (words.Length == 1 || int.TryParse(words[1], out frames))) Engine.HoldKey(KeyCode.Escape, frames);
 	else if (words[0] == "list") List();
 	else if (words[0] == "frames" && words.Length == 2 && int.TryParse(words[1], out int n)) Engine.Frames(n);
@@ -58,7 +58,7 @@ static void Type(string name, string text)
 	else if (go != null) Console.WriteLine(name + " takes no text");
 }
 
-// Presses the object and holds it for the frames given, then lets go.
+// Presses the object and holds it for the frames given (none: a tap), then lets go.
 static void Press(string name, int frames)
 {
 	GameObject go = Named(name);
