@@ -75,6 +75,15 @@ public static class SceneTable
 	{
 		// The effect prefab's enemy entry effect holds one effect per element too.
 		ByElement(Resources.Load<GameObject>("EffectControl").GetComponent<EffectControl>().showEnemyPreb);
+		// The dialog prefabs hold their labels, buttons, banner and grid on their page, which closing hides; the game finds
+		// the positive button by its name (NewbieBattleTipsController). The battle cores' dialog is the same prefab.
+		ResourceReference prefabs = Resources.Load<GameObject>("ResourceReference").GetComponent<ResourceReference>();
+		foreach (DialogControl dialog in new[] { prefabs.dialogPreb, prefabs.dialogMissionPreb })
+		{
+			foreach (Transform part in dialog.transform)
+				if (part.gameObject != dialog.page && part != dialog.tweenScale.transform) part.SetParent(dialog.page.transform, false);
+			dialog.positiveButton.name = "PositiveButton";
+		}
 		// The first scene also holds the one audio controller, kept across loads (MAComponent finds it by its tag).
 		Scene("Start", O("LoadTitleScene", typeof(LoadTitleScene)), O("FBController", typeof(FBController)),
 			O("AWSAnalyticsController", typeof(AWSAnalyticsController)), O("FlurryController", typeof(FlurryController)),
@@ -86,7 +95,7 @@ public static class SceneTable
 			new SceneObject("Questions") { Children = "123".Select(c => O(c.ToString(), typeof(NewbieBattleQuestionItem), typeof(UILabel), typeof(PlayMakerFSM))).ToList() },
 			new SceneObject("Selections") { Children = "1234".Select(c => O(c.ToString(), typeof(NewbieBattleSelectionItem), typeof(UIButton), typeof(UILabel), typeof(PlayMakerFSM), typeof(MAComponent))).ToList() },
 			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph))
-				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()),
+				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()).Set("dialogPrefab", prefabs.dialogPreb.gameObject),
 			O("QuestionPanelController", typeof(NewbieQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(UIPanel), typeof(MAComponent)),
 			O("RetireButton", typeof(NewbieRetireButtonController), typeof(PlayMakerFSM), typeof(MAComponent)) }).ToArray());
@@ -154,7 +163,7 @@ public static class SceneTable
 			O("ComboPanelController", typeof(ComboPanelController)), O("RetireButton", typeof(RetireButtonController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("OrderQController", typeof(OrderQController), typeof(PlayMakerFSM)),
 			O("OrderingQuestionPanelController", typeof(OrderingQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
-			O("MissionCore", typeof(MissionCore), typeof(BattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph)).Set("spiritPrefab", Card<NewBattleSpiritItem>()),
+			O("MissionCore", typeof(MissionCore), typeof(BattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph)).Set("spiritPrefab", Card<NewBattleSpiritItem>()).Set("dialogPrefab", prefabs.dialogPreb.gameObject),
 			O("QuestionPanelController", typeof(NewQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("CompetitorController", typeof(CompetitorController)) }).ToArray());
 		Scene("BattleEnding", Cam(), O("BattleEndCore", typeof(BattleEndCore), typeof(MAComponent)));

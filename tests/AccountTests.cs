@@ -23,9 +23,9 @@ public class AccountTests : GameTest
 		PlayerPrefs.SetInt("userID", user.Id);
 		Boot();
 		Click("startButton");
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Shown("停權") != null);
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Engine.OpenedUrls.Contains("mailto:support@game-service.example"));
 		Assert.Equal("TitleScene", Engine.LoadedLevel);
 
@@ -33,7 +33,7 @@ public class AccountTests : GameTest
 		PlayerPrefsX.SetBool("HasUserNew", true);
 		Boot();
 		Click("startButton");
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Engine.LoadedLevel == "Newbie");
 		Assert.False(PlayerPrefsX.GetBool("HasUserNew", true));
 	}
@@ -43,7 +43,7 @@ public class AccountTests : GameTest
 	{
 		Boot();
 		Click("startButton");
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Engine.LoadedLevel == "Newbie");
 		RunUntil(() => Find<OwlDialogControl>()?.dialogLabel.text.Length > 0);
 		Click("maskSprite");
@@ -103,7 +103,7 @@ public class AccountTests : GameTest
 		Engine.Frames(2);
 		int card = Find<SelectCardControl>().cylinder.nowSpirit.id;
 		Click("selectBtn");
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Engine.LoadedLevel == "DailyPoke");
 		RunUntil(() => Find<MainControl>() != null);
 		GameServer.User user = Server.State.ByUuid(PlayerPrefs.GetString("uuid", ""));
@@ -131,7 +131,7 @@ public class AccountTests : GameTest
 		File.WriteAllText(Path.Combine(data, "mobile_analytic_event.db"), "");
 		Directory.CreateDirectory(Path.Combine(data, "cards"));
 		Click("clearButton");
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => PlayerPrefs.GetInt("userID", -1) == -1);
 		Assert.Equal(new[] { "mobile_analytic_event.db" }, Directory.GetFileSystemEntries(data).Select(Path.GetFileName));
 		RunUntil(() => Engine.LoadedLevel == "Logo");
@@ -162,7 +162,7 @@ public class AccountTests : GameTest
 		RunUntil(() => Shown("您已取消登入") != null);
 		UIButton button = Find<TitleSceneControl>().fbStartButton.GetComponent<UIButton>();
 		Assert.False(button.isEnabled);
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => button.isEnabled);
 		Assert.Equal("", PlayerPrefs.GetString("FBToken", ""));
 	}
@@ -220,9 +220,9 @@ public class AccountTests : GameTest
 	{
 		OpenTutorial();
 		Click("RetireButton");
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Shown("連線已中斷") != null);
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Engine.LoadedLevel == "TitleScene");
 		Assert.Equal(1f, Time.timeScale);
 
@@ -235,7 +235,7 @@ public class AccountTests : GameTest
 		}
 		Click("negativeButton");
 		RunUntil(() => Shown("放棄任務") != null);
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Engine.LoadedLevel == "TitleScene");
 	}
 }

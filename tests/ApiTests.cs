@@ -25,7 +25,7 @@ public class ApiTests : GameTest
 		cards.SetCallBack(null, (_, s, __) => status = s);
 		cards.Start();
 		RunUntil(() => status == (int)APIBase.ErrorCode.InvalidSessionKey);
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Find<TitleSceneControl>() != null && Find<TitleSceneControl>() != title);
 	}
 }

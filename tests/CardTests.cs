@@ -147,7 +147,7 @@ public class CardTests : GameTest
 		SpiritsCore hub = Find<SpiritsCore>();
 		Assert.Equal("2/40", hub.labelPoolLimit.text);
 		Click("increaseSpiritsLimitButton");
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Dialog() == "背包空間已經增大了！");
 		Assert.Equal("2/45", hub.labelPoolLimit.text);
 		Assert.Equal((10, 45), (user.Crystal, user.BagLimit));
@@ -205,7 +205,7 @@ public class CardTests : GameTest
 		Click("deckButton");
 		Tap(Item(21));
 		Tap(Find<SealUnLockUIController>().holyWaterSealButton);
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => !GlobalObjects.GetPlayer().spiritsArray[1].is_lock);
 		Assert.Equal((15, false), (user.Crystal, user.Cards[1].Lock));
 		Assert.Equal(15, GlobalObjects.GetPlayer().crystal);

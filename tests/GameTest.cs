@@ -84,7 +84,7 @@ public abstract class GameTest : IDisposable
 		PlayerPrefs.SetInt("userID", user.Id);
 		Boot();
 		Click("startButton");
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Find<MainControl>() != null);
 		return user;
 	}
@@ -101,7 +101,7 @@ public abstract class GameTest : IDisposable
 		Boot();
 		Click("fbStartButton");
 		RunUntil(() => Dialog().Contains("已成功登入"));
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Find<MainControl>() != null && GlobalObjects.GetPlayer().fbInvitableUserList != null);
 		return user;
 	}

@@ -49,7 +49,7 @@ public class HomeQuestTests : GameTest
 		LoginAsGuest();
 		string answered = null;
 		DialogManager.Instance.ShowAlertDialog("", "完成", "好", () => answered = "ok");
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => answered == "ok");
 		Find<MainControl>().GetComponent<MAComponent>().ShowConfirmDialog("標題", "確定嗎？", "好", "不要", () => answered = "yes", () => answered = "no");
 		DialogControl dialog = Find<DialogControl>();
@@ -141,7 +141,7 @@ public class HomeQuestTests : GameTest
 		RunUntil(() => Find<QuestsCore_New>() != null);
 		Engine.HoldKey(KeyCode.Escape, 1);
 		Assert.Equal("是否要退出遊戲？", Dialog());
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Engine.QuitRequested);
 	}
 
@@ -219,7 +219,7 @@ public class HomeQuestTests : GameTest
 		RunUntil(() => Find<TournamentCore>() != null);
 		Engine.Frames(60);
 		Click("button_tournament");
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntilDialog("聖水補滿體力");
 		Click("negativeButton");
 		RunUntilDialog("體力已補滿！");
@@ -237,7 +237,7 @@ public class HomeQuestTests : GameTest
 		Click("negativeButton");
 		RunUntilDialog("是否要購買聖水");
 		Assert.Equal((2, 5), (user.Mp, user.Crystal));
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Find<ShopListController>() != null);
 	}
 
@@ -248,7 +248,7 @@ public class HomeQuestTests : GameTest
 		OpenStageOne();
 		UnityEngine.Object.FindObjectsOfType<MissionItem>().First(m => m.GetMission().id == 111).missionCrystalButton.SendMessage("OnClick");
 		RunUntilDialog("聖水可直接掃蕩");
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Engine.LoadedLevel == "BattleEnding");
 		Assert.Equal((15, 16), (user.Crystal, user.Mp));
 		Assert.Equal(15, GlobalObjects.GetPlayer().crystal);

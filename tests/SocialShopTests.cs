@@ -27,7 +27,7 @@ public class SocialShopTests : GameTest
 		NewbieFlagManager.CompleteAllFlag();
 		InvokeCore core = OpenInvoke();
 		Tap(Pool(InvokeObject.InvokeType.Friendship).friendshipInvokeButton);
-		Click("positiveButton");
+		Click("PositiveButton");
 		Summon(core);
 		RunUntil(() => core.invokeScene.activeSelf && user.Cards.Count == 2 && core.spiritInfoPanelController.nameLabel.text != "");
 		Assert.Equal(GlobalObjects.allCardData.Find(c => c.id == user.Cards[1].CardId).name, core.spiritInfoPanelController.nameLabel.text);
@@ -35,7 +35,7 @@ public class SocialShopTests : GameTest
 		Assert.False(GlobalObjects.GetPlayer().free_draw);
 
 		Tap(Pool(InvokeObject.InvokeType.Crystal).megaCrystalInvokeButton);
-		Click("positiveButton");
+		Click("PositiveButton");
 		Summon(core);
 		RunUntil(() => core.spiritInforPanel10Controller.gameObject.activeSelf);
 		Assert.Equal(12, user.Cards.Count);
@@ -55,7 +55,7 @@ public class SocialShopTests : GameTest
 		Tap(Find<OwlDialogControl>().maskSprite);
 		Tap(core.newbieTips1501Btn);
 		RunUntil(() => user.FirstInvokeDone && Dialog().Contains("50聖水"));
-		Click("positiveButton");
+		Click("PositiveButton");
 		Summon(core);
 		RunUntil(() => user.Cards.Count == 2 && NewbieFlagManager.GetFlag(NewbieFlagManager.FlagType.InvokeCrystle));
 		Assert.Equal(0, user.Crystal);
@@ -73,7 +73,7 @@ public class SocialShopTests : GameTest
 		Assert.Contains("2000 友情點數進行召喚，但您只有100", Dialog());
 		Tap(Pool(InvokeObject.InvokeType.Crystal).crystalInvokeButton);
 		Assert.Contains("沒有足夠的聖水", Dialog());
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Find<ShopListController>() != null);
 	}
 
@@ -280,7 +280,7 @@ public class SocialShopTests : GameTest
 		Tap(core.requestListController.sendButton);
 		RunUntil(() => Dialog().StartsWith("您有朋友來幫你解精靈封印"));
 		Assert.True(core.requestListController.gameObject.activeSelf);
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => Find<SpiritsCore>() != null);
 	}
 
@@ -337,7 +337,7 @@ public class SocialShopTests : GameTest
 		RunUntil(() => Dialog() == "請前往主頁的禮物列表中領取禮物。");
 		Assert.Contains(user.Gifts, g => g.Type == 2 && g.Value == 50);
 		Assert.Equal(user.Gifts.Count, GlobalObjects.giftCount);
-		Click("positiveButton");
+		Click("PositiveButton");
 		RunUntil(() => MenuButtonsController.instance.giftPanel.activeSelf);
 		Assert.False(MenuButtonsController.instance.snPanel.activeSelf);
 	}

@@ -29,7 +29,7 @@ public class TournamentTests : BattleTest
 		Click("button_enter_special");
 		Engine.Frames(60);
 		Click("button_tournament");
-		Answer("positiveButton", "建議在網路穩定");
+		Answer("PositiveButton", "建議在網路穩定");
 		RunUntil(() => Find<TournamentRankingCore>() != null);
 		Engine.Frames(30);
 	}
@@ -154,8 +154,8 @@ public class TournamentTests : BattleTest
 	{
 		Lobby(u => u.BagLimit = u.Cards.Count);
 		Click("button_tournament");
-		Answer("positiveButton", "建議在網路穩定");
-		Answer("positiveButton", "已達到背包格數上限");
+		Answer("PositiveButton", "建議在網路穩定");
+		Answer("PositiveButton", "已達到背包格數上限");
 		RunUntil(() => Find<SpiritsCore>() != null);
 		user.BagLimit = 40;
 		user.Mp = 3;
@@ -163,8 +163,8 @@ public class TournamentTests : BattleTest
 		Click("tournamentButton");
 		RunUntil(() => Find<TournamentCore>() is TournamentCore t && t.rewardLabel.text != "");
 		Click("button_tournament");
-		Answer("positiveButton", "建議在網路穩定");
-		Answer("positiveButton", "請先努力提昇等級");
+		Answer("PositiveButton", "建議在網路穩定");
+		Answer("PositiveButton", "請先努力提昇等級");
 		Assert.Null(GlobalObjects.battleRelatedData);
 		Assert.Equal(3, user.Mp);
 	}
