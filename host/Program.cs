@@ -1,7 +1,7 @@
 // The start: does Unity's part for the game's scripts. It registers the scene table, sets the
 // settings (server host map, data folders), loads the first scene, runs frames and reads typed
-// commands: click <object name>, type <object name> <text>, press <object name> [frames], back [frames], list,
-// frames <n>, quit.
+// commands: click <object name>, type <object name> <text>, press <object name> [frames], drag <object name> <object name>,
+// back [frames], list, frames <n>, quit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,17 +24,22 @@ for (string line; !Engine.QuitRequested && (line = Console.ReadLine()) != null &
 	if (words[0] == "click" && words.Length == 2) Click(words[1]);
 	else if (words[0] == "type" && words.Length == 2) Type(more[0], more.Length == 2 ? more[1] : "");
 	else if (words[0] == "press" && words.Length == 2 && (more.Length == 1 || int.TryParse(more[1], out hold))) Press(more[0], hold);
+	else if (words[0] == "drag" && more.Length == 2) Drag(more[0], more[1]);
 	else if (words[0] == "back" && (words.Length == 1 || int.TryParse(words[1], out frames))) Engine.HoldKey(KeyCode.Escape, frames);
 	else if (words[0] == "list") List();
 	else if (words[0] == "frames" && words.Length == 2 && int.TryParse(words[1], out int n)) Engine.Frames(n);
-	else Console.WriteLine("commands: click <object name> | type <object name> <text> | press <object name> [frames] | back [frames] | list | frames <n> | quit");
+	else Console.WriteLine("commands: click <object name> | type <object name> <text> | press <object name> [frames] | drag <object name> <object name> | back [frames] | list | frames <n> | quit");
 	Engine.Frames(30);
 }
 
-// A plain name means the newest live object of that name (the dialog just opened); a path goes to GameObject.Find.
+// A plain name means the newest live object of that name (the dialog just opened); name#n the n-th of them, oldest
+// first (from 0); a path goes to GameObject.Find.
 static GameObject Named(string name)
 {
-	GameObject go = name.Contains('/') ? GameObject.Find(name) : UnityEngine.Object.FindObjectsOfType<Transform>().LastOrDefault(t => t.name == name)?.gameObject;
+	string[] parts = name.Split('#');
+	Transform[] all = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == parts[0]).ToArray();
+	GameObject go = name.Contains('/') ? GameObject.Find(name)
+		: (parts.Length == 2 && int.TryParse(parts[1], out int n) ? all.ElementAtOrDefault(n) : all.LastOrDefault())?.gameObject;
 	if (go == null) Console.WriteLine("no live object named " + name);
 	return go;
 }
@@ -66,6 +71,18 @@ static void Press(string name, int frames)
 	go.SendMessage("OnPress", true);
 	Engine.Frames(frames);
 	go.SendMessage("OnPress", false);
+}
+
+// Presses the object, moves the pointer onto the other one and lets go there (a card aimed at an enemy).
+static void Drag(string name, string onto)
+{
+	GameObject go = Named(name), target = Named(onto);
+	if (go == null || target == null) return;
+	go.SendMessage("OnPress", true);
+	Engine.Pointed = target;
+	Engine.Frame();
+	go.SendMessage("OnPress", false);
+	Engine.Pointed = null;
 }
 
 static void List()

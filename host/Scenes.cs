@@ -26,6 +26,15 @@ public static class SceneTable
 		Children = { O("Sprite", typeof(UISprite)), O("SpriteNow", typeof(UISprite)) } }.Set("stagePanelController", "StagePanelController")).ToList() };
 	// Tutorial tips, off until the code shows them.
 	static SceneObject Tips(this SceneObject so, params int[] ids) { so.Children.AddRange(ids.Select(i => Off("newbieTips" + i))); return so; }
+	// The tutorial battle's tips in their root, all off until the code shows one: a tip closes on its "Mask" or holds the
+	// button that goes on ("tip/child").
+	static SceneObject BattleTips(this SceneObject so, params string[] tips)
+	{
+		so.Children.Add(new SceneObject("newbieTips") { Active = false, Children = tips.Select(t => t.Split('/'))
+			.Select(t => new SceneObject(t[0]) { Active = false, Children = t.Skip(1).Select(child => O(child)).ToList() }).ToList() });
+		foreach (string name in tips.SelectMany(t => t.Split('/')).Append("newbieTips").Where(n => n != "Mask")) so.Set(name, name);
+		return so;
+	}
 	// A child holding these objects, to which the object's fields of their names point.
 	static SceneObject Holding(this SceneObject so, string holder, params SceneObject[] held)
 	{
@@ -60,6 +69,8 @@ public static class SceneTable
 		}
 		return prefab;
 	}
+	// The enemy prefab holds the collider that a card is let go over to aim at it.
+	static GameObject Enemy<T>() => Resources.Load<GameObject>("enemyPrefabs/" + typeof(T).Name).AddComponent<BoxCollider>().gameObject;
 	static void ByElement(GameObject effect) { foreach (string color in new[] { "Red", "Blue", "Yellow" }) effect.transform.Find(color).gameObject.SetActive(false); }
 
 	static void Scene(string name, params SceneObject[] roots)
@@ -84,6 +95,8 @@ public static class SceneTable
 				if (part.gameObject != dialog.page && part != dialog.tweenScale.transform) part.SetParent(dialog.page.transform, false);
 			dialog.positiveButton.name = "PositiveButton";
 		}
+		// The owl's dialog shows its mask (a click goes on) once its first line comes (OwlDialogControl.DialogStartBuffer).
+		prefabs.owlDialogPreb.maskSprite.SetActive(false);
 		// The first scene also holds the one audio controller, kept across loads (MAComponent finds it by its tag).
 		Scene("Start", O("LoadTitleScene", typeof(LoadTitleScene)), O("FBController", typeof(FBController)),
 			O("AWSAnalyticsController", typeof(AWSAnalyticsController)), O("FlurryController", typeof(FlurryController)),
@@ -95,9 +108,13 @@ public static class SceneTable
 			new SceneObject("Questions") { Children = "123".Select(c => O(c.ToString(), typeof(NewbieBattleQuestionItem), typeof(UILabel), typeof(PlayMakerFSM))).ToList() },
 			new SceneObject("Selections") { Children = "1234".Select(c => O(c.ToString(), typeof(NewbieBattleSelectionItem), typeof(UIButton), typeof(UILabel), typeof(PlayMakerFSM), typeof(MAComponent))).ToList() },
 			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph))
-				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()).Set("dialogPrefab", prefabs.dialogPreb.gameObject),
+				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()).Set("dialogPrefab", prefabs.dialogPreb.gameObject)
+				.Set("enemyPrefabs", Enemy<NewbieBattleEnemyItem>()),
 			O("QuestionPanelController", typeof(NewbieQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
-			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(UIPanel), typeof(MAComponent)),
+			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(UIPanel), typeof(MAComponent)).BattleTips("questionTypeAndCategoryTip/Mask",
+				"selectQuestionTip/selectQuestionButton", "spiritAndEnemyTip/Mask", "answerPanelTip/Mask", "selectAnswerTip/selectAnswerButton", "suppressedByTip/Mask",
+				"useSpecialSkillTip/useSpecialSkillSpirit", "confirmToUseSpecialSkillTip/confirmToUseSpecialSkillButton", "assignEnemyTip",
+				"selectQuestionToAnswerSkillTip/selectQuestionToAnswerSkillButton", "answerSkillTip/Mask", "selectAnswerToAnswerSkillTip/selectAnswerToAnswerSkillButton"),
 			O("RetireButton", typeof(NewbieRetireButtonController), typeof(PlayMakerFSM), typeof(MAComponent)) }).ToArray());
 		Scene("Story", Cam(), O("StoryControl", typeof(StoryControl), typeof(MAComponent)));
 		Scene("Nickname", Cam(), O("NicknameControl", typeof(NicknameControl), typeof(MAComponent)));
@@ -163,7 +180,8 @@ public static class SceneTable
 			O("ComboPanelController", typeof(ComboPanelController)), O("RetireButton", typeof(RetireButtonController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("OrderQController", typeof(OrderQController), typeof(PlayMakerFSM)),
 			O("OrderingQuestionPanelController", typeof(OrderingQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
-			O("MissionCore", typeof(MissionCore), typeof(BattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph)).Set("spiritPrefab", Card<NewBattleSpiritItem>()).Set("dialogPrefab", prefabs.dialogPreb.gameObject),
+			O("MissionCore", typeof(MissionCore), typeof(BattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph)).Set("spiritPrefab", Card<NewBattleSpiritItem>())
+				.Set("dialogPrefab", prefabs.dialogPreb.gameObject).Set("enemyPrefabs", Enemy<NewBattleEnemyItem>()),
 			O("QuestionPanelController", typeof(NewQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("CompetitorController", typeof(CompetitorController)) }).ToArray());
 		Scene("BattleEnding", Cam(), O("BattleEndCore", typeof(BattleEndCore), typeof(MAComponent)));

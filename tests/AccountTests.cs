@@ -178,6 +178,9 @@ public class AccountTests : GameTest
 			if (Find<OwlDialogControl>()?.dialogLabel.text.Length > 0) Click("maskSprite");
 	}
 
+	// The tip shown, if any (the tips' root holds them, all off until one is shown).
+	static Transform Tip() => Find<NewbieBattleTipsController>()?.newbieTips.transform.Cast<Transform>().FirstOrDefault(t => t.gameObject.activeInHierarchy);
+
 	/// <summary>Boots and opens the tutorial battle, whose graph runs up to its first question.</summary>
 	static void OpenTutorial()
 	{
@@ -202,13 +205,33 @@ public class AccountTests : GameTest
 		OpenTutorial();
 		Assert.Equal("新手教學", Find<NewbieMissionCore>().stageNameLabel.text);
 		BattleRelatedData data = GlobalObjects.battleRelatedData;
+		var tips = new List<string>();
 		for (int n = 0; Engine.LoadedLevel != "Story"; n++)
 		{
-			Assert.True(n < 40, "the tutorial does not end");
-			RunUntil(() => Engine.LoadedLevel == "Story" || State == BattleGraph.SelectQuestion || Find<OwlDialogControl>() != null);
+			Assert.True(n < 60, "the tutorial does not end");
+			RunUntil(() => Engine.LoadedLevel == "Story" || State == BattleGraph.SelectQuestion || Find<OwlDialogControl>() != null || Tip() != null);
 			if (Find<OwlDialogControl>() != null) CloseOwl();
+			else if (Tip() is Transform tip)
+			{
+				tips.Add(tip.name);
+				// The player follows the tip: taps its mask or button, or lets a card go over an enemy.
+				if (tip.childCount > 0) Tap(tip.GetChild(0).gameObject);
+				else
+				{
+					NewbieBattleSpiritItem card = Find<NewbieBattleSpiritItem>();
+					NewbieBattleEnemyItem enemy = Find<NewbieBattleEnemyItem>();
+					card.gameObject.SendMessage("OnPress", true);
+					Engine.Pointed = enemy.gameObject;
+					Engine.Frame();
+					card.gameObject.SendMessage("OnPress", false);
+					Engine.Pointed = null;
+					Assert.Same(enemy, card.customTarget);
+				}
+			}
 			else if (State == BattleGraph.SelectQuestion) Round(true);
 		}
+		Assert.Equal(new[] { "questionTypeAndCategoryTip", "selectQuestionTip", "spiritAndEnemyTip", "answerPanelTip", "selectAnswerTip", "suppressedByTip",
+			"useSpecialSkillTip", "confirmToUseSpecialSkillTip", "assignEnemyTip", "selectQuestionToAnswerSkillTip", "answerSkillTip", "selectAnswerToAnswerSkillTip" }, tips);
 		Assert.Equal(new[] { 1, 2, 99, 100 }, data.missionLog.battle.Select(b => b.pos));
 		NewbieFlagManager.LoadFlag();
 		Assert.True(NewbieFlagManager.GetFlag(NewbieFlagManager.FlagType.Battle));

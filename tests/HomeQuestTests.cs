@@ -51,6 +51,8 @@ public class HomeQuestTests : GameTest
 		DialogManager.Instance.ShowAlertDialog("", "完成", "好", () => answered = "ok");
 		Click("PositiveButton");
 		RunUntil(() => answered == "ok");
+		// A closed dialog's buttons hide with its page.
+		Assert.False(Find<DialogControl>().positiveButton.activeInHierarchy);
 		Find<MainControl>().GetComponent<MAComponent>().ShowConfirmDialog("標題", "確定嗎？", "好", "不要", () => answered = "yes", () => answered = "no");
 		DialogControl dialog = Find<DialogControl>();
 		Assert.Equal(("標題", "確定嗎？"), (dialog.labelTitle.text, dialog.labelMessage.text));

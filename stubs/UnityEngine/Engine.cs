@@ -58,6 +58,8 @@ namespace UnityEngine
 		}
 		public static readonly List<string> OpenedUrls = new List<string>();
 		public static bool QuitRequested { get; set; }
+		// The object that the pointer is on (the host's drag), which a ray from the pointer hits.
+		public static GameObject Pointed { get; set; }
 
 		static string TempDir(string kind)
 		{
@@ -117,7 +119,7 @@ namespace UnityEngine
 			foreach (var go in LiveObjects()) foreach (var c in go.components) c.destroyed = go.destroyed = true;
 			objects.Clear(); behaviours.Clear(); Animated.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); loads.Clear();
 			Time.now = Time.real = 0; Time.deltaTime = 0; Time.timeScale = 1; fixedDue = 0; FrameCount = 0;
-			LoadedLevel = null; QuitRequested = false; OpenedUrls.Clear(); Input.Down.Clear(); Input.Up.Clear();
+			LoadedLevel = null; QuitRequested = false; Pointed = null; OpenedUrls.Clear(); Input.Down.Clear(); Input.Up.Clear();
 			PlayerPrefs.Forget(); Resources.Forget(); WWW.Forget();
 		}
 

@@ -108,8 +108,8 @@ namespace UnityEngine
 
 	public struct RaycastHit
 	{
-		public Collider collider => null;
-		public Vector3 point => Vector3.zero;
+		public Collider collider { get; internal set; }
+		public Vector3 point { get; internal set; }
 	}
 
 	public static class Mathf

@@ -218,9 +218,16 @@ namespace UnityEngine
 	public class Collision { }
 	public class RectOffset { public int bottom { get; set; } }
 
+	// No geometry: a ray from the pointer hits the collider of the object that the pointer is on (Engine.Pointed), if any.
 	public static class Physics
 	{
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, float.PositiveInfinity, -1);
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+		{
+			GameObject on = Engine.Pointed;
+			Collider collider = on != null && on.activeInHierarchy ? on.components.OfType<Collider>().FirstOrDefault(c => !c.destroyed && c.enabled) : null;
+			hitInfo = new RaycastHit { collider = collider, point = collider != null ? on.transform.position : Vector3.zero };
+			return hitInfo.collider != null;
+		}
 	}
 }
