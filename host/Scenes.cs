@@ -33,10 +33,12 @@ public static class SceneTable
 		foreach (SceneObject h in held) so.Set(h.Name, h.Name);
 		return so;
 	}
-	// The parts that the card views share, by the names of the fields that point at them.
+	// The parts that the card views share, by the names of the fields that point at them; the center panel's one confirm
+	// button is each view's start button.
 	static SceneObject Shared(this SceneObject so) => new[] { "poolController", "spiritInforPanelController", "topPanelController", "centerPanelController",
-		"cardAppearListController", "collectionCenterPoolPanel" }.Aggregate(so, (s, name) => s.Set(name, name))
-		.Set("newbieSpiritInforPanelController", "spiritInforPanelController").Set("topPanelControl", "topPanelController");
+		"cardAppearListController", "collectionCenterPoolPanel", "confirmButton" }.Aggregate(so, (s, name) => s.Set(name, name))
+		.Set("newbieSpiritInforPanelController", "spiritInforPanelController").Set("topPanelControl", "topPanelController")
+		.Set("startEnhanceButton", "confirmButton").Set("startEvolveButton", "confirmButton").Set("sellButton", "confirmButton");
 	static SceneObject TourButton(string name) => O(name, typeof(ChangeSceneButton), typeof(UIButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true);
 	static SceneObject T(string tag, string name, params Type[] components) => new SceneObject(name, components) { Tag = tag };
 	// A web page panel, switched off: its tween, played to its end, opens its web view (NGUI's On Finished).
@@ -128,7 +130,8 @@ public static class SceneTable
 			Off("topPanelController", typeof(TopPanelConrtoller), typeof(MAComponent))
 				.Set("centerPanel", "centerPanelController").Set("collectionCenterPanel", "collectionCenterPanel").Set("spiritsScene", "spiritsScene"),
 			new SceneObject("centerPanelController", typeof(CenterPanelController)) { Active = false, Children = {
-				new SceneObject("poolController", typeof(PoolController)) { Children = { Many("sortButtons", 9) } }.Shared() } }.Shared(),
+				new SceneObject("poolController", typeof(PoolController)) { Children = { Many("sortButtons", 9) } }.Shared(),
+				new SceneObject("confirmButton", typeof(UIButton), typeof(UISprite)) { Children = { O("Label", typeof(UILabel)) } } } }.Shared(),
 			new SceneObject("collectionCenterPanel") { Active = false, Children = { O("collectionCenterPoolPanel") } },
 			Off("spiritInforPanelController", typeof(SpiritInforPanelController), typeof(Animator), typeof(MAComponent)).Shared(),
 			Off("cardAppearListController", typeof(CardAppearListController)) } }.Tips(402, 501, 1601)

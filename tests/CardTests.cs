@@ -28,7 +28,7 @@ public class CardTests : GameTest
 		Click("deckButton");
 		DeckController deck = Find<SpiritsCore>().deckController;
 		Tap(Item(20));
-		Tap(deck.confirmButton);
+		Click("confirmButton");
 		RunUntil(() => !deck.confirmButton.isEnabled);
 		Assert.Equal(new[] { 1, 20 }, user.Decks[0].Select(p => user.Cards.First(c => c.PoolId == p).CardId));
 		Assert.Equal(new[] { 1, 20 }, GlobalObjects.GetPlayer().deckData.deckList[0].Select(s => s.id));
@@ -67,7 +67,7 @@ public class CardTests : GameTest
 		Assert.Equal("113", enh.gainExpLabel.text);
 		Assert.Equal("66", enh.requireCoinLabel.text);
 		Assert.Equal("[FFE9BC]1->4[-]", enh.lvLabel.text);
-		Tap(enh.startEnhanceButton);
+		Click("confirmButton");
 		RunUntil(() => GlobalObjects.GetPlayer().coin == 2934);
 		Assert.Equal(new[] { 1 }, user.Cards.Select(c => c.CardId));
 		Assert.Equal((4, 113), (user.Cards[0].Lv, user.Cards[0].Exp));
@@ -103,7 +103,7 @@ public class CardTests : GameTest
 		EvolveController evo = Find<SpiritsCore>().evolveController;
 		Tap(Item(5));
 		Assert.Equal("1000", evo.requireCoinLabel.text);
-		Tap(evo.startEvolveButton);
+		Click("confirmButton");
 		RunUntil(() => evo.spiritInforPanelController.nameLabel.text == "雷鼠戰士");
 		Assert.Equal(new[] { 1, 6 }, user.Cards.Select(c => c.CardId));
 		Assert.Equal((2000, 1), (user.Coin, user.Cards[1].Lv));
@@ -134,7 +134,7 @@ public class CardTests : GameTest
 		Tap(Item(20));
 		Tap(Item(21));
 		Assert.Equal("150", sell.getCoinLabel.text);
-		Tap(sell.sellButton);
+		Click("confirmButton");
 		RunUntil(() => sell.nowCoinLabel.text == "3150");
 		Assert.Equal((3150, 1), (user.Coin, user.Cards.Single().CardId));
 		Assert.Equal(new[] { 1 }, GlobalObjects.GetPlayer().spiritsArray.Select(c => c.id));
