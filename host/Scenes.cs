@@ -27,9 +27,10 @@ public static class SceneTable
 	// Tutorial tips, off until the code shows them.
 	static SceneObject Tips(this SceneObject so, params int[] ids) { so.Children.AddRange(ids.Select(i => Off("newbieTips" + i))); return so; }
 	// A child holding these objects, to which the object's fields of their names point.
-	static SceneObject Holding(this SceneObject so, string holder, params SceneObject[] held)
+	static SceneObject Holding(this SceneObject so, SceneObject holder, params SceneObject[] held)
 	{
-		so.Children.Add(new SceneObject(holder) { Children = held.ToList() });
+		holder.Children.AddRange(held);
+		so.Children.Add(holder);
 		foreach (SceneObject h in held) so.Set(h.Name, h.Name);
 		return so;
 	}
@@ -122,7 +123,7 @@ public static class SceneTable
 				O("eventButton", typeof(StageItem), typeof(UIButton)).Set("stagePanelController", "StagePanelController"), TourButton("tournamentButton") } });
 		// The card views share one pool (in the center panel), top panel and card panel; the card panel and the "where it
 		// appears" list sit beside the views, so they stay shown when the views' panels hide.
-		Scene("Spirits", new SceneObject("SpiritsCore", typeof(SpiritsCore), typeof(SpiritSceneController), typeof(MAComponent)) { Children = {
+		Scene("Spirits", new SceneObject("SpiritsCore", typeof(SpiritsCore), typeof(MAComponent)) { Children = {
 			O("deckController", typeof(DeckController), typeof(MAComponent)).Shared().Tips(403, 404, 405, 406, 407),
 			new SceneObject("enhanceController", typeof(EnhanceController)) { Children = { Anim("enhObjectController", typeof(EnhanceObjectController)) } }.Shared().Tips(502, 503, 504),
 			new SceneObject("evolveController", typeof(EvolveController)) { Children = { Anim("evoObjectController", typeof(EvolveObjectController)) } }.Shared().Tips(1602),
@@ -134,8 +135,10 @@ public static class SceneTable
 				new SceneObject("confirmButton", typeof(UIButton), typeof(UISprite)) { Children = { O("Label", typeof(UILabel)) } } } }.Shared(),
 			new SceneObject("collectionCenterPanel") { Active = false, Children = { O("collectionCenterPoolPanel") } },
 			Off("spiritInforPanelController", typeof(SpiritInforPanelController), typeof(Animator), typeof(MAComponent)).Shared(),
-			Off("cardAppearListController", typeof(CardAppearListController)) } }.Tips(402, 501, 1601)
-			.Holding("spiritsScene", O("deckButton"), O("enhanceButton"), O("evolveButton"), O("sellButton"), O("collectionButton", typeof(UIButton)),
+			Off("cardAppearListController", typeof(CardAppearListController)) } }
+			// The hub: its controller starts the next tutorial each time it is shown.
+			.Holding(O("spiritsScene", typeof(SpiritSceneController)).Tips(402, 501, 1601).Set("enhanceController", "enhanceController").Set("evolveController", "evolveController"),
+				O("deckButton"), O("enhanceButton"), O("evolveButton"), O("sellButton"), O("collectionButton", typeof(UIButton)),
 				O("increaseSpiritsLimitButton"), O("labelPoolLimit", typeof(UILabel), typeof(TweenColor))));
 		Scene("Invoke", new SceneObject("InvokeCore", typeof(InvokeCore), typeof(MAComponent)) { Children = { Off("touchDetectionMask"), Off("invoke1Anim", typeof(Animator)),
 			Off("invoke10Anim", typeof(Animator)), Many("invoke10Renderer", 10, typeof(Renderer)), Many("invoke10CardBackRenderer", 10, typeof(Renderer)),

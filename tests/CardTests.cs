@@ -33,6 +33,13 @@ public class CardTests : GameTest
 		Assert.Equal(new[] { 1, 20 }, user.Decks[0].Select(p => user.Cards.First(c => c.PoolId == p).CardId));
 		Assert.Equal(new[] { 1, 20 }, GlobalObjects.GetPlayer().deckData.deckList[0].Select(s => s.id));
 		Assert.Equal("6/20", deck.deckCostLabel.text);
+		// Back on the hub, the next tutorial (enhance) starts.
+		NewbieFlagManager.SetFlagOff(NewbieFlagManager.FlagType.Enhance);
+		NewbieFlagManager.SaveFlag();
+		Click("backButton");
+		RunUntil(() => Find<OwlDialogControl>()?.dialogLabel.text.Length > 0);
+		Tap(Find<OwlDialogControl>().maskSprite);
+		RunUntil(() => Find<SpiritSceneController>().newbieTips501.activeInHierarchy);
 	}
 
 	[Fact]
