@@ -40,6 +40,13 @@ public static class SceneTable
 		"cardAppearListController", "collectionCenterPoolPanel", "confirmButton" }.Aggregate(so, (s, name) => s.Set(name, name))
 		.Set("newbieSpiritInforPanelController", "spiritInforPanelController").Set("topPanelControl", "topPanelController")
 		.Set("startEnhanceButton", "confirmButton").Set("startEvolveButton", "confirmButton").Set("sellButton", "confirmButton");
+	// A search field (the controller's field of that name): each change of its text runs the controller's Search (NGUI's On Change).
+	static SceneObject SearchField<T>(this SceneObject so, string field) where T : MonoBehaviour
+	{
+		so.Children.Add(O(field, typeof(UIInput)).Set("onChange",
+			(Func<Component, object>)(c => new List<EventDelegate> { new EventDelegate(c.transform.parent.GetComponent<T>(), "Search") })));
+		return so;
+	}
 	static SceneObject TourButton(string name) => O(name, typeof(ChangeSceneButton), typeof(UIButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true);
 	static SceneObject T(string tag, string name, params Type[] components) => new SceneObject(name, components) { Tag = tag };
 	// A web page panel, switched off: its tween, played to its end, opens its web view (NGUI's On Finished).
@@ -118,7 +125,7 @@ public static class SceneTable
 		Scene("Quests", new SceneObject("QuestsCore_New", typeof(QuestsCore_New), typeof(MAComponent)) { Children = { Numbered<CityButton>("cities", "City"), TourButton("tourBtn") } });
 		Scene("QuestsCity", new SceneObject("StagePanelController", typeof(StagePanelController), typeof(MAComponent)) { Active = false, Children = {
 				new SceneObject("deckSelectPanelController", typeof(DeckSelectPanelController)) { Active = false, Children = { O("missionStartButton", typeof(BoxCollider)) } } } }
-				.Set("missionStartButton", "missionStartButton"),
+				.Set("missionStartButton", "missionStartButton").SearchField<StagePanelController>("searchInput"),
 			new SceneObject("CityControl", typeof(CityControl), typeof(MAComponent)) { Children = { Many("cityMaps", 3), Many("cityMapsBg", 3), Kanbans(1), Kanbans(2), Kanbans(3),
 				O("eventButton", typeof(StageItem), typeof(UIButton)).Set("stagePanelController", "StagePanelController"), TourButton("tournamentButton") } });
 		// The card views share one pool (in the center panel), top panel and card panel; the card panel and the "where it
@@ -147,8 +154,9 @@ public static class SceneTable
 		Scene("Friends", new SceneObject("FriendsCore", typeof(FriendsCore), typeof(MAComponent)) { Children = {
 			Off("friendListPanel", typeof(FriendListController)).Set("statusPanelController", "friendStatusPanel"),
 			new SceneObject("friendStatusPanel", typeof(StatusPanelController), typeof(TweenScale)) { Active = false, Children = { Many("starsList", 6) } },
-			Off("requestMessagePanel", typeof(RequestListController), typeof(MAComponent)).Set("escButtonForPopup", null), Off("requestMPPanel", typeof(RequestMPListController), typeof(MAComponent)),
-			Off("fbInvitePanel", typeof(InvitableListController)) } }.Set("requestListController", "requestMessagePanel"));
+			Off("requestMessagePanel", typeof(RequestListController), typeof(MAComponent)).Set("escButtonForPopup", null),
+			Off("requestMPPanel", typeof(RequestMPListController), typeof(MAComponent)).SearchField<RequestMPListController>("search"),
+			Off("fbInvitePanel", typeof(InvitableListController)).SearchField<InvitableListController>("search") } }.Set("requestListController", "requestMessagePanel"));
 		Scene("Tournament", O("TournamentCore", typeof(TournamentCore), typeof(MAComponent)), O("recordButton", typeof(ChangeSceneButton)).Set("sceneName", "TournamentRecord"));
 		Scene("TournamentRanking", Cam(), O("TournamentRankingCore", typeof(TournamentRankingCore), typeof(MAComponent)));
 		Scene("TournamentRecord", Cam(), O("NoRecord", typeof(UILabel)), O("TournamentRecordCore", typeof(TournamentRecordCore), typeof(MAComponent)),

@@ -171,10 +171,13 @@ public class HomeQuestTests : GameTest
 		Engine.Frames(30);
 	}
 
-	static void ChooseMissionAndHelper()
+	// Types into the helper search ("" changes nothing): the helpers whose names hold the text stay; the last is chosen.
+	static void ChooseMissionAndHelper(string search = "")
 	{
 		Click("missionButton");
 		Engine.Frames(30);
+		Find<StagePanelController>().searchInput.value = search;
+		Engine.Frame();
 		Click(Find<HelperItemController>().name);
 		Engine.Frames(30);
 	}
@@ -186,11 +189,11 @@ public class HomeQuestTests : GameTest
 	{
 		GameServer.User user = LoginAsGuest();
 		OpenStageOne();
-		ChooseMissionAndHelper();
+		ChooseMissionAndHelper("阿");
 		Click("missionStartButton");
 		RunUntil(() => Engine.LoadedLevel == "NewBattle");
 		Assert.Equal(111, user.MissionId);
-		Assert.NotEqual(0, user.HelperId);
+		Assert.Equal(Server.State.ByUuid("bot-2").Id, user.HelperId);
 		Assert.Equal(16, user.Mp);
 		Assert.Equal(111, GlobalObjects.battleRelatedData.missionID);
 	}

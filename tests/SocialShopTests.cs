@@ -206,10 +206,12 @@ public class SocialShopTests : GameTest
 		Tap(core.fbInviteButton);
 		InvitableListController list = core.fbInvitePanel.GetComponent<InvitableListController>();
 		Assert.False(list.sendButton.GetComponent<UIButton>().isEnabled);
+		list.search.value = "Invitable 2";
 		Tap(list.selectAllButton);
 		Tap(list.sendButton);
 		RunUntil(() => Server.State.Requests.Any());
-		Assert.Equal(FB.InvitableIds.Count, FB.AppRequests.Last()["to"].Count);
+		SimpleJSON.JSONNode to = FB.AppRequests.Last()["to"];
+		Assert.Equal((1, FB.InvitableIds[1]), (to.Count, to[0].Value));
 		GameServer.FriendRequest r = Server.State.Requests.Single();
 		Assert.Equal((user.Id, invited.Id, 2), (r.From, r.To, r.Type));
 	}
@@ -221,10 +223,11 @@ public class SocialShopTests : GameTest
 		FriendsCore core = OpenScene<FriendsCore>("Friends");
 		Tap(core.requestMPButton);
 		RunUntil(() => Find<RequestMPFriendPanelController>() != null);
+		core.requestMPPanel.search.value = "Friend 2";
 		Tap(core.requestMPPanel.selectAllButton);
 		Tap(core.requestMPPanel.sendButton);
 		RunUntil(() => Dialog() == "已成功送出請求。");
-		Assert.Equal(new[] { 1001, 1002, 1003 }, Server.State.Requests.Where(r => r.Type == 1).Select(r => r.To).OrderBy(i => i));
+		Assert.Equal(new[] { 1002 }, Server.State.Requests.Where(r => r.Type == 1).Select(r => r.To));
 		Assert.All(Server.State.Requests, r => Assert.Equal(user.Id, r.From));
 	}
 

@@ -105,7 +105,13 @@ public class UIScrollView : MonoBehaviour
 public class UIGrid : MonoBehaviour { public bool repositionNow { get; set; } public void Reposition() { repositionNow = false; } }
 public class UITable : MonoBehaviour { public bool repositionNow { get; set; } public void Reposition() { repositionNow = false; } }
 
-public class UIInput : MonoBehaviour { public string value { get; set; } = ""; }
+// A new value (what the player typed) calls onChange, as NGUI's input does on each change.
+public class UIInput : MonoBehaviour
+{
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+	string text = "";
+	public string value { get { return text; } set { if (text == value) return; text = value; EventDelegate.Execute(onChange); } }
+}
 public class UIPopupList : MonoBehaviour { public string value { get; set; } = ""; }
 public class UISpriteAnimation : MonoBehaviour { public string namePrefix { get; set; } }
 
@@ -136,7 +142,7 @@ public class UIButton : MonoBehaviour
 	}
 }
 
-// A method of a component, called by name: what a scene sets as a tween's "On Finished" notification.
+// A method of a component, called by name: what a scene sets as a tween's "On Finished" or an input's "On Change" notification.
 public class EventDelegate
 {
 	public MonoBehaviour target;
