@@ -47,6 +47,17 @@ public static class SceneTable
 			(Func<Component, object>)(c => new List<EventDelegate> { new EventDelegate(c.transform.parent.GetComponent<T>(), "Search") })));
 		return so;
 	}
+	// An invoke row prefab (the core's field of that name) holds only the buttons of its kind.
+	static SceneObject Row(this SceneObject so, string prefab, params string[] buttons)
+	{
+		InvokeItemController row = Resources.Load<GameObject>("invoke/" + prefab).GetComponent<InvokeItemController>();
+		foreach (var f in typeof(InvokeItemController).GetFields().Where(f => f.Name.EndsWith("Button") && !buttons.Contains(f.Name)))
+		{
+			UnityEngine.Object.DestroyImmediate((GameObject)f.GetValue(row));
+			f.SetValue(row, null);
+		}
+		return so.Set(prefab, row.gameObject);
+	}
 	static SceneObject TourButton(string name) => O(name, typeof(ChangeSceneButton), typeof(UIButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true);
 	static SceneObject T(string tag, string name, params Type[] components) => new SceneObject(name, components) { Tag = tag };
 	// A web page panel, switched off: its tween, played to its end, opens its web view (NGUI's On Finished).
@@ -149,7 +160,10 @@ public static class SceneTable
 				O("increaseSpiritsLimitButton"), O("labelPoolLimit", typeof(UILabel), typeof(TweenColor))));
 		Scene("Invoke", new SceneObject("InvokeCore", typeof(InvokeCore), typeof(MAComponent)) { Children = { Off("touchDetectionMask"), Off("invoke1Anim", typeof(Animator)),
 			Off("invoke10Anim", typeof(Animator)), Many("invoke10Renderer", 10, typeof(Renderer)), Many("invoke10CardBackRenderer", 10, typeof(Renderer)),
-			new SceneObject("spiritInforPanel10Controller") { Active = false, Children = { Many("spiritSprites", 10) } } } }.Tips(1301, 1401, 1501));
+			new SceneObject("spiritInforPanel10Controller") { Active = false, Children = { Many("spiritSprites", 10) } } } }.Tips(1301, 1401, 1501)
+			.Row("friendshipInvokePrefab", "friendshipInvokeButton", "megaFriendshipInvokeButton")
+			.Row("crystalInvokePrefab", "crystalInvokeButton", "megaCrystalInvokeButton", "spiritInfoButton")
+			.Row("eventInvokePrefab", "crystalInvokeButton", "megaCrystalInvokeButton", "spiritInfoButton", "eventDetailButton"));
 		Scene("Shop", new SceneObject("ShopListController", typeof(ShopListController), typeof(MAComponent)) { Children = { WebPanel("termsPanel"), WebPanel("detailPanel") } });
 		Scene("Friends", new SceneObject("FriendsCore", typeof(FriendsCore), typeof(MAComponent)) { Children = {
 			Off("friendListPanel", typeof(FriendListController)).Set("statusPanelController", "friendStatusPanel"),

@@ -26,7 +26,7 @@ public class SocialShopTests : GameTest
 		GameServer.User user = LoginAsGuest(u => u.Crystal = 520);
 		NewbieFlagManager.CompleteAllFlag();
 		InvokeCore core = OpenInvoke();
-		Tap(Pool(InvokeObject.InvokeType.Friendship).friendshipInvokeButton);
+		Click("friendshipInvokeButton");
 		Click("positiveButton");
 		Summon(core);
 		RunUntil(() => core.invokeScene.activeSelf && user.Cards.Count == 2 && core.spiritInfoPanelController.nameLabel.text != "");
@@ -34,7 +34,7 @@ public class SocialShopTests : GameTest
 		Assert.Equal(400, GlobalObjects.GetPlayer().friend_point);
 		Assert.False(GlobalObjects.GetPlayer().free_draw);
 
-		Tap(Pool(InvokeObject.InvokeType.Crystal).megaCrystalInvokeButton);
+		Click("megaCrystalInvokeButton");
 		Click("positiveButton");
 		Summon(core);
 		RunUntil(() => core.spiritInforPanel10Controller.gameObject.activeSelf);
