@@ -36,16 +36,37 @@ public static class SceneTable
 		return so;
 	}
 	// A child holding these objects, to which the object's fields of their names point.
-	static SceneObject Holding(this SceneObject so, string holder, params SceneObject[] held)
+	static SceneObject Holding(this SceneObject so, SceneObject holder, params SceneObject[] held)
 	{
-		so.Children.Add(new SceneObject(holder) { Children = held.ToList() });
+		holder.Children.AddRange(held);
+		so.Children.Add(holder);
 		foreach (SceneObject h in held) so.Set(h.Name, h.Name);
 		return so;
 	}
-	// The parts that the card views share, by the names of the fields that point at them.
+	// The parts that the card views share, by the names of the fields that point at them; the center panel's one confirm
+	// button is each view's start button.
 	static SceneObject Shared(this SceneObject so) => new[] { "poolController", "spiritInforPanelController", "topPanelController", "centerPanelController",
-		"cardAppearListController", "collectionCenterPoolPanel" }.Aggregate(so, (s, name) => s.Set(name, name))
-		.Set("newbieSpiritInforPanelController", "spiritInforPanelController").Set("topPanelControl", "topPanelController");
+		"cardAppearListController", "collectionCenterPoolPanel", "confirmButton" }.Aggregate(so, (s, name) => s.Set(name, name))
+		.Set("newbieSpiritInforPanelController", "spiritInforPanelController").Set("topPanelControl", "topPanelController")
+		.Set("startEnhanceButton", "confirmButton").Set("startEvolveButton", "confirmButton").Set("sellButton", "confirmButton");
+	// A search field (the controller's field of that name): each change of its text runs the controller's Search (NGUI's On Change).
+	static SceneObject SearchField<T>(this SceneObject so, string field) where T : MonoBehaviour
+	{
+		so.Children.Add(O(field, typeof(UIInput)).Set("onChange",
+			(Func<Component, object>)(c => new List<EventDelegate> { new EventDelegate(c.transform.parent.GetComponent<T>(), "Search") })));
+		return so;
+	}
+	// An invoke row prefab (the core's field of that name) holds only the buttons of its kind.
+	static SceneObject Row(this SceneObject so, string prefab, params string[] buttons)
+	{
+		InvokeItemController row = Resources.Load<GameObject>("invoke/" + prefab).GetComponent<InvokeItemController>();
+		foreach (var f in typeof(InvokeItemController).GetFields().Where(f => f.Name.EndsWith("Button") && !buttons.Contains(f.Name)))
+		{
+			UnityEngine.Object.DestroyImmediate((GameObject)f.GetValue(row));
+			f.SetValue(row, null);
+		}
+		return so.Set(prefab, row.gameObject);
+	}
 	static SceneObject TourButton(string name) => O(name, typeof(ChangeSceneButton), typeof(UIButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true);
 	static SceneObject T(string tag, string name, params Type[] components) => new SceneObject(name, components) { Tag = tag };
 	// A web page panel, switched off: its tween, played to its end, opens its web view (NGUI's On Finished).
@@ -141,12 +162,12 @@ public static class SceneTable
 		Scene("Quests", new SceneObject("QuestsCore_New", typeof(QuestsCore_New), typeof(MAComponent)) { Children = { Numbered<CityButton>("cities", "City"), TourButton("tourBtn") } });
 		Scene("QuestsCity", new SceneObject("StagePanelController", typeof(StagePanelController), typeof(MAComponent)) { Active = false, Children = {
 				new SceneObject("deckSelectPanelController", typeof(DeckSelectPanelController)) { Active = false, Children = { O("missionStartButton", typeof(BoxCollider)) } } } }
-				.Set("missionStartButton", "missionStartButton"),
+				.Set("missionStartButton", "missionStartButton").SearchField<StagePanelController>("searchInput"),
 			new SceneObject("CityControl", typeof(CityControl), typeof(MAComponent)) { Children = { Many("cityMaps", 3), Many("cityMapsBg", 3), Kanbans(1), Kanbans(2), Kanbans(3),
 				O("eventButton", typeof(StageItem), typeof(UIButton)).Set("stagePanelController", "StagePanelController"), TourButton("tournamentButton") } });
 		// The card views share one pool (in the center panel), top panel and card panel; the card panel and the "where it
 		// appears" list sit beside the views, so they stay shown when the views' panels hide.
-		Scene("Spirits", new SceneObject("SpiritsCore", typeof(SpiritsCore), typeof(SpiritSceneController), typeof(MAComponent)) { Children = {
+		Scene("Spirits", new SceneObject("SpiritsCore", typeof(SpiritsCore), typeof(MAComponent)) { Children = {
 			O("deckController", typeof(DeckController), typeof(MAComponent)).Shared().Tips(403, 404, 405, 406, 407),
 			new SceneObject("enhanceController", typeof(EnhanceController)) { Children = { Anim("enhObjectController", typeof(EnhanceObjectController)) } }.Shared().Tips(502, 503, 504),
 			new SceneObject("evolveController", typeof(EvolveController)) { Children = { Anim("evoObjectController", typeof(EvolveObjectController)) } }.Shared().Tips(1602),
@@ -154,21 +175,28 @@ public static class SceneTable
 			Off("topPanelController", typeof(TopPanelConrtoller), typeof(MAComponent))
 				.Set("centerPanel", "centerPanelController").Set("collectionCenterPanel", "collectionCenterPanel").Set("spiritsScene", "spiritsScene"),
 			new SceneObject("centerPanelController", typeof(CenterPanelController)) { Active = false, Children = {
-				new SceneObject("poolController", typeof(PoolController)) { Children = { Many("sortButtons", 9) } }.Shared() } }.Shared(),
+				new SceneObject("poolController", typeof(PoolController)) { Children = { Many("sortButtons", 9) } }.Shared(),
+				new SceneObject("confirmButton", typeof(UIButton), typeof(UISprite)) { Children = { O("Label", typeof(UILabel)) } } } }.Shared(),
 			new SceneObject("collectionCenterPanel") { Active = false, Children = { O("collectionCenterPoolPanel") } },
 			Off("spiritInforPanelController", typeof(SpiritInforPanelController), typeof(Animator), typeof(MAComponent)).Shared(),
-			Off("cardAppearListController", typeof(CardAppearListController)) } }.Tips(402, 501, 1601)
-			.Holding("spiritsScene", O("deckButton"), O("enhanceButton"), O("evolveButton"), O("sellButton"), O("collectionButton", typeof(UIButton)),
+			Off("cardAppearListController", typeof(CardAppearListController)) } }
+			// The hub: its controller starts the next tutorial each time it is shown.
+			.Holding(O("spiritsScene", typeof(SpiritSceneController)).Tips(402, 501, 1601).Set("enhanceController", "enhanceController").Set("evolveController", "evolveController"),
+				O("deckButton"), O("enhanceButton"), O("evolveButton"), O("sellButton"), O("collectionButton", typeof(UIButton)),
 				O("increaseSpiritsLimitButton"), O("labelPoolLimit", typeof(UILabel), typeof(TweenColor))));
 		Scene("Invoke", new SceneObject("InvokeCore", typeof(InvokeCore), typeof(MAComponent)) { Children = { Off("touchDetectionMask"), Off("invoke1Anim", typeof(Animator)),
 			Off("invoke10Anim", typeof(Animator)), Many("invoke10Renderer", 10, typeof(Renderer)), Many("invoke10CardBackRenderer", 10, typeof(Renderer)),
-			new SceneObject("spiritInforPanel10Controller") { Active = false, Children = { Many("spiritSprites", 10) } } } }.Tips(1301, 1401, 1501));
+			new SceneObject("spiritInforPanel10Controller") { Active = false, Children = { Many("spiritSprites", 10) } } } }.Tips(1301, 1401, 1501)
+			.Row("friendshipInvokePrefab", "friendshipInvokeButton", "megaFriendshipInvokeButton")
+			.Row("crystalInvokePrefab", "crystalInvokeButton", "megaCrystalInvokeButton", "spiritInfoButton")
+			.Row("eventInvokePrefab", "crystalInvokeButton", "megaCrystalInvokeButton", "spiritInfoButton", "eventDetailButton"));
 		Scene("Shop", new SceneObject("ShopListController", typeof(ShopListController), typeof(MAComponent)) { Children = { WebPanel("termsPanel"), WebPanel("detailPanel") } });
 		Scene("Friends", new SceneObject("FriendsCore", typeof(FriendsCore), typeof(MAComponent)) { Children = {
 			Off("friendListPanel", typeof(FriendListController)).Set("statusPanelController", "friendStatusPanel"),
 			new SceneObject("friendStatusPanel", typeof(StatusPanelController), typeof(TweenScale)) { Active = false, Children = { Many("starsList", 6) } },
-			Off("requestMessagePanel", typeof(RequestListController), typeof(MAComponent)).Set("escButtonForPopup", null), Off("requestMPPanel", typeof(RequestMPListController), typeof(MAComponent)),
-			Off("fbInvitePanel", typeof(InvitableListController)) } }.Set("requestListController", "requestMessagePanel"));
+			Off("requestMessagePanel", typeof(RequestListController), typeof(MAComponent)).Set("escButtonForPopup", null),
+			Off("requestMPPanel", typeof(RequestMPListController), typeof(MAComponent)).SearchField<RequestMPListController>("search"),
+			Off("fbInvitePanel", typeof(InvitableListController)).SearchField<InvitableListController>("search") } }.Set("requestListController", "requestMessagePanel"));
 		Scene("Tournament", O("TournamentCore", typeof(TournamentCore), typeof(MAComponent)), O("recordButton", typeof(ChangeSceneButton)).Set("sceneName", "TournamentRecord"));
 		Scene("TournamentRanking", Cam(), O("TournamentRankingCore", typeof(TournamentRankingCore), typeof(MAComponent)));
 		Scene("TournamentRecord", Cam(), O("NoRecord", typeof(UILabel)), O("TournamentRecordCore", typeof(TournamentRecordCore), typeof(MAComponent)),
