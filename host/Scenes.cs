@@ -90,8 +90,14 @@ public static class SceneTable
 		}
 		return prefab;
 	}
-	// The enemy prefab holds the collider that a card is let go over to aim at it.
-	static GameObject Enemy<T>() => Resources.Load<GameObject>("enemyPrefabs/" + typeof(T).Name).AddComponent<BoxCollider>().gameObject;
+	// The enemy prefab, held off until the enemy shows up (ShowUp), holds the collider that a card is let go over to aim at it.
+	static GameObject Enemy<T>()
+	{
+		GameObject prefab = Resources.Load<GameObject>("enemyPrefabs/" + typeof(T).Name);
+		prefab.AddComponent<BoxCollider>();
+		prefab.SetActive(false);
+		return prefab;
+	}
 	static void ByElement(GameObject effect) { foreach (string color in new[] { "Red", "Blue", "Yellow" }) effect.transform.Find(color).gameObject.SetActive(false); }
 
 	static void Scene(string name, params SceneObject[] roots)
