@@ -47,6 +47,14 @@ public class BattleGraph : MonoBehaviour
 		got(evt);
 	}
 
+	// The graph enters a state in which it waits for the player, or leaves it (""): only while it waits can a card's
+	// special skill be clicked.
+	void Wait(string state)
+	{
+		fsm.Fsm.ActiveStateName = state;
+		foreach (Component card in Cards) Send(card, "SetSpeActive", state != "");
+	}
+
 	static int Hp(Component c) => ((dynamic)c).GetNowHP();
 	static bool Right(Component answer) => ((dynamic)answer).IsRightAns();
 	Component[] All(Type type) => Object.FindObjectsOfType(type).Cast<Component>().OrderBy(c => c.name).ToArray();
@@ -76,6 +84,7 @@ public class BattleGraph : MonoBehaviour
 		foreach (string step in new[] { "FSMInit", "MissionInit", "SceneInit", "SceneInitFinish", "ShowScene", "QuestionCheck", "QuestionCheckFinished",
 			"DownloadNeededSprite", "DownloadFinished", "InstantiateCards" })
 			if (step.EndsWith("Finish") || step.EndsWith("Finished")) yield return Await(this, step); else Send(this, step);
+		Wait("");
 		bool more = true;
 		while (more)
 		{
@@ -98,6 +107,9 @@ public class BattleGraph : MonoBehaviour
 	// place; when all have fallen the battle is lost: a continue (crystals) revives the cards, giving up ends the mission.
 	IEnumerator Battle()
 	{
+		// A mission's last encounter is its boss's: the stage shows it (the boss's blow effect then plays on it).
+		if (!tournament && GlobalObjects.battleRelatedData.nowBattleIndex == GlobalObjects.battleRelatedData.missionData.battle.Count - 1)
+			Send(this, "ShowBossStage");
 		Send(this, "EnemyInstatiate");
 		yield return new WaitForSeconds(2);
 		int round = 0;
@@ -157,9 +169,10 @@ public class BattleGraph : MonoBehaviour
 		// one gets a new question.
 		if (!tutorial || round == 1)
 			foreach (Component t in tiles) Send(t, "Init");
+		if (!tutorial) Send(tiles[0], "PlayEnterSound");
 		Component tile;
 		clicked = null;
-		fsm.Fsm.ActiveStateName = SelectQuestion;
+		Wait(SelectQuestion);
 		while ((tile = tiles.FirstOrDefault(t => t.gameObject == clicked)) == null)
 		{
 			// Each tile shows its elements' icon (a special skill may change them).
@@ -168,7 +181,7 @@ public class BattleGraph : MonoBehaviour
 			if (Enemies.Length == 0) break;
 			yield return null;
 		}
-		fsm.Fsm.ActiveStateName = "";
+		Wait("");
 		if (tile == null) yield break;
 		Send(tile, "SetQuestion");
 		Component panel = All(panelType)[0];
@@ -183,13 +196,13 @@ public class BattleGraph : MonoBehaviour
 		timer.GetFsmBool("isTiming").Value = true;
 		int picked;
 		clicked = null;
-		fsm.Fsm.ActiveStateName = SelectAnswer;
+		Wait(SelectAnswer);
 		while ((picked = Array.FindIndex(answers, a => a.gameObject == clicked)) < 0 && !panel.GetComponent<PlayMakerFSM>().SentEvents.Contains("TimesUp"))
 		{
 			if (rivals != null) Globals.GetFsmFloat("duringTime").Value = timer.GetFsmFloat("duringTime").Value;
 			yield return null;
 		}
-		fsm.Fsm.ActiveStateName = "";
+		Wait("");
 		if (picked >= 0) Send(answers[picked], "PlaySelectSound");
 		timer.GetFsmBool("isTiming").Value = false;
 		timer.GetFsmString("ansOrderString").Value = order;
@@ -220,7 +233,10 @@ public class BattleGraph : MonoBehaviour
 			Send(enemy, "Attack");
 			yield return Await(enemy, "AttackFinished");
 		}
+		// An enemy's hit shows (and a card falls) when its ball lands, just after its AttackFinished.
+		yield return new WaitForSeconds(0.5f);
 		foreach (Component c in Cards.Concat(Enemies)) Send(c, "UpdateBuffRounds");
+		Send(this, "SaveMissionData");
 		if (tutorial) Send(tile, "Init");
 		if (rivals == null) yield break;
 		Send(rivals, "CompetitorLeave");

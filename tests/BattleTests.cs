@@ -18,6 +18,9 @@ public abstract class BattleTest : GameTest
 		Click("Question0");
 		RunUntil(() => State == BattleGraph.SelectAnswer);
 		Tap(Object.FindObjectsOfType<NewBattleSelectionItem>().First(a => a.IsRightAns() == right));
+		// A card's special skill is not clicked while the round plays.
+		Click("Spirit0");
+		Assert.False(Find<DialogControl>()?.page.activeSelf == true);
 	}
 
 	/// <summary>Answers right until the condition holds.</summary>
@@ -74,8 +77,17 @@ public class BattleTests : BattleTest
 	public void MissionIsPlayedToItsResults()
 	{
 		StartMission(111);
+		// While a tile is awaited a card's special skill answers a click (not ready yet).
+		Click("Spirit0");
+		Assert.Contains("尚需答對", Dialog());
+		Click("positiveButton");
+		RunUntil(() => !Find<DialogControl>().page.activeSelf);
 		MissionCore core = Core;
 		BattleRelatedData data = GlobalObjects.battleRelatedData;
+		Win(() => data.nowBattleIndex == 2);
+		// The boss's encounter: its stage shows (the crack stone, where the boss's blow plays).
+		RunUntil(() => State == BattleGraph.SelectQuestion);
+		Assert.Equal(94f, Find<BrainStoneController>().transform.position.z);
 		Win(() => Engine.LoadedLevel == "BattleEnding");
 		Assert.True(data.missionData.question.Count >= 10, "question_more keeps ten questions");
 		Assert.True(data.topAnsCombo >= 3 && data.missionLog.question.All(q => q.a == 1));
@@ -143,8 +155,10 @@ public class BattleTests : BattleTest
 		StartMission(111);
 		OtherPlayer helper = GlobalObjects.battleRelatedData.helper;
 		Lose(() => Cards.Any(c => c.GetNowHP() <= 0) || GlobalObjects.battleRelatedData.helper == null);
-		RunUntil(() => GlobalObjects.battleRelatedData.helper == null);
-		Assert.Contains(GlobalObjects.battleRelatedData.battleSpirits, s => s.id == helper.leader.id && s.current_hp > 0);
+		RunUntil(() => State == BattleGraph.SelectQuestion);
+		int slot = GlobalObjects.battleRelatedData.battleSpirits.FindIndex(s => s.id == helper.leader.id && s.current_hp > 0);
+		// The enemies' hits showed before the helper came: its bar is full.
+		Assert.Equal(1f, Cards.Single(c => c.GetSpiritID() == slot).hp_bar.value);
 	}
 
 	[Fact]
