@@ -91,8 +91,8 @@ public class BattleTests : BattleTest
 		Win(() => Engine.LoadedLevel == "BattleEnding");
 		Assert.True(data.missionData.question.Count >= 10, "question_more keeps ten questions");
 		Assert.True(data.topAnsCombo >= 3 && data.missionLog.question.All(q => q.a == 1));
-		Assert.Equal(new[] { 20, 23 }, data.rewardCardIDs);
-		Assert.Equal("x 2", core.getCardLabel.text);
+		Assert.Equal(new[] { 20, 20, 23 }, data.rewardCardIDs);
+		Assert.Equal("x 3", core.getCardLabel.text);
 		Assert.Equal(new[] { 1, 2, 99, 100 }, data.missionLog.battle.Select(b => b.pos));
 	}
 
@@ -173,7 +173,7 @@ public class BattleTests : BattleTest
 		Assert.Equal((GlobalObjects.GetPlayer().coin - coin).ToString(), end.label_gold.text);
 		Assert.Contains(helperId, user.Following);
 		Assert.Contains(user.Cards, c => c.CardId == 23);
-		Assert.Equal(2, end.table_getCard.transform.childCount);
+		Assert.Equal(3, end.table_getCard.transform.childCount);
 		Click("positiveButton");
 		end.button_ok.SendMessage("OnClick");
 		RunUntil(() => Find<CityControl>() != null);

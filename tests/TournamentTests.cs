@@ -60,6 +60,7 @@ public class TournamentTests : BattleTest
 		TournamentData tour = GlobalObjects.battleRelatedData.tournamentData;
 		Assert.Equal(user.Id, tour.competitor[0].id);
 		Assert.Equal(4, tour.competitor.Count);
+		Assert.True(tour.competitor.Skip(1).SelectMany(c => c.ans).Select(b => b.Count).Distinct().Count() > 1, "the rivals' answers a battle vary");
 		Assert.Equal("比賽名單", Find<TournamentRankingCore>().titleLabel.text);
 		Assert.True(user.InTour);
 		Assert.Equal(15, user.Mp);

@@ -44,12 +44,12 @@ namespace GameServer
 
 		/// <summary>The battles of a mission or tournament: weak enemies of the city's kind, a boss last (pos 99),
 		/// an ordering round (pos 3) when asked for; the drops (missions only) go to u.Drops. In a regular battle the
-		/// client reads a drop's value as the slot of the enemy that drops its own card (NewBattleEnemyItem.ShowUp);
-		/// in an ordering round as the chest's coins or card (OrderQController.ChestInstantiate).</summary>
+		/// client reads a drop's value as the slot of the enemy that drops its own card (NewBattleEnemyItem.ShowUp), so
+		/// it drops cards only; in an ordering round as the chest's coins or card (OrderQController.ChestInstantiate).</summary>
 		JsonArray Battles(User u, int city, int lv, bool ordering, bool drops = true)
 		{
 			int weak = 19 + city, boss = 22 + city;
-			u.Drops = !drops ? new List<int[]>() : new List<int[]> { new[] { 1, 2, 50 * lv }, new[] { 2, 1, weak }, new[] { 99, 1, boss } };
+			u.Drops = !drops ? new List<int[]>() : new List<int[]> { new[] { 1, 1, weak }, new[] { 2, 1, weak }, new[] { 99, 1, boss } };
 			if (ordering)
 				u.Drops.Add(new[] { 3, 2, 100 * lv });
 			JsonArray battles = new JsonArray
@@ -240,7 +240,8 @@ namespace GameServer
 			};
 		}
 
-		/// <summary>A tournament: three battles against up to four other players, whose answers are made up here.</summary>
+		/// <summary>A tournament: three battles against up to four other players, whose answers are made up here (3 to 7 a
+		/// battle).</summary>
 		JsonNode Api_tour_start(Call c)
 		{
 			User u = c.User;
@@ -258,7 +259,7 @@ namespace GameServer
 				for (int b = 0; b < battles.Count; b++)
 				{
 					JsonArray round = new JsonArray();
-					for (int q = 0; q < 5; q++)
+					for (int q = 0, n = State.Random.Next(3, 8); q < n; q++)
 					{
 						double t = Math.Round(2 + State.Random.NextDouble() * 6, 1);
 						time += (float)t;
@@ -266,7 +267,7 @@ namespace GameServer
 					}
 					ans.Add(round);
 				}
-				u.TourRivals[o.Id] = (battles.Count * 5, time);
+				u.TourRivals[o.Id] = (ans.Sum(r => r.AsArray().Count), time);
 				Card leader = Leader(o);
 				rivals.Add(new JsonObject
 				{
