@@ -68,15 +68,19 @@ static void Press(string name, int frames)
 	go.SendMessage("OnPress", false);
 }
 
+// Each object with what it shows: its labels' text, a slider's value, a filled sprite's fill amount (an HP bar).
 static void List()
 {
-	ILookup<GameObject, UILabel> labels = UnityEngine.Object.FindObjectsOfType<UILabel>().ToLookup(l => l.gameObject);
-	foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)) Print(root, 0, labels);
+	ILookup<GameObject, string> shown = UnityEngine.Object.FindObjectsOfType<UILabel>().Select(l => (l.gameObject, " \"" + l.text + "\""))
+		.Concat(UnityEngine.Object.FindObjectsOfType<UISlider>().Select(s => (s.gameObject, " value " + s.value.ToString("0.##"))))
+		.Concat(UnityEngine.Object.FindObjectsOfType<UIBasicSprite>().Where(s => s.fillAmount < 1).Select(s => (s.gameObject, " fill " + s.fillAmount.ToString("0.##"))))
+		.ToLookup(p => p.gameObject, p => p.Item2);
+	foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)) Print(root, 0, shown);
 }
 
-static void Print(Transform t, int depth, ILookup<GameObject, UILabel> labels)
+static void Print(Transform t, int depth, ILookup<GameObject, string> shown)
 {
 	if (!t.gameObject.activeInHierarchy) return;
-	Console.WriteLine(new string(' ', depth * 2) + t.name + string.Concat(labels[t.gameObject].Select(l => " \"" + l.text + "\"")));
-	foreach (Transform child in t) Print(child, depth + 1, labels);
+	Console.WriteLine(new string(' ', depth * 2) + t.name + string.Concat(shown[t.gameObject]));
+	foreach (Transform child in t) Print(child, depth + 1, shown);
 }
