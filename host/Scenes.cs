@@ -124,6 +124,8 @@ public static class SceneTable
 		}
 		// The owl's dialog shows its mask (a click goes on) once its first line comes (OwlDialogControl.DialogStartBuffer).
 		prefabs.owlDialogPreb.maskSprite.SetActive(false);
+		GameObject rankRow = Resources.Load<GameObject>("rankPanelPrefab");
+		rankRow.GetComponent<RankPanelController>().heightlight.gameObject.SetActive(false);
 		// The first scene also holds the one audio controller, kept across loads (MAComponent finds it by its tag).
 		Scene("Start", O("LoadTitleScene", typeof(LoadTitleScene)), O("FBController", typeof(FBController)),
 			O("AWSAnalyticsController", typeof(AWSAnalyticsController)), O("FlurryController", typeof(FlurryController)),
@@ -197,14 +199,21 @@ public static class SceneTable
 			.Row("crystalInvokePrefab", "crystalInvokeButton", "megaCrystalInvokeButton", "spiritInfoButton")
 			.Row("eventInvokePrefab", "crystalInvokeButton", "megaCrystalInvokeButton", "spiritInfoButton", "eventDetailButton"));
 		Scene("Shop", new SceneObject("ShopListController", typeof(ShopListController), typeof(MAComponent)) { Children = { WebPanel("termsPanel"), WebPanel("detailPanel") } });
+		// Each page closes back to the hub (mainPanel, which holds the hub's buttons) with its own esc button.
 		Scene("Friends", new SceneObject("FriendsCore", typeof(FriendsCore), typeof(MAComponent)) { Children = {
-			Off("friendListPanel", typeof(FriendListController)).Set("statusPanelController", "friendStatusPanel"),
+			Off("friendListPanel", typeof(FriendListController), typeof(FriendsMenuEscControl)).Set("statusPanelController", "friendStatusPanel"),
 			new SceneObject("friendStatusPanel", typeof(StatusPanelController), typeof(TweenScale)) { Active = false, Children = { Many("starsList", 6) } },
-			Off("requestMessagePanel", typeof(RequestListController), typeof(MAComponent)).Set("escButtonForPopup", null),
-			Off("requestMPPanel", typeof(RequestMPListController), typeof(MAComponent)).SearchField<RequestMPListController>("search"),
-			Off("fbInvitePanel", typeof(InvitableListController)).SearchField<InvitableListController>("search") } }.Set("requestListController", "requestMessagePanel"));
+			Off("requestMessagePanel", typeof(RequestListController), typeof(MAComponent), typeof(FriendsMenuEscControl)).Set("escButtonForPopup", null)
+				.Set("m_escControll", "requestMessagePanel"),
+			Off("requestMPPanel", typeof(RequestMPListController), typeof(MAComponent), typeof(FriendsMenuEscControl)).SearchField<RequestMPListController>("search"),
+			Off("fbInvitePanel", typeof(InvitableListController), typeof(FriendsMenuEscControl)).SearchField<InvitableListController>("search"),
+			Off("addFriendPanel", typeof(FriendsMenuEscControl)) } }.Set("requestListController", "requestMessagePanel")
+			.Holding(O("mainPanel"), O("requestMessageButton"), O("requestMPButton"), O("fbInviteButton"), O("friendListButton"), O("addFriendButton")));
 		Scene("Tournament", O("TournamentCore", typeof(TournamentCore), typeof(MAComponent)), O("recordButton", typeof(ChangeSceneButton)).Set("sceneName", "TournamentRecord"));
-		Scene("TournamentRanking", Cam(), O("TournamentRankingCore", typeof(TournamentRankingCore), typeof(MAComponent)));
+		// The rank effects and the row's highlight show only for the player (RankingListController.PrefabInstantiate).
+		Scene("TournamentRanking", Cam(), new SceneObject("TournamentRankingCore", typeof(TournamentRankingCore), typeof(MAComponent)) { Children = {
+			new SceneObject("rankingListController", typeof(RankingListController)) { Children = { Off("rank1effect"), Off("rank2effect"), Off("rank3effect") } }
+				.Set("rankPanelPrefab", rankRow).Set("rankPanelPrefab_middle", rankRow) } });
 		Scene("TournamentRecord", Cam(), O("NoRecord", typeof(UILabel)), O("TournamentRecordCore", typeof(TournamentRecordCore), typeof(MAComponent)),
 			O("backButton", typeof(ChangeSceneButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true));
 		Scene("NewBattle", Battle.Concat(Enumerable.Range(0, 3).Select(i => O("Enemy" + i + "Effect", typeof(EnemyEffectPoolController))))
@@ -218,6 +227,6 @@ public static class SceneTable
 				.Set("dialogPrefab", prefabs.dialogPreb.gameObject).Set("enemyPrefabs", Enemy<NewBattleEnemyItem>()),
 			O("QuestionPanelController", typeof(NewQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("CompetitorController", typeof(CompetitorController)) }).ToArray());
-		Scene("BattleEnding", Cam(), O("BattleEndCore", typeof(BattleEndCore), typeof(MAComponent)));
+		Scene("BattleEnding", Cam(), new SceneObject("BattleEndCore", typeof(BattleEndCore), typeof(MAComponent)) { Children = { Off("panel_bp"), Off("ptPanel") } });
 	}
 }

@@ -23,6 +23,7 @@ public class RetireButtonController : MonoBehaviour
 	{
 		audioController = GetComponent<MAComponent>().GetNewAudioController();
 		fsm = GetComponent<PlayMakerFSM>();
+		isClickable = true;
 	}
 
 	private void ShowConfirmDialog(string title, string message, string positiveMessage, string negativeMessage,

@@ -60,6 +60,13 @@ public class BattleTests : BattleTest
 		foreach (int card in new[] { 319, 347, 469 })
 			user.Decks[0].Add(Server.State.AddCard(user, card, 10).PoolId);
 		user.Cleared.UnionWith(cleared);
+		Begin(id);
+		return user;
+	}
+
+	/// <summary>Starts the mission with the first helper and opens its battle, up to the first question.</summary>
+	static void Begin(int id)
+	{
 		Mission m = GlobalObjects.allCityData.Select(c => c.FindMission(id)).First(x => x != null);
 		OtherPlayer helper = GlobalObjects.GetHelperList().First();
 		var api = new MissionStartAPI(GlobalObjects.GetSessionKey(), id, GlobalObjects.GetPlayer().deck_id + 1, helper.user_id);
@@ -68,7 +75,6 @@ public class BattleTests : BattleTest
 		RunUntil(() => GlobalObjects.battleRelatedData != null);
 		Load("NewBattle");
 		RunUntil(() => State == BattleGraph.SelectQuestion);
-		return user;
 	}
 
 	static bool Dialog(string text) => Object.FindObjectsOfType<UILabel>().Any(l => l.text.Contains(text));
@@ -147,6 +153,10 @@ public class BattleTests : BattleTest
 		RunUntil(() => Find<CityControl>() != null);
 		Assert.Equal(9, user.Crystal);
 		Assert.Equal(0, user.MissionId);
+		// The next battle's retire button asks again.
+		Begin(111);
+		Click("RetireButton");
+		RunUntil(() => Dialog("你的戰利品"));
 	}
 
 	[Fact]

@@ -229,6 +229,11 @@ public class SocialShopTests : GameTest
 		RunUntil(() => Dialog() == "已成功送出請求。");
 		Assert.Equal(new[] { 1002 }, Server.State.Requests.Where(r => r.Type == 1).Select(r => r.To));
 		Assert.All(Server.State.Requests, r => Assert.Equal(user.Id, r.From));
+		Assert.False(core.requestMPButton.activeInHierarchy);
+		Click("PositiveButton");
+		Click("escButton");
+		Assert.False(core.requestMPPanel.gameObject.activeSelf);
+		Assert.True(core.requestMPButton.activeInHierarchy);
 	}
 
 	GameServer.FriendRequest Request(int from, int to, int type, bool granted = false)

@@ -104,6 +104,7 @@ public class TournamentTests : BattleTest
 		Assert.Equal(data.tournamentData.competitor.Select(c => c.name), rows.Select(r => r.nameLabel.text));
 		Assert.Equal(data.tournamentData.competitor.Select(c => c.ans_turns[0]).OrderBy(t => t), rows.Select(r => int.Parse(r.turnLabel.text)));
 		Assert.Equal("1234", string.Concat(Enumerable.Range(0, 4).Select(i => data.tournamentData.GetRankJSON()["data"][0][i]["rank"].Value)));
+		Assert.Equal(me.name, rows.Single(r => r.heightlight.gameObject.activeSelf).nameLabel.text);
 		Next();
 		Assert.Equal(1, Vars(Core).GetFsmInt("encountConut").Value);
 	}
@@ -115,9 +116,14 @@ public class TournamentTests : BattleTest
 		Enter();
 		for (int r = 0; r < 3; r++) NextRound();
 		Assert.Equal("比賽結果", Find<TournamentRankingCore>().titleLabel.text);
+		// Only the player's place, when in the top three, shows its effect.
+		RankingListController list = Find<TournamentRankingCore>().rankingListController;
+		int place = GlobalObjects.battleRelatedData.tournamentData.competitor.FindIndex(c => c.id == user.Id) + 1;
+		Assert.Equal(new[] { 1, 2, 3 }.Select(i => i == place), new[] { list.rank1effect, list.rank2effect, list.rank3effect }.Select(e => e.activeSelf));
 		Click("button_confirm");
 		RunUntil(() => Find<BattleEndCore>() is BattleEndCore e && e.bpLabel.text != "");
 		BattleEndCore end = Find<BattleEndCore>();
+		Assert.Equal((true, false, false), (end.resultPanel.activeSelf, end.panel_bp.activeSelf, end.ptPanel.activeSelf));
 		// The server pays the rank that the game shows; past a level, BP counts from the new level (100 BP).
 		Assert.Equal(end.rankLabel.text, user.TourHistory[0].Rank.ToString());
 		Assert.Equal((user.Bp - 90).ToString(), end.bpLabel.text);
