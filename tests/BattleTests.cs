@@ -150,6 +150,26 @@ public class BattleTests : BattleTest
 	}
 
 	[Fact]
+	public void AHelperIsCountedPerPlayer()
+	{
+		LoginAsGuest();
+		int helper = GlobalObjects.GetHelperList().First().user_id;
+		Server.State.NewUser("second-uuid", "乙", 1).SessionKey = "second";
+		for (int i = 0; i < 3; i++) Call(new MissionStartAPI(GlobalObjects.GetSessionKey(), 111, 1, helper));
+		Assert.Equal(3, Call(new StageListAPI(GlobalObjects.GetSessionKey())).GetRecommendHelperList().Single(h => h.user_id == helper).help_count);
+		Assert.Equal(0, Call(new StageListAPI("second")).GetRecommendHelperList().Single(h => h.user_id == helper).help_count);
+	}
+
+	static T Call<T>(T api) where T : APIBase
+	{
+		bool done = false;
+		api.SetCallBack(_ => done = true, null);
+		((dynamic)api).Start();
+		RunUntil(() => done);
+		return api;
+	}
+
+	[Fact]
 	public void HelperReplacesAFallenCard()
 	{
 		StartMission(111);

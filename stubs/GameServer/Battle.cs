@@ -94,11 +94,7 @@ namespace GameServer
 			u.MissionId = Int(m["id"]);
 			u.HelperId = State.Users.ContainsKey(c.I("helper")) ? c.I("helper") : 0;
 			if (u.HelperId != 0)
-			{
-				User helper = State.Users[u.HelperId];
-				helper.HelpCount = helper.HelpDay == Today ? helper.HelpCount + 1 : 1;
-				helper.HelpDay = Today;
-			}
+				u.Helped[u.HelperId] = (Today, HelpCount(u, u.HelperId) + 1);
 			int lv = Int(Data.Stage(Int(m["stage"]))["order"]) + Int(m["order"]) - 1;
 			return new JsonObject
 			{

@@ -62,13 +62,16 @@ namespace GameServer
 			return new JsonObject
 			{
 				["user_id"] = o.Id, ["name"] = o.Name, ["lv"] = o.Lv, ["comment"] = o.Comment, ["fb_id"] = o.FbId ?? "0",
-				["captain_card"] = leader?.CardId ?? 1, ["captain_card_lv"] = leader?.Lv ?? 1, ["help_count"] = o.HelpDay == Today ? o.HelpCount : 0,
+				["captain_card"] = leader?.CardId ?? 1, ["captain_card_lv"] = leader?.Lv ?? 1, ["help_count"] = me != null ? HelpCount(me, o.Id) : 0,
 				["isFollowing"] = following, ["isFollower"] = follower, ["isMutual"] = following && follower,
 				["answer_rate"] = AnswerRates(o).ToJsonString()
 			};
 		}
 
 		static int MpBuyCount(User u) { return u.MpBuyDay == Today ? u.MpBuyCount : 0; }
+
+		/// <summary>How many missions the player has started with this helper today.</summary>
+		static int HelpCount(User u, int helper) { return u.Helped.TryGetValue(helper, out var h) && h.day == Today ? h.count : 0; }
 
 		/// <summary>The deck as catalog ids and levels (mission and tournament data).</summary>
 		static JsonArray DeckCards(User u, int deckNumber)

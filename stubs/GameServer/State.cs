@@ -127,8 +127,8 @@ namespace GameServer
 		public string Uuid, Name, Comment = "", InviteCode, FbToken, FbId, SessionKey;
 		public bool Banned;
 		public int Lv = 1, Exp, Coin = 3000, Crystal = 20, FriendPoint = 400;
-		public int Mp = 20, MpLimit = 20, BagLimit = 40, DeckLimit = 20, ActiveDeck, Bp, MpBuyCount, DailyCount = -1, HelpCount;
-		public long MpTime, LastLoginDay, LastFreeDrawDay, MpBuyDay, HelpDay;
+		public int Mp = 20, MpLimit = 20, BagLimit = 40, DeckLimit = 20, ActiveDeck, Bp, MpBuyCount, DailyCount = -1;
+		public long MpTime, LastLoginDay, LastFreeDrawDay, MpBuyDay;
 		public int Streak, TourPoints;
 		public bool FirstInvokeDone;
 		public string PushToken;
@@ -149,6 +149,8 @@ namespace GameServer
 		public int MissionId, HelperId;
 		public bool InTour { get { return MissionId == -1; } }
 		public List<int[]> Drops = new List<int[]>();
+		/// <summary>The missions started with each helper (by user id): the day and how many that day.</summary>
+		public Dictionary<int, (long day, int count)> Helped = new Dictionary<int, (long day, int count)>();
 		/// <summary>Per rival of the tournament in progress: user id, answers and their total time.</summary>
 		public Dictionary<int, (int turns, float time)> TourRivals = new Dictionary<int, (int turns, float time)>();
 	}
