@@ -67,6 +67,10 @@ public static class SceneTable
 		}
 		return so.Set(prefab, row.gameObject);
 	}
+	// The game's shop list, with its web pages (the Shop scene; a battle's shop panel holds it too).
+	static SceneObject ShopList() => new SceneObject("ShopListController", typeof(ShopListController), typeof(MAComponent)) { Children = { WebPanel("termsPanel"), WebPanel("detailPanel") } };
+	// A battle core's shop panel, off until the continue dialog opens it: the shop list and the button that closes it.
+	static SceneObject ShopPanel(this SceneObject so) => so.Holding(Off("shopPanel"), ShopList(), O("shopPanelESCButton"));
 	static SceneObject TourButton(string name) => O(name, typeof(ChangeSceneButton), typeof(UIButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true);
 	static SceneObject T(string tag, string name, params Type[] components) => new SceneObject(name, components) { Tag = tag };
 	// A web page panel, switched off: its tween, played to its end, opens its web view (NGUI's On Finished).
@@ -136,7 +140,7 @@ public static class SceneTable
 			new SceneObject("Selections") { Children = "1234".Select(c => O(c.ToString(), typeof(NewbieBattleSelectionItem), typeof(UIButton), typeof(UILabel), typeof(PlayMakerFSM), typeof(MAComponent))).ToList() },
 			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph))
 				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()).Set("dialogPrefab", prefabs.dialogPreb.gameObject)
-				.Set("enemyPrefabs", Enemy<NewbieBattleEnemyItem>()),
+				.Set("enemyPrefabs", Enemy<NewbieBattleEnemyItem>()).ShopPanel(),
 			O("QuestionPanelController", typeof(NewbieQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(UIPanel), typeof(MAComponent)).BattleTips("questionTypeAndCategoryTip/Mask",
 				"selectQuestionTip/selectQuestionButton", "spiritAndEnemyTip/Mask", "answerPanelTip/Mask", "selectAnswerTip/selectAnswerButton", "suppressedByTip/Mask",
@@ -196,7 +200,7 @@ public static class SceneTable
 			.Row("friendshipInvokePrefab", "friendshipInvokeButton", "megaFriendshipInvokeButton")
 			.Row("crystalInvokePrefab", "crystalInvokeButton", "megaCrystalInvokeButton", "spiritInfoButton")
 			.Row("eventInvokePrefab", "crystalInvokeButton", "megaCrystalInvokeButton", "spiritInfoButton", "eventDetailButton"));
-		Scene("Shop", new SceneObject("ShopListController", typeof(ShopListController), typeof(MAComponent)) { Children = { WebPanel("termsPanel"), WebPanel("detailPanel") } });
+		Scene("Shop", ShopList());
 		Scene("Friends", new SceneObject("FriendsCore", typeof(FriendsCore), typeof(MAComponent)) { Children = {
 			Off("friendListPanel", typeof(FriendListController)).Set("statusPanelController", "friendStatusPanel"),
 			new SceneObject("friendStatusPanel", typeof(StatusPanelController), typeof(TweenScale)) { Active = false, Children = { Many("starsList", 6) } },
@@ -215,7 +219,7 @@ public static class SceneTable
 			O("OrderQController", typeof(OrderQController), typeof(PlayMakerFSM)),
 			O("OrderingQuestionPanelController", typeof(OrderingQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("MissionCore", typeof(MissionCore), typeof(BattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph)).Set("spiritPrefab", Card<NewBattleSpiritItem>())
-				.Set("dialogPrefab", prefabs.dialogPreb.gameObject).Set("enemyPrefabs", Enemy<NewBattleEnemyItem>()),
+				.Set("dialogPrefab", prefabs.dialogPreb.gameObject).Set("enemyPrefabs", Enemy<NewBattleEnemyItem>()).ShopPanel(),
 			O("QuestionPanelController", typeof(NewQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("CompetitorController", typeof(CompetitorController)) }).ToArray());
 		Scene("BattleEnding", Cam(), O("BattleEndCore", typeof(BattleEndCore), typeof(MAComponent)));

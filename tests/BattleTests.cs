@@ -136,12 +136,14 @@ public class BattleTests : BattleTest
 		GameServer.User user = StartMission(111);
 		GlobalObjects.battleRelatedData.helper = null;
 		GlobalObjects.GetPlayer().crystal = user.Crystal = 9;
+		BattleController battle = Find<BattleController>();
+		Assert.False(battle.shopPanel.activeSelf);
 		Lose(() => Dialog("聖水不足"));
 		Answer("PositiveButton", "聖水不足");
-		Engine.Frames(30);
-		BattleController battle = Find<BattleController>();
-		Assert.True(battle.shopPanel.activeSelf);
-		battle.shopPanelESCButton.SendMessage("OnClick");
+		// The shop panel opens with the shop list; closing it asks again.
+		RunUntil(() => Find<ShopItemController>() != null);
+		Click("shopPanelESCButton");
+		Assert.False(battle.shopPanel.activeSelf);
 		Answer("negativeButton", "聖水不足");
 		Answer("PositiveButton", "放棄的話");
 		RunUntil(() => Find<CityControl>() != null);
