@@ -118,7 +118,7 @@ public static class SceneTable
 		// The effect prefab's enemy entry effect holds one effect per element too.
 		ByElement(Resources.Load<GameObject>("EffectControl").GetComponent<EffectControl>().showEnemyPreb);
 		// The dialog prefabs hold their labels, buttons, banner and grid on their page, which closing hides; the game finds
-		// the positive button by its name (NewbieBattleTipsController). The battle cores' dialog is the same prefab.
+		// the positive button by its name (NewbieBattleTipsController).
 		ResourceReference prefabs = Resources.Load<GameObject>("ResourceReference").GetComponent<ResourceReference>();
 		foreach (DialogControl dialog in new[] { prefabs.dialogPreb, prefabs.dialogMissionPreb })
 		{
@@ -126,6 +126,9 @@ public static class SceneTable
 				if (part.gameObject != dialog.page && part != dialog.tweenScale.transform) part.SetParent(dialog.page.transform, false);
 			dialog.positiveButton.name = "PositiveButton";
 		}
+		// The give-up questions (the retire buttons' and the battle cores' own) open the mission dialog, whose page draws the
+		// loot cards in the blank lines that their text leaves (a placeholder grows the component that it is asked for).
+		prefabs.dialogMissionPreb.page.GetComponent<GiveUpPanelController>();
 		// The owl's dialog shows its mask (a click goes on) once its first line comes (OwlDialogControl.DialogStartBuffer).
 		prefabs.owlDialogPreb.maskSprite.SetActive(false);
 		// The first scene also holds the one audio controller, kept across loads (MAComponent finds it by its tag).
@@ -139,7 +142,7 @@ public static class SceneTable
 			new SceneObject("Questions") { Children = "123".Select(c => O(c.ToString(), typeof(NewbieBattleQuestionItem), typeof(UILabel), typeof(PlayMakerFSM))).ToList() },
 			new SceneObject("Selections") { Children = "1234".Select(c => O(c.ToString(), typeof(NewbieBattleSelectionItem), typeof(UIButton), typeof(UILabel), typeof(PlayMakerFSM), typeof(MAComponent))).ToList() },
 			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph))
-				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()).Set("dialogPrefab", prefabs.dialogPreb.gameObject)
+				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()).Set("dialogPrefab", prefabs.dialogMissionPreb.gameObject)
 				.Set("enemyPrefabs", Enemy<NewbieBattleEnemyItem>()).ShopPanel(),
 			O("QuestionPanelController", typeof(NewbieQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(UIPanel), typeof(MAComponent)).BattleTips("questionTypeAndCategoryTip/Mask",
@@ -219,7 +222,7 @@ public static class SceneTable
 			O("OrderQController", typeof(OrderQController), typeof(PlayMakerFSM)),
 			O("OrderingQuestionPanelController", typeof(OrderingQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("MissionCore", typeof(MissionCore), typeof(BattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph)).Set("spiritPrefab", Card<NewBattleSpiritItem>())
-				.Set("dialogPrefab", prefabs.dialogPreb.gameObject).Set("enemyPrefabs", Enemy<NewBattleEnemyItem>()).ShopPanel(),
+				.Set("dialogPrefab", prefabs.dialogMissionPreb.gameObject).Set("enemyPrefabs", Enemy<NewBattleEnemyItem>()).ShopPanel(),
 			O("QuestionPanelController", typeof(NewQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("CompetitorController", typeof(CompetitorController)) }).ToArray());
 		Scene("BattleEnding", Cam(), O("BattleEndCore", typeof(BattleEndCore), typeof(MAComponent)));

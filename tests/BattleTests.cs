@@ -88,6 +88,12 @@ public class BattleTests : BattleTest
 		// The boss's encounter: its stage shows (the crack stone, where the boss's blow plays).
 		RunUntil(() => State == BattleGraph.SelectQuestion);
 		Assert.Equal(94f, Find<BrainStoneController>().transform.position.z);
+		// The retire dialog holds one card per loot card; cancelling plays on.
+		Click("RetireButton");
+		RunUntil(() => Find<RewardSpiritController>() != null);
+		Assert.Equal(2, data.rewardCardIDs.Count);
+		Assert.Equal(2, Object.FindObjectsOfType<RewardSpiritController>().Length);
+		Answer("negativeButton", "放棄的話");
 		Win(() => Engine.LoadedLevel == "BattleEnding");
 		Assert.True(data.missionData.question.Count >= 10, "question_more keeps ten questions");
 		Assert.True(data.topAnsCombo >= 3 && data.missionLog.question.All(q => q.a == 1));
