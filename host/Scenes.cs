@@ -67,6 +67,10 @@ public static class SceneTable
 		}
 		return so.Set(prefab, row.gameObject);
 	}
+	// The game's shop list, with its web pages (the Shop scene; a battle's shop panel holds it too).
+	static SceneObject ShopList() => new SceneObject("ShopListController", typeof(ShopListController), typeof(MAComponent)) { Children = { WebPanel("termsPanel"), WebPanel("detailPanel") } };
+	// A battle core's shop panel, off until the continue dialog opens it: the shop list and the button that closes it.
+	static SceneObject ShopPanel(this SceneObject so) => so.Holding(Off("shopPanel"), ShopList(), O("shopPanelESCButton"));
 	static SceneObject TourButton(string name) => O(name, typeof(ChangeSceneButton), typeof(UIButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true);
 	static SceneObject T(string tag, string name, params Type[] components) => new SceneObject(name, components) { Tag = tag };
 	// A web page panel, switched off: its tween, played to its end, opens its web view (NGUI's On Finished).
@@ -114,7 +118,7 @@ public static class SceneTable
 		// The effect prefab's enemy entry effect holds one effect per element too.
 		ByElement(Resources.Load<GameObject>("EffectControl").GetComponent<EffectControl>().showEnemyPreb);
 		// The dialog prefabs hold their labels, buttons, banner and grid on their page, which closing hides; the game finds
-		// the positive button by its name (NewbieBattleTipsController). The battle cores' dialog is the same prefab.
+		// the positive button by its name (NewbieBattleTipsController).
 		ResourceReference prefabs = Resources.Load<GameObject>("ResourceReference").GetComponent<ResourceReference>();
 		foreach (DialogControl dialog in new[] { prefabs.dialogPreb, prefabs.dialogMissionPreb })
 		{
@@ -122,6 +126,9 @@ public static class SceneTable
 				if (part.gameObject != dialog.page && part != dialog.tweenScale.transform) part.SetParent(dialog.page.transform, false);
 			dialog.positiveButton.name = "PositiveButton";
 		}
+		// The give-up questions (the retire buttons' and the battle cores' own) open the mission dialog, whose page draws the
+		// loot cards in the blank lines that their text leaves (a placeholder grows the component that it is asked for).
+		prefabs.dialogMissionPreb.page.GetComponent<GiveUpPanelController>();
 		// The owl's dialog shows its mask (a click goes on) once its first line comes (OwlDialogControl.DialogStartBuffer).
 		prefabs.owlDialogPreb.maskSprite.SetActive(false);
 		GameObject rankRow = Resources.Load<GameObject>("rankPanelPrefab");
@@ -137,8 +144,8 @@ public static class SceneTable
 			new SceneObject("Questions") { Children = "123".Select(c => O(c.ToString(), typeof(NewbieBattleQuestionItem), typeof(UILabel), typeof(PlayMakerFSM))).ToList() },
 			new SceneObject("Selections") { Children = "1234".Select(c => O(c.ToString(), typeof(NewbieBattleSelectionItem), typeof(UIButton), typeof(UILabel), typeof(PlayMakerFSM), typeof(MAComponent))).ToList() },
 			O("NewbieMissionCore", typeof(NewbieMissionCore), typeof(NewbieBattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph))
-				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()).Set("dialogPrefab", prefabs.dialogPreb.gameObject)
-				.Set("enemyPrefabs", Enemy<NewbieBattleEnemyItem>()),
+				.Set("cardsParent", "Cards").Set("spiritPrefab", Card<NewbieBattleSpiritItem>()).Set("dialogPrefab", prefabs.dialogMissionPreb.gameObject)
+				.Set("enemyPrefabs", Enemy<NewbieBattleEnemyItem>()).ShopPanel(),
 			O("QuestionPanelController", typeof(NewbieQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("NewbieBattleTipsController", typeof(NewbieBattleTipsController), typeof(UIPanel), typeof(MAComponent)).BattleTips("questionTypeAndCategoryTip/Mask",
 				"selectQuestionTip/selectQuestionButton", "spiritAndEnemyTip/Mask", "answerPanelTip/Mask", "selectAnswerTip/selectAnswerButton", "suppressedByTip/Mask",
@@ -198,7 +205,7 @@ public static class SceneTable
 			.Row("friendshipInvokePrefab", "friendshipInvokeButton", "megaFriendshipInvokeButton")
 			.Row("crystalInvokePrefab", "crystalInvokeButton", "megaCrystalInvokeButton", "spiritInfoButton")
 			.Row("eventInvokePrefab", "crystalInvokeButton", "megaCrystalInvokeButton", "spiritInfoButton", "eventDetailButton"));
-		Scene("Shop", new SceneObject("ShopListController", typeof(ShopListController), typeof(MAComponent)) { Children = { WebPanel("termsPanel"), WebPanel("detailPanel") } });
+		Scene("Shop", ShopList());
 		// Each page closes back to the hub (mainPanel, which holds the hub's buttons) with its own esc button.
 		Scene("Friends", new SceneObject("FriendsCore", typeof(FriendsCore), typeof(MAComponent)) { Children = {
 			Off("friendListPanel", typeof(FriendListController), typeof(FriendsMenuEscControl)).Set("statusPanelController", "friendStatusPanel"),
@@ -224,7 +231,7 @@ public static class SceneTable
 			O("OrderQController", typeof(OrderQController), typeof(PlayMakerFSM)),
 			O("OrderingQuestionPanelController", typeof(OrderingQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("MissionCore", typeof(MissionCore), typeof(BattleController), typeof(PlayMakerFSM), typeof(MAComponent), typeof(BattleGraph)).Set("spiritPrefab", Card<NewBattleSpiritItem>())
-				.Set("dialogPrefab", prefabs.dialogPreb.gameObject).Set("enemyPrefabs", Enemy<NewBattleEnemyItem>()),
+				.Set("dialogPrefab", prefabs.dialogMissionPreb.gameObject).Set("enemyPrefabs", Enemy<NewBattleEnemyItem>()).ShopPanel(),
 			O("QuestionPanelController", typeof(NewQuestionPanelController), typeof(PlayMakerFSM), typeof(MAComponent)),
 			O("CompetitorController", typeof(CompetitorController)) }).ToArray());
 		Scene("BattleEnding", Cam(), new SceneObject("BattleEndCore", typeof(BattleEndCore), typeof(MAComponent)) { Children = { Off("panel_bp"), Off("ptPanel") } });

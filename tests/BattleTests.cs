@@ -94,6 +94,12 @@ public class BattleTests : BattleTest
 		// The boss's encounter: its stage shows (the crack stone, where the boss's blow plays).
 		RunUntil(() => State == BattleGraph.SelectQuestion);
 		Assert.Equal(94f, Find<BrainStoneController>().transform.position.z);
+		// The retire dialog holds one card per loot card; cancelling plays on.
+		Click("RetireButton");
+		RunUntil(() => Find<RewardSpiritController>() != null);
+		Assert.Equal(2, data.rewardCardIDs.Count);
+		Assert.Equal(2, Object.FindObjectsOfType<RewardSpiritController>().Length);
+		Answer("negativeButton", "放棄的話");
 		Win(() => Engine.LoadedLevel == "BattleEnding");
 		Assert.True(data.missionData.question.Count >= 10, "question_more keeps ten questions");
 		Assert.True(data.topAnsCombo >= 3 && data.missionLog.question.All(q => q.a == 1));
@@ -142,12 +148,14 @@ public class BattleTests : BattleTest
 		GameServer.User user = StartMission(111);
 		GlobalObjects.battleRelatedData.helper = null;
 		GlobalObjects.GetPlayer().crystal = user.Crystal = 9;
+		BattleController battle = Find<BattleController>();
+		Assert.False(battle.shopPanel.activeSelf);
 		Lose(() => Dialog("聖水不足"));
 		Answer("PositiveButton", "聖水不足");
-		Engine.Frames(30);
-		BattleController battle = Find<BattleController>();
-		Assert.True(battle.shopPanel.activeSelf);
-		battle.shopPanelESCButton.SendMessage("OnClick");
+		// The shop panel opens with the shop list; closing it asks again.
+		RunUntil(() => Find<ShopItemController>() != null);
+		Click("shopPanelESCButton");
+		Assert.False(battle.shopPanel.activeSelf);
 		Answer("negativeButton", "聖水不足");
 		Answer("PositiveButton", "放棄的話");
 		RunUntil(() => Find<CityControl>() != null);
@@ -157,6 +165,26 @@ public class BattleTests : BattleTest
 		Begin(111);
 		Click("RetireButton");
 		RunUntil(() => Dialog("你的戰利品"));
+	}
+
+	[Fact]
+	public void AHelperIsCountedPerPlayer()
+	{
+		LoginAsGuest();
+		int helper = GlobalObjects.GetHelperList().First().user_id;
+		Server.State.NewUser("second-uuid", "乙", 1).SessionKey = "second";
+		for (int i = 0; i < 3; i++) Call(new MissionStartAPI(GlobalObjects.GetSessionKey(), 111, 1, helper));
+		Assert.Equal(3, Call(new StageListAPI(GlobalObjects.GetSessionKey())).GetRecommendHelperList().Single(h => h.user_id == helper).help_count);
+		Assert.Equal(0, Call(new StageListAPI("second")).GetRecommendHelperList().Single(h => h.user_id == helper).help_count);
+	}
+
+	static T Call<T>(T api) where T : APIBase
+	{
+		bool done = false;
+		api.SetCallBack(_ => done = true, null);
+		((dynamic)api).Start();
+		RunUntil(() => done);
+		return api;
 	}
 
 	[Fact]
