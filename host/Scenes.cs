@@ -131,6 +131,7 @@ public static class SceneTable
 		prefabs.dialogMissionPreb.page.GetComponent<GiveUpPanelController>();
 		// The owl's dialog shows its mask (a click goes on) once its first line comes (OwlDialogControl.DialogStartBuffer).
 		prefabs.owlDialogPreb.maskSprite.SetActive(false);
+		// The ranking's row prefab shows its highlight only on the player's row (RankPanelController.ShowHighLight).
 		GameObject rankRow = Resources.Load<GameObject>("rankPanelPrefab");
 		rankRow.GetComponent<RankPanelController>().heightlight.gameObject.SetActive(false);
 		// The first scene also holds the one audio controller, kept across loads (MAComponent finds it by its tag).
