@@ -179,7 +179,10 @@ public static class SceneTable
 		Scene("QuestsCity", new SceneObject("StagePanelController", typeof(StagePanelController), typeof(MAComponent)) { Active = false, Children = {
 				new SceneObject("deckSelectPanelController", typeof(DeckSelectPanelController)) { Active = false, Children = { O("missionStartButton", typeof(BoxCollider)) } } } }
 				.Set("missionStartButton", "missionStartButton").SearchField<StagePanelController>("searchInput"),
-			new SceneObject("CityControl", typeof(CityControl), typeof(MAComponent)) { Children = { Many("cityMaps", 3), Many("cityMapsBg", 3), Kanbans(1), Kanbans(2), Kanbans(3),
+			// Each city's signboards sit in its map, so only the shown city's are live.
+			new SceneObject("CityControl", typeof(CityControl), typeof(MAComponent)) { Children = {
+				new SceneObject("cityMaps") { Children = Enumerable.Range(0, 3).Select(i => new SceneObject("cityMaps" + i) { Children = { Kanbans(i + 1) } }).ToList() },
+				Many("cityMapsBg", 3),
 				O("eventButton", typeof(StageItem), typeof(UIButton)).Set("stagePanelController", "StagePanelController"), TourButton("tournamentButton") } });
 		// The card views share one pool (in the center panel), top panel and card panel; the card panel and the "where it
 		// appears" list sit beside the views, so they stay shown when the views' panels hide.

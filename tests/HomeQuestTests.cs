@@ -169,6 +169,7 @@ public class HomeQuestTests : GameTest
 		RunUntil(() => Find<CityButton>() != null);
 		Click("City1");
 		RunUntil(() => Find<CityControl>() != null);
+		Assert.Null(GameObject.Find("Stage21"));
 		Click("Stage11");
 		Engine.Frames(30);
 	}
