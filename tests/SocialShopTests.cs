@@ -58,7 +58,7 @@ public class SocialShopTests : GameTest
 		Click("PositiveButton");
 		Summon(core);
 		RunUntil(() => user.Cards.Count == 2 && NewbieFlagManager.GetFlag(NewbieFlagManager.FlagType.InvokeCrystle));
-		Assert.Equal(0, user.Crystal);
+		Assert.Equal(20, user.Crystal);
 	}
 
 	[Fact]

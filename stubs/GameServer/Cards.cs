@@ -192,13 +192,13 @@ namespace GameServer
 			return new JsonObject { ["cards"] = cards, ["friend_point"] = c.User.FriendPoint, ["crystal"] = c.User.Crystal };
 		}
 
-		/// <summary>The tutorial's summon: tops the crystals up to one crystal draw, once.</summary>
+		/// <summary>The tutorial's summon: grants the 50 crystals of one crystal draw, once.</summary>
 		JsonNode Api_first_invoke(Call c)
 		{
 			if (!c.User.FirstInvokeDone)
 			{
 				c.User.FirstInvokeDone = true;
-				c.User.Crystal = Math.Max(c.User.Crystal, 50);
+				c.User.Crystal += 50;
 			}
 			return new JsonObject { ["crystal"] = c.User.Crystal };
 		}
