@@ -131,9 +131,11 @@ public static class SceneTable
 		prefabs.dialogMissionPreb.page.GetComponent<GiveUpPanelController>();
 		// The owl's dialog shows its mask (a click goes on) once its first line comes (OwlDialogControl.DialogStartBuffer).
 		prefabs.owlDialogPreb.maskSprite.SetActive(false);
-		// The ranking's row prefab shows its highlight only on the player's row (RankPanelController.ShowHighLight).
+		// The ranking's row prefab shows its highlight only on the player's row (RankPanelController.ShowHighLight), its
+		// arrow only where the rank changed (RankPanelController.Init).
 		GameObject rankRow = Resources.Load<GameObject>("rankPanelPrefab");
 		rankRow.GetComponent<RankPanelController>().heightlight.gameObject.SetActive(false);
+		rankRow.GetComponent<RankPanelController>().upDownSprite.gameObject.SetActive(false);
 		// The first scene also holds the one audio controller, kept across loads (MAComponent finds it by its tag).
 		Scene("Start", O("LoadTitleScene", typeof(LoadTitleScene)), O("FBController", typeof(FBController)),
 			O("AWSAnalyticsController", typeof(AWSAnalyticsController)), O("FlurryController", typeof(FlurryController)),
@@ -221,10 +223,12 @@ public static class SceneTable
 			Off("addFriendPanel", typeof(FriendsMenuEscControl)) } }.Set("requestListController", "requestMessagePanel")
 			.Holding(O("mainPanel"), O("requestMessageButton"), O("requestMPButton"), O("fbInviteButton"), O("friendListButton"), O("addFriendButton")));
 		Scene("Tournament", O("TournamentCore", typeof(TournamentCore), typeof(MAComponent)), O("recordButton", typeof(ChangeSceneButton)).Set("sceneName", "TournamentRecord"));
-		// The rank effects and the row's highlight show only for the player (RankingListController.PrefabInstantiate).
+		// The rank effects and the row's highlight show only for the player (RankingListController.PrefabInstantiate); the
+		// final page's buttons show only there (TournamentRankingCore.Start).
 		Scene("TournamentRanking", Cam(), new SceneObject("TournamentRankingCore", typeof(TournamentRankingCore), typeof(MAComponent)) { Children = {
 			new SceneObject("rankingListController", typeof(RankingListController)) { Children = { Off("rank1effect"), Off("rank2effect"), Off("rank3effect") } }
-				.Set("rankPanelPrefab", rankRow).Set("rankPanelPrefab_middle", rankRow) } });
+				.Set("rankPanelPrefab", rankRow).Set("rankPanelPrefab_middle", rankRow) } }
+			.Holding(Off("buttons"), O("button_confirm"), O("button_shareVideo", typeof(UIButton)), O("button_shareRanking")));
 		Scene("TournamentRecord", Cam(), O("NoRecord", typeof(UILabel)), O("TournamentRecordCore", typeof(TournamentRecordCore), typeof(MAComponent)),
 			O("backButton", typeof(ChangeSceneButton)).Set("sceneName", "Tournament").Set("isLoadPreMain", true));
 		Scene("NewBattle", Battle.Concat(Enumerable.Range(0, 3).Select(i => O("Enemy" + i + "Effect", typeof(EnemyEffectPoolController))))

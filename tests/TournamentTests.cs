@@ -114,7 +114,14 @@ public class TournamentTests : BattleTest
 	{
 		Lobby(u => u.Bp = 90);
 		Enter();
-		for (int r = 0; r < 3; r++) NextRound();
+		// The entry list's rows show no rank arrow; only the final page shows its buttons.
+		Assert.DoesNotContain(Find<TournamentRankingCore>().rankingListController.table.gameObject.GetComponentsInChildren<RankPanelController>(), r => r.upDownSprite.gameObject.activeSelf);
+		Assert.False(Find<TournamentRankingCore>().buttons.activeSelf);
+		for (int r = 0; r < 3; r++)
+		{
+			NextRound();
+			Assert.Equal(r == 2, Find<TournamentRankingCore>().buttons.activeSelf);
+		}
 		Assert.Equal("比賽結果", Find<TournamentRankingCore>().titleLabel.text);
 		// Only the player's place, when in the top three, shows its effect.
 		RankingListController list = Find<TournamentRankingCore>().rankingListController;
