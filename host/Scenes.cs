@@ -24,8 +24,10 @@ public static class SceneTable
 	// A city map's signboards: one StageItem per stage, named after the stage id (city, order).
 	static SceneObject Kanbans(int city) => new SceneObject("kanbanList" + city) { Children = Enumerable.Range(1, 3).Select(i => new SceneObject("Stage" + city + i, typeof(StageItem)) {
 		Children = { O("Sprite", typeof(UISprite)), O("SpriteNow", typeof(UISprite)) } }.Set("stagePanelController", "StagePanelController")).ToList() };
-	// Tutorial tips, off until the code shows them.
-	static SceneObject Tips(this SceneObject so, params int[] ids) { so.Children.AddRange(ids.Select(i => Off("newbieTips" + i))); return so; }
+	// Tutorial tips, off until the code shows them, each holding its button.
+	static SceneObject Tips(this SceneObject so, params int[] ids) => ids.Aggregate(so, (s, i) => s.Tip(i, O("newbieTips" + i + "Btn")));
+	// A tutorial tip holding these objects (its buttons, stand-in cards), which the controller's fields of their names point at.
+	static SceneObject Tip(this SceneObject so, int id, params SceneObject[] held) => so.Holding(Off("newbieTips" + id), held);
 	// The tutorial battle's tips in their root, all off until the code shows one: a tip closes on its "Mask" or holds the
 	// button that goes on ("tip/child").
 	static SceneObject BattleTips(this SceneObject so, params string[] tips)
@@ -141,7 +143,7 @@ public static class SceneTable
 			O("AWSAnalyticsController", typeof(AWSAnalyticsController)), O("FlurryController", typeof(FlurryController)),
 			O("AppsFlyerController", typeof(AppsFlyerController)), new SceneObject("NewAudioController", typeof(NewAudioController)) { Tag = "Audio", Keep = true });
 		Scene("Logo", Cam(), O("LogoControl", typeof(LogoControl), typeof(MAComponent)));
-		Scene("TitleScene", Cam(), new SceneObject("TitleSceneControl", typeof(TitleSceneControl), typeof(MAComponent)) { Children = { Off("newbieTips100"), O("clearButton", typeof(ClearCacheButton), typeof(MAComponent)) } });
+		Scene("TitleScene", Cam(), new SceneObject("TitleSceneControl", typeof(TitleSceneControl), typeof(MAComponent)) { Children = { O("clearButton", typeof(ClearCacheButton), typeof(MAComponent)) } }.Tips(100));
 		Scene("Newbie", Cam(), O("NewbieControl", typeof(NewbieControl), typeof(MAComponent)));
 		Scene("NewbieBattle", Battle.Concat(new[] { O("Cards"), O("Enemy0Effect", typeof(NewbieEnemyEffectPoolController)), O("Enemy1Effect", typeof(NewbieEnemyEffectPoolController)),
 			new SceneObject("Questions") { Children = "123".Select(c => O(c.ToString(), typeof(NewbieBattleQuestionItem), typeof(UILabel), typeof(PlayMakerFSM))).ToList() },
@@ -189,7 +191,8 @@ public static class SceneTable
 		// The card views share one pool (in the center panel), top panel and card panel; the card panel and the "where it
 		// appears" list sit beside the views, so they stay shown when the views' panels hide.
 		Scene("Spirits", new SceneObject("SpiritsCore", typeof(SpiritsCore), typeof(MAComponent)) { Children = {
-			O("deckController", typeof(DeckController), typeof(MAComponent)).Shared().Tips(403, 404, 405, 406, 407),
+			O("deckController", typeof(DeckController), typeof(MAComponent)).Shared().Tip(403, O("newbieFakeMember")).Tip(404, O("newbieFakeSpirit404"))
+				.Tip(405, O("newbieTips405Btn")).Tip(406, O("newbieTips406Btn"), O("newbieTips406EscBtn")).Tips(407),
 			new SceneObject("enhanceController", typeof(EnhanceController)) { Children = { Anim("enhObjectController", typeof(EnhanceObjectController)) } }.Shared().Tips(502, 503, 504),
 			new SceneObject("evolveController", typeof(EvolveController)) { Children = { Anim("evoObjectController", typeof(EvolveObjectController)) } }.Shared().Tips(1602),
 			O("spiritSellController", typeof(SpiritSellController)).Shared(), O("collectionController", typeof(CollectionController)).Shared().Set("centerPanel", "collectionCenterPanel"),

@@ -40,6 +40,9 @@ public class CardTests : GameTest
 		RunUntil(() => Find<OwlDialogControl>()?.dialogLabel.text.Length > 0);
 		Tap(Find<OwlDialogControl>().maskSprite);
 		RunUntil(() => Find<SpiritSceneController>().newbieTips501.activeInHierarchy);
+		// Each tip's button is live only while its tip shows.
+		Assert.True(Find<SpiritSceneController>().newbieTips501Btn.activeInHierarchy);
+		Assert.False(Find<MenuButtonsController>().newbieTips401Btn.activeInHierarchy);
 	}
 
 	[Fact]
