@@ -327,12 +327,16 @@ public class AWSAnalyticsController : MonoBehaviour {
 							
 							// register to Web Server (psnToken)
 							CoroutineController.GetInstance ().StartCoroutine (UserRegPsn (_endpointArn));
+							SetEndpointAttributesAsync();
 						}
 						return;
 			                                         }, null);
 				}
-				// Called right away, without waiting for the create callback above.
-				SetEndpointAttributesAsync();
+				else
+				{
+					// Called right away when the stored endpoint is kept.
+					SetEndpointAttributesAsync();
+				}
 				return;
 			}, null);
 	}
