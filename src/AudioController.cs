@@ -180,9 +180,9 @@ public class AudioController : MonoBehaviour {
                 
             }
         }
-        else
+        else if (currentBGMObj != null)
         {
-            Destroy(currentBGMObj);
+            DestroyImmediate(currentBGMObj);
         }
 
         GameObject audioObj = GameObject.Find(bgm.name);
