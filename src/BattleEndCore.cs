@@ -216,8 +216,8 @@ public class BattleEndCore : MonoBehaviour
         GlobalObjects.giftCount = ((InfoListAPI)api).GetGiftCount();
         GlobalObjects.requestCount = ((InfoListAPI)api).GetRequestCount();
 
-        // The tournament end request is only sent after the unread-info request succeeds; if that
-        // request fails, the tournament result never arrives and the animation does not start.
+        // The tournament end request is sent once the unread-info request finishes, whether it
+        // succeeds or fails.
         if (!isMission)
         {
             TourEndAPI api2 = new TourEndAPI(GlobalObjects.GetSessionKey(), GlobalObjects.battleRelatedData.missionLog);
@@ -228,6 +228,12 @@ public class BattleEndCore : MonoBehaviour
     private void OnInfoListError(APIBase api, int status, string message)
     {
         LogUtil.Info(message);
+        if (!isMission && GlobalObjects.missionCrystalData == null)
+        {
+            TourEndAPI api2 = new TourEndAPI(GlobalObjects.GetSessionKey(), GlobalObjects.battleRelatedData.missionLog);
+            api2.SetCallBack(OnTourEndComplete, OnMissionEndError);
+            api2.Start();
+        }
     }
 
     private void OnMissionEndComplete(APIBase api)
@@ -335,6 +341,15 @@ public class BattleEndCore : MonoBehaviour
     private void OnStageListError(APIBase api, int status, string message)
     {
         LogUtil.Info(message);
+        // An invalid session key already shows the back-to-title dialog.
+        if (status == (int)APIBase.ErrorCode.InvalidSessionKey)
+        {
+            return;
+        }
+        GetComponent<MAComponent>().ShowAlertDialog(string.Empty, "網路連線失敗，請重試", "確定", delegate
+        {
+            UpdateStageList();
+        });
     }
 
     private void OnTourEndComplete(APIBase api)
@@ -396,6 +411,9 @@ public class BattleEndCore : MonoBehaviour
     private void OnMissionEndError(APIBase api, int status, string message)
     {
         LogUtil.Info(message);
+        // The end request is not repeated: the server answers a second one with
+        // YouAreNotInAnyMission. Logging in again from the title reloads the player's state.
+        Common.ShowCommonError();
     }
 
     /// <summary>
@@ -568,7 +586,7 @@ public class BattleEndCore : MonoBehaviour
             // Level-up is detected from the running animated value: with exp_origin 80, a
             // requirement of 100 and 30 shown, the sum 110 triggers one LvUp, and tmp_exp gains 20
             // so the bar restarts from the remainder.
-            if (GlobalObjects.GetPlayer().lv < GlobalObjects.GetLvMax() && exp_origin + rewardExp_show >= GlobalObjects.GetPlayer().lvup_require_exp)
+            if (GlobalObjects.GetPlayer().lv < GlobalObjects.GetLvMax() && exp_origin + rewardExp_show - tmp_exp >= GlobalObjects.GetPlayer().lvup_require_exp)
             {
                 tmp_exp += GlobalObjects.GetPlayer().lvup_require_exp - exp_origin;
                 isLvUp = true;
@@ -851,6 +869,17 @@ public class BattleEndCore : MonoBehaviour
     private void OnCardListError(APIBase api, int status, string message)
     {
         LogUtil.Info(message);
+        // An invalid session key already shows the back-to-title dialog.
+        if (status == (int)APIBase.ErrorCode.InvalidSessionKey)
+        {
+            return;
+        }
+        GetComponent<MAComponent>().ShowAlertDialog(string.Empty, "網路連線失敗，請重試", "確定", delegate
+        {
+            CardListAPI api2 = new CardListAPI(GlobalObjects.GetSessionKey());
+            api2.SetCallBack(OnCardListComplete, OnCardListError);
+            api2.Start();
+        });
     }
 
     void OnShareVideoButtonClick(GameObject go)
