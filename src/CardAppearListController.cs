@@ -150,10 +150,10 @@ public class CardAppearListController : MonoBehaviour {
 					break;
 				}
 			}
-			// The entry is still added with null mission and stage, which the sort below
-			// dereferences.
+			// IDs with no matching mission are logged and skipped.
 			if (appearData.mission == null) {
 				LogUtil.Info("Cannot find mission");
+				continue;
 			}
 			appearDataList.Add(appearData);
 		}
