@@ -122,18 +122,20 @@ public class ChestController : MonoBehaviour {
 		gameObject.GetComponent<MAComponent> ().GetNewAudioController().PlayMySE(NewAudioController.SE.ChestDrop);
 
 		if (autoOpen) {
+			autoOpen = false;
 			StartCoroutine (LandingChest ());
 		}
 	}
 
 	/// <summary>
-	/// Both this and OnHitFloor can start LandingChest; each start opens the chest once more.
+	/// Both this and OnHitFloor can start LandingChest; only the first start opens the chest.
 	/// </summary>
 	void OnCollisionEnter(Collision collision) {
 
 		gameObject.GetComponent<MAComponent> ().GetNewAudioController().PlayMySE(NewAudioController.SE.ChestDrop);
 
 		if (autoOpen) {
+			autoOpen = false;
 			StartCoroutine (LandingChest ());
 		}
 	}
