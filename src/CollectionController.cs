@@ -51,6 +51,9 @@ public class CollectionController : MonoBehaviour {
 
 	private void CollectionListError(APIBase api, int status, string message) {
 		LogUtil.Info(message);
+		if (this.itemList != null) {
+			this.itemList.Clear();
+		}
 	}
 
 	private void InstantiateItems(List<MySpirit> spiritList) {
