@@ -96,10 +96,11 @@ public class Competitor
             }
         }
 
-        // Stored ans_time and ans_turns values are appended after any derived from ans, so JSON
-        // written by GetJsonClass holds both lists and reading it back doubles them.
+        // Stored ans_time and ans_turns values replace any derived from ans, so JSON written by
+        // GetJsonClass reads back with each list holding one entry per round.
         if (json["ans_time"] != null)
         {
+            ans_time.Clear();
             for (int i = 0; i < json["ans_time"].Count; ++i)
             {
                 ans_time.Add(json["ans_time"][i].AsFloat);
@@ -108,6 +109,7 @@ public class Competitor
 
         if (json["ans_turns"] != null)
         {
+            ans_turns.Clear();
             for (int i = 0; i < json["ans_turns"].Count; ++i)
             {
                 ans_turns.Add(json["ans_turns"][i].AsInt);
