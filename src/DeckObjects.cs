@@ -30,13 +30,14 @@ public class DeckObjects
 
 	/// <summary>
 	/// Swaps each entry for the player's current object with the same pool_id; a spirit no longer
-	/// owned becomes null, and an entry already null throws here.
+	/// owned becomes null, and an entry already null stays null.
 	/// </summary>
 	public void UpdateDeckList()
 	{
 		deckList.ForEach(deck =>{
 			for(int i = 0 ; i < deck.Count ; ++i)
 			{
+				if(deck[i] == null) continue;
 				MySpirit newSpirit = GlobalObjects.GetPlayer().spiritsArray.Find(r => r.pool_id == deck[i].pool_id);
 
 				deck[i] = newSpirit;

@@ -263,6 +263,7 @@ public class EvolveController : MonoBehaviour {
 
 			for(int j = 0; j < tempList.Count; j++) {
 				MySpirit tempSpirit = tempList[j];
+				if(tempSpirit == null) continue;
             
 				if(pool_id == tempSpirit.pool_id) {
 					return true;

@@ -417,6 +417,7 @@ public class SpiritItemController : MonoBehaviour {
 			List<MySpirit> deckArray = GlobalObjects.GetPlayer().deckData.deckList[i];
 			for (int j = 0; j < deckArray.Count; j++) {
 				MySpirit tempSpirit = deckArray[j];
+				if (tempSpirit == null) continue;
 				if (spiritData.pool_id == tempSpirit.pool_id) {
 					return true;
 				}
