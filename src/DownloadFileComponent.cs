@@ -322,6 +322,7 @@ public class DownloadFileComponent {
 
         string fullpath = Path.Combine(spriteDirectory, filename);
         WWW wwwData = new WWW("file://" + fullpath);
+        Texture2D temp = null;
 
         yield return wwwData;
 
@@ -341,7 +342,8 @@ public class DownloadFileComponent {
             if (wwwData.error == null)
             {
                 byte[] bytes = null;
-                bytes = wwwData.texture.EncodeToPNG();
+                temp = wwwData.texture;
+                bytes = temp.EncodeToPNG();
 
                 if (!Directory.Exists(spriteDirectory))
                 {
@@ -361,8 +363,11 @@ public class DownloadFileComponent {
 
         if (wwwData.error == null)
         {
-            Texture temp = wwwData.texture;
-            sprite = Sprite.Create(wwwData.texture, new Rect(0, 0, temp.width, temp.height), pivot, 100.0f);
+            if (temp == null)
+            {
+                temp = wwwData.texture;
+            }
+            sprite = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), pivot, 100.0f);
 
             if (result != null)
             {
