@@ -127,9 +127,9 @@ public class EffectControl : MonoBehaviour
     }
 
     /// <summary>
-    /// Picks the attack prefab by element and level. Level 3 also shakes the camera. Water and Fire
-    /// map levels 1 to 3, while Thunder maps levels 0 to 2, so the same level number gives
-    /// different tiers per element. A level outside a case keeps the tier 1 prefab set just above.
+    /// Picks the attack prefab by element and level. Level 3 also shakes the camera. Water, Fire
+    /// and Thunder all map levels 1 to 3, so the same level number gives the same tier for every
+    /// element. A level outside a case keeps the tier 1 prefab set just above.
     /// </summary>
     public GameObject SkillAtakEnemyEffect(Spirit.Type effectType, SkillEffect.EffectLevel effectLevel = SkillEffect.EffectLevel.Small, GameObject posGO = null)
     {
@@ -164,9 +164,9 @@ public class EffectControl : MonoBehaviour
                 inEffect = this.atkEnemyYellow1Preb;
                 switch ((int)effectLevel)
                 {
-                    case 0: inEffect = this.atkEnemyYellow1Preb; break;
-                    case 1: inEffect = this.atkEnemyYellow2Preb; break;
-                    case 2:
+                    case 1: inEffect = this.atkEnemyYellow1Preb; break;
+                    case 2: inEffect = this.atkEnemyYellow2Preb; break;
+                    case 3:
                         inEffect = this.atkEnemyYellow3Preb;
                         this.shakeCameraController.ShakeCamera(Spirit.Type.Thunder);
                         break;
