@@ -115,6 +115,10 @@ public class EvolveObjectController : MonoBehaviour {
 	private IEnumerator WaitForAnimation(BattleDelegate.VoidDelegate callback = null) {
 		yield return new WaitForSeconds(8f);
 
+		if(!isPlaying) {
+			yield break;
+		}
+
 		GetComponent<Animator>().SetTrigger("Stop");
 
 		isPlaying = false;
@@ -125,8 +129,8 @@ public class EvolveObjectController : MonoBehaviour {
 	}
 
 	private void Update() {
-		// A tap skips the animation; isPlaying is cleared so the waiting coroutine's call is the
-		// only other chance to run the callback.
+		// A tap skips the animation; isPlaying is cleared so neither a later tap nor the waiting
+		// coroutine runs Stop or the callback again.
 		if(Input.GetMouseButtonDown(0) && isPlaying) {
 			GetComponent<Animator>().SetTrigger("Stop");
 
