@@ -390,18 +390,19 @@ public class GlobalObjects
 		if (Directory.Exists(userdataPath) && File.Exists(path)) {
 			DESCryptoServiceProvider desProvider = new DESCryptoServiceProvider();
 			BinaryFormatter bf = new BinaryFormatter ();
+			MyPlayer loadData = null;
 			using (Stream fileStream = File.Open(path, FileMode.Open)){
                 using (Stream stream = new CryptoStream(fileStream, desProvider.CreateDecryptor(encryptKey, encryptIv), CryptoStreamMode.Read)){
                     LogUtil.Info("try to read userdata");
 					try { 
-						MyPlayer loadData = (MyPlayer)bf.Deserialize (stream); 
-						SetPlayer (loadData);
+						loadData = (MyPlayer)bf.Deserialize (stream); 
 					} catch (SerializationException e) {
 						LogUtil.Info("Failed to deserialize. Reason: " + e.Message);
 						throw;
 					}
 				}
 			}
+			SetPlayer (loadData);
 		}
 	}
 
