@@ -42,12 +42,13 @@ public class InvitableFriendPanelController : MonoBehaviour
 
     /// <summary>
     /// Every panel that calls this sets the flags on all entries, but only redraws its own row. The
-    /// delegate fires once per entry, so a listener counting selections sees friends.Count calls.
+    /// delegate fires only for entries whose flag actually changes, so a selection counter stays exact.
     /// </summary>
     public void SelectAll(bool select)
     {
         for (int i = 0; i < friends.Count; i++)
         {
+            bool wasSelected = friends[i].isSelect;
             friends[i].isSelect = select;
 
             if (i == nowIndex)
@@ -56,7 +57,7 @@ public class InvitableFriendPanelController : MonoBehaviour
                 unselectSprite.gameObject.SetActive(!friends[nowIndex].isSelect);
             }
 
-            if (onSelectedDelegate != null)
+            if (onSelectedDelegate != null && wasSelected != select)
             {
                 onSelectedDelegate(select);
             }

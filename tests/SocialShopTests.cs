@@ -207,6 +207,11 @@ public class SocialShopTests : GameTest
 		InvitableListController list = core.fbInvitePanel.GetComponent<InvitableListController>();
 		Assert.False(list.sendButton.GetComponent<UIButton>().isEnabled);
 		list.search.value = "Invitable 2";
+		// Selecting all twice then unticking the friend leaves nobody to send to.
+		Tap(list.selectAllButton);
+		Tap(list.selectAllButton);
+		Tap(Find<InvitableFriendPanelController>().chceckBox);
+		Assert.False(list.sendButton.GetComponent<UIButton>().isEnabled);
 		Tap(list.selectAllButton);
 		Tap(list.sendButton);
 		RunUntil(() => Server.State.Requests.Any());
