@@ -246,6 +246,8 @@ public class InvitableListController : MonoBehaviour {
 	}
 
 	void SelectAll(GameObject go) {
+		if(itemList == null)
+			return;
 		for(int i=0;i < itemList.Count;i++){
 			if(itemList[i].gameObject.activeSelf)
 				itemList[i].SelectAll(true);
