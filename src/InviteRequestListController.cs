@@ -76,6 +76,9 @@ public class InviteRequestListController : MonoBehaviour {
 
         } else {
             LogUtil.Info("ERROR:requestList.Count = 0");
+            if (itemList != null) {
+                ResetData(requestList);
+            }
         }
 
         // This block repeats the scroll bar setup that ResetData also runs, so on a refresh it
@@ -122,14 +125,17 @@ public class InviteRequestListController : MonoBehaviour {
     }
     
     /// <summary>
-    /// Reuses the pooled panels for a new list. It assumes itemList already has at least
-    /// Mathf.Min(allLine, requestList.Count) entries.
+    /// Reuses the pooled panels for a new list, adding panels when it needs more than the pool
+    /// holds (at most allLine) and hiding the ones it does not use.
     /// </summary>
     void ResetData(List<RequestObject> requestList)
     {
         //enable and reset existing item gameobjects
         for (int i = 0; i < Mathf.Min(allLine, requestList.Count); i++)
         {
+            if (i >= itemList.Count) {
+                itemList.Add(NGUITools.AddChild(itemParent, itemPrefab).GetComponent<InviteRequestListPanelController>());
+            }
             itemList[i].gameObject.SetActive(true);
             List<RequestObject> objList = new List<RequestObject>();
             List<int> tempOrder = new List<int>();
