@@ -153,13 +153,21 @@ public class InvokeItemController : MonoBehaviour
 				// brings this to zero.
 				this.downloadFlag = invoke.promoteList.Count;
 				promoteSpiritsList = new System.Collections.Generic.List<Sprite>();
+				Sprite[] sprites = new Sprite[invoke.promoteList.Count];
+				int received = 0;
 				for (int i = 0; i < invoke.promoteList.Count; i++)
 				{
-					// Sprites are added in completion order, so the sprite at an index need not
-					// belong to the spirit at the same index of promoteList.
+					// Sprites are kept at the index of their spirit in promoteList and added to the
+					// list together once all have arrived.
+					int index = i;
 					downloadFileComponent.DownloadMASprite(null, invoke.promoteList[i].id, Spirit.SpriteType.Middle, delegate(Sprite r)
 					{
-						promoteSpiritsList.Add(r);
+						sprites[index] = r;
+						received++;
+						if (received == sprites.Length)
+						{
+							promoteSpiritsList.AddRange(sprites);
+						}
 					}, new UIEventListener.FloatDelegate(DownloadProgress));
 				}
 			}
