@@ -32,10 +32,10 @@ public class InvokeListAPI: APIBase {
 		if ( null != json["result"] && null != json["result"].AsObject)
 		{
 			// The banner is taken only when it is a JSON object, and the object is then stored as
-			// a string.
+			// its JSON text.
 			if( null != json["result"]["banner"] && null != json["result"]["banner"].AsObject )
 			{
-				this.banner = json["result"]["banner"];
+				this.banner = json["result"]["banner"].ToString();
 			}
 
 			if ( null != json["result"]["friend_points"] )
