@@ -327,7 +327,7 @@ public class MissionCore : MonoBehaviour
             }
         }
         // The FSM continues even if battle data was cleared while the request was pending. On
-        // error it is not signalled, and the flow stays where it is.
+        // error it also continues, with the questions already held.
         this.fsm.Fsm.Event("QuestionCheckFinished");
     }
 
@@ -335,6 +335,7 @@ public class MissionCore : MonoBehaviour
     private void QuestionMoreError(APIBase api, int status, string message)
     {
         LogUtil.Info(message);
+        this.fsm.Fsm.Event("QuestionCheckFinished");
     }
 
 
