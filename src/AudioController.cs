@@ -212,6 +212,7 @@ public class AudioController : MonoBehaviour {
         if (currentBGMObj != null)
         {
             GameObject oldBGMObj = currentBGMObj;
+            oldBGMObj.name = oldBGMObj.name + " (fading)";
             currentBGMObj = null;
             yield return StartCoroutine(AnimationControl.FadingSound(1.0f, 0.0f, oldBGMObj, 1.0f));
             Destroy(oldBGMObj);

@@ -224,6 +224,7 @@ public class NewAudioController : MonoBehaviour {
 			GameObject oldBGMObj = null;
 			if (currentBGMObj != null) {
 				oldBGMObj = currentBGMObj;
+				oldBGMObj.name = oldBGMObj.name + " (fading)";
 				if (isFadeOut) {
 					StartCoroutine(AnimationControl.FadingSound(bgmVolume, 0, oldBGMObj, 1.5f));
 					Destroy(oldBGMObj, 1.5f);
@@ -273,6 +274,7 @@ public class NewAudioController : MonoBehaviour {
 	System.Collections.IEnumerator FadeOutCurrentBGM() {
 		if(currentBGMObj != null) {
 			GameObject oldBGMObj = currentBGMObj;
+			oldBGMObj.name = oldBGMObj.name + " (fading)";
 			// Cleared before the fade so a new PlayBGM call during the 1 s fade starts fresh
 			// rather than reusing the fading object.
 			currentBGMObj = null;

@@ -69,6 +69,11 @@ public class CardTests : GameTest
 	public void EnhanceFeedsMaterialsForExpAndCoins()
 	{
 		GameServer.User user = Open(null, 20, 21);
+		// Back to the hub while the town music still fades out: the town music plays on.
+		Click("enhanceButton");
+		Click("backButton");
+		Engine.Frames(90);
+		Assert.True(GameObject.Find("B008_inTown")?.GetComponent<AudioSource>().isPlaying);
 		Click("enhanceButton");
 		EnhanceController enh = Find<SpiritsCore>().enhanceController;
 		Tap(Item(1));
