@@ -823,9 +823,26 @@ public class NewBattleSpiritItem : MonoBehaviour
             {
                 case SkillEffect.Type.AtkBuffByValue:
                 case SkillEffect.Type.AtkBuffByPercent:
+                    CastBuffSkill(effect);
+                    break;
                 case SkillEffect.Type.AtkInstantByValue:
                 case SkillEffect.Type.AtkInstantByPercent:
                     CastBuffSkill(effect);
+                    if (effect.target == Spirit.Type.EnemyAll || effect.target == Spirit.Type.EnemySingle)
+                    {
+                        if (effect.target == Spirit.Type.EnemyAll)
+                        {
+                            isAtkAll = true;
+                        }
+                        if (effect.id == SkillEffect.Type.AtkInstantByPercent)
+                        {
+                            skillAtkCoef *= 0.01f * effect.value;
+                        }
+                        else
+                        {
+                            skillAtkBonus += effect.value;
+                        }
+                    }
                     break;
                 case SkillEffect.Type.AtkAll:
                     isAtkAll = true;
@@ -1228,6 +1245,7 @@ public class NewBattleSpiritItem : MonoBehaviour
         isAtkAll = false;
         isDivideByEnemyNum = false;
         atkTimes = 1;
+        UpdateAllBuffCoef();
         // This releases the waiting CoroutineAddHp and gives its heal one second before the FSM
         // goes on.
         if (isAnsSkillAbsorb)
