@@ -128,16 +128,16 @@ public class NewQuestionPanelController : MonoBehaviour
 			if (fsm.FsmVariables.GetFsmFloat("duringTime").Value >= 20f)
 			{
 				fsm.FsmVariables.GetFsmBool("isTiming").Value = false;
-				fsm.FsmVariables.GetFsmFloat("duringTime").Value = 0f;
+				fsm.FsmVariables.GetFsmFloat("duringTime").Value = 20f;
 				fsm.FsmVariables.GetFsmInt("selectAnsId").Value = -1;
+
+				// Set before the broadcast, so listeners reacting to "TimesUp" read the timed-out
+				// range.
+				fsm.FsmVariables.GetFsmInt("answerTimeRange").Value = -1;
 
 				FsmEventTarget target = new FsmEventTarget();
 				target.target = FsmEventTarget.EventTarget.BroadcastAll;
 				fsm.Fsm.Event(target, "TimesUp");
-
-				// Set after the broadcast, so listeners reacting to "TimesUp" may still read the
-				// previous range.
-				fsm.FsmVariables.GetFsmInt("answerTimeRange").Value = -1;
 			}
 			else if (fsm.FsmVariables.GetFsmFloat("duringTime").Value > 15f)
 			{

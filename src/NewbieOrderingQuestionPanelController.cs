@@ -111,10 +111,10 @@ public class NewbieOrderingQuestionPanelController : MonoBehaviour
             // matches applies on each frame.
             if (fsm.FsmVariables.GetFsmFloat("duringTime").Value >= 20f)
             {
-                // Timing stops and the elapsed time resets before the event is broadcast, so this
-                // branch fires only once per question.
+                // Timing stops before the event is broadcast, so this branch fires only once per
+                // question.
                 fsm.FsmVariables.GetFsmBool("isTiming").Value = false;
-                fsm.FsmVariables.GetFsmFloat("duringTime").Value = 0f;
+                fsm.FsmVariables.GetFsmFloat("duringTime").Value = 20f;
                 FsmEventTarget target = new FsmEventTarget();
                 target.target = FsmEventTarget.EventTarget.BroadcastAll;
                 fsm.Fsm.Event(target, "OrderingTimesUp");

@@ -106,15 +106,15 @@ public class NewbieQuestionPanelController : MonoBehaviour
             if (fsm.FsmVariables.GetFsmFloat("duringTime").Value >= 20f)
             {
                 fsm.FsmVariables.GetFsmBool("isTiming").Value = false;
-                fsm.FsmVariables.GetFsmFloat("duringTime").Value = 0f;
+                fsm.FsmVariables.GetFsmFloat("duringTime").Value = 20f;
                 // -1 marks no answer, and SetQuestionLog logs it as -1.
                 fsm.FsmVariables.GetFsmInt("selectAnsId").Value = -1;
+                // Set before the broadcast, so listeners reacting to "TimesUp" read the timed-out
+                // range.
+                fsm.FsmVariables.GetFsmInt("answerTimeRange").Value = -1;
                 FsmEventTarget target = new FsmEventTarget();
                 target.target = FsmEventTarget.EventTarget.BroadcastAll;
                 fsm.Fsm.Event(target, "TimesUp");
-                // This is set after the TimesUp broadcast, so listeners reacting straight away
-                // still see the previous band.
-                fsm.FsmVariables.GetFsmInt("answerTimeRange").Value = -1;
             }
             else if (fsm.FsmVariables.GetFsmFloat("duringTime").Value > 15f)
             {

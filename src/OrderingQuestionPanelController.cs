@@ -105,7 +105,7 @@ public class OrderingQuestionPanelController : MonoBehaviour
 			if (fsm.FsmVariables.GetFsmFloat("duringTime").Value >= 20f)
 			{
 				fsm.FsmVariables.GetFsmBool("isTiming").Value = false;
-				fsm.FsmVariables.GetFsmFloat("duringTime").Value = 0f;
+				fsm.FsmVariables.GetFsmFloat("duringTime").Value = 20f;
 				FsmEventTarget target = new FsmEventTarget();
 				target.target = FsmEventTarget.EventTarget.BroadcastAll;
 				fsm.Fsm.Event(target, "OrderingTimesUp");

@@ -128,6 +128,11 @@ public class BattleTests : BattleTest
 		GameServer.User user = StartMission(111);
 		int coin = user.Coin;
 		GlobalObjects.battleRelatedData.helper = null;
+		// A question left to time out is logged unanswered, at the full 20 seconds.
+		Click("Question0");
+		List<QuestionLog> log = GlobalObjects.battleRelatedData.missionLog.question;
+		RunUntil(() => log.Count == 1, 900);
+		Assert.Equal((-1, 20f), (log[0].a, log[0].time));
 		Lose(() => Dialog("消耗10瓶聖水"));
 		Answer("PositiveButton", "消耗10瓶聖水");
 		RunUntil(() => Cards.All(c => c.GetNowHP() > 0));
