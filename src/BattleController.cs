@@ -270,10 +270,14 @@ public class BattleController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// On purchase error only a log is written; no dialog returns, so the flow stops here.
+	/// On purchase error the message is logged and the continue dialog opens again (not for a lost
+	/// session, whose alert already leads back to the title).
 	/// </summary>
 	private void OnContBuyError(APIBase api, int status, string message){
 		LogUtil.Info(message);
+		if (status != (int)APIBase.ErrorCode.InvalidSessionKey) {
+			CheckIfContinue();
+		}
 	}
 
 	private void MissionEnd(){

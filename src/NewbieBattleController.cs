@@ -265,11 +265,15 @@ public class NewbieBattleController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// On error only the message is logged; no FSM event is sent, so the state machine stays where
-	/// it is.
+	/// On error the message is logged and the continue dialog opens again (not for a lost session,
+	/// whose alert already leads back to the title); no FSM event is sent, so the state machine
+	/// stays where it is.
 	/// </summary>
 	void OnContBuyError(APIBase api, int status, string message){
 		LogUtil.Info(message);
+		if (status != (int)APIBase.ErrorCode.InvalidSessionKey) {
+			CheckIfContinue ();
+		}
 	}
 
 	void MissionEnd () {
