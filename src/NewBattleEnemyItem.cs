@@ -235,11 +235,11 @@ public class NewBattleEnemyItem : MonoBehaviour {
 	public void Damaged(int damage){
 		// Real HP is clamped at 0. The displayed hp_show is lowered separately when the hit
 		// animations play.
+		int hpBefore = enemyData.current_hp;
 		enemyData.current_hp = Mathf.Max(0, enemyData.current_hp - damage);
 
-		if (enemyData.current_hp <= 0) {
-			// This decrements every time damage arrives while HP is 0, not only on the killing
-			// hit.
+		if (hpBefore > 0 && enemyData.current_hp <= 0) {
+			// Only the killing hit lowers the count; later hits on a dead enemy do not.
 			fsm.FsmVariables.GetFsmInt ("enemyCount").Value -= 1;
 		}
 	}

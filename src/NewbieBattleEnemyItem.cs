@@ -140,7 +140,10 @@ public class NewbieBattleEnemyItem : MonoBehaviour
 
         this.hp_show = this.enemyData.current_hp;
         // The FSM counts live enemies; Damaged lowers this count when real HP reaches zero.
-        fsm.FsmVariables.GetFsmInt("enemyCount").Value++;
+        if (this.enemyData.current_hp > 0)
+        {
+            fsm.FsmVariables.GetFsmInt("enemyCount").Value++;
+        }
 
         if (!isBoss)
         {
@@ -266,10 +269,11 @@ public class NewbieBattleEnemyItem : MonoBehaviour
     /// </summary>
     public void Damaged(int damage)
     {
-        // Clamped at 0, so more hits on a dead enemy do not lower enemyCount twice. Each hit that
-        // leaves HP at 0 still lowers it again.
+        // Clamped at 0, so more hits on a dead enemy do not lower enemyCount twice. Only the hit
+        // that brings HP to 0 lowers it.
+        int hpBefore = this.enemyData.current_hp;
         this.enemyData.current_hp = Mathf.Max(0, this.enemyData.current_hp - damage);
-        if (this.enemyData.current_hp <= 0)
+        if (hpBefore > 0 && this.enemyData.current_hp <= 0)
         {
             fsm.FsmVariables.GetFsmInt("enemyCount").Value--;
         }
