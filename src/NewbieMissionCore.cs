@@ -295,8 +295,9 @@ public class NewbieMissionCore : MonoBehaviour
 
     private void QuestionMoreError(APIBase api, int status, string message)
     {
-        // Only the message is logged here, and no FSM event is sent.
+        // The message is logged, and the FSM continues with the questions already held.
         LogUtil.Info(message);
+        fsm.Fsm.Event("QuestionCheckFinished");
     }
 
     private void DownloadNeededSprite()
