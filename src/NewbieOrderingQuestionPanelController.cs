@@ -45,9 +45,8 @@ public class NewbieOrderingQuestionPanelController : MonoBehaviour
     void Init()
     {
         string catString = string.Empty;
-        // This reads MissionCore, while the percentage below and the question text read
-        // NewbieMissionCore.
-        switch (MissionCore.GetNowQuestion().cat)
+        // This reads NewbieMissionCore, as the percentage below and the question text do.
+        switch (NewbieMissionCore.GetNowQuestion().cat)
         {
             case Catogary.ACG:
                 catString = "動漫"; break;
