@@ -39,7 +39,7 @@ public class NewbieRetireButtonController : MonoBehaviour
         {
             // The game slows only 0.3 s after the click, and the delay runs in scaled time. Time
             // is slowed almost to a stop rather than set to zero, and Cancel restores it to 1.
-            StartCoroutine(Pause());
+            StartCoroutine("Pause");
 
             string rewardSpace = string.Empty;
 
@@ -60,7 +60,7 @@ public class NewbieRetireButtonController : MonoBehaviour
 
             rewardSpace += "\n獲得金錢：" + GlobalObjects.battleRelatedData.showGetGold;
 
-            ShowConfirmDialog("放棄任務", "放棄的話辛苦打來的所有戰利品都會消失！確定要放棄嗎？\n\n你的戰利品：" + rewardSpace, "放棄任務", "取消", () => { MissionEnd(); }, () => { Time.timeScale = 1; });
+            ShowConfirmDialog("放棄任務", "放棄的話辛苦打來的所有戰利品都會消失！確定要放棄嗎？\n\n你的戰利品：" + rewardSpace, "放棄任務", "取消", () => { MissionEnd(); }, () => { StopCoroutine("Pause"); Time.timeScale = 1; });
         }
     }
     #endregion

@@ -423,9 +423,9 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void StopCoroutines(MonoBehaviour mb, IEnumerator routine)
+		internal static void StopCoroutines(MonoBehaviour mb, IEnumerator routine, string method = null)
 		{
-			foreach (var co in coroutines.Where(c => c.owner == (object)mb && (routine == null || c.routine == routine)).ToArray())
+			foreach (var co in coroutines.Where(c => c.owner == (object)mb && (routine == null || c.routine == routine) && (method == null || c.routine.GetType().Name.StartsWith("<" + method + ">"))).ToArray())
 			{
 				co.done = true;
 				coroutines.Remove(co);

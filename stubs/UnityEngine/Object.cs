@@ -88,6 +88,7 @@ namespace UnityEngine
 			return m == null ? null : StartCoroutine((IEnumerator)m.Invoke(this, null));
 		}
 		public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, routine);
+		public void StopCoroutine(string methodName) => Engine.StopCoroutines(this, null, methodName);
 		public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
 	}
 }
