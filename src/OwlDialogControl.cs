@@ -95,9 +95,11 @@ public class OwlDialogControl : MonoBehaviour {
 
 			nowPos ++;
 		} else {
-			// This runs again on every later click, so the callback can fire more than once.
+			// This runs again on every later click, but the callback fires only once.
 			if(callbackFunction != null) {
-				callbackFunction();
+				OnDialogEnd cb = callbackFunction;
+				callbackFunction = null;
+				cb();
 			}
 		}
 	}
