@@ -174,6 +174,8 @@ public class RequestListController : MonoBehaviour {
 		int line = Mathf.Min(allLine,messageList.Count);		
 		//設定真正的資料上去，分行資料都是額外分的，只不過每行都要重排, 注意:是排直的
 		for(int i=0;i < line;i++){
+			if(i >= itemList.Count)
+				itemList.Add(NGUITools.AddChild(itemParent, itemPrefab).GetComponent<RequestMessagePanelController>());
 			itemList[i].gameObject.SetActive(true);
 			var currentList = new List<RequestMessage>();
 			var indexList = new List<int>();
@@ -212,7 +214,7 @@ public class RequestListController : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Without this list, SelectAll would fail with null until the first non-empty reply arrives.
+	/// Until this list exists, SelectAll does nothing, since no rows have been built yet.
 	/// </summary>
 	void InstantiateItem (List<RequestMessage> messageList){
 		itemList = new List<RequestMessagePanelController>();
@@ -240,6 +242,8 @@ public class RequestListController : MonoBehaviour {
 	}
 	
 	void SelectAll(GameObject go) {
+		if(itemList == null)
+			return;
 		for(int i=0;i < itemList.Count;i++){
 			if(itemList[i].gameObject.activeSelf)
 			itemList[i].SelectAll(true);
@@ -429,6 +433,9 @@ public class RequestListController : MonoBehaviour {
 		infoApi.SetCallBack(OnInfoListComplete, OnInfoListError);
 		infoApi.Start();
 
+		if(!gameObject.activeInHierarchy)
+			return;
+
 		if(escButtonForPopup)
 		{
 			OnEscButtonForPopup(this.gameObject);
@@ -438,6 +445,7 @@ public class RequestListController : MonoBehaviour {
 			GetRequestList ();
 
 			if (isAskJumpToSpritePage) {
+				isAskJumpToSpritePage = false;
 				Singleton<DialogManager>.Instance.ShowConfirmDialog("", "您有朋友來幫你解精靈封印，是否前往精靈頁面查看？", "前往精靈頁面", "取消",
 				()=>{
 					if(m_escControll){

@@ -285,10 +285,16 @@ public class SocialShopTests : GameTest
 	[Fact]
 	public void AFriendsUnsealHelpOnTheFriendsPageReloadsItAndOffersTheCards()
 	{
-		LoginWithFacebook(u => { GlobalObjects.isShowedRequestListPopoup = true; Request(u.Id, 1002, 3, true).Value = Server.State.AddCard(u, 21, 1, true).PoolId + "_21"; });
+		GameServer.User user = LoginWithFacebook(u => { GlobalObjects.isShowedRequestListPopoup = true; Request(u.Id, 1002, 3, true).Value = Server.State.AddCard(u, 21, 1, true).PoolId + "_21"; });
 		FriendsCore core = OpenScene<FriendsCore>("Friends");
 		Tap(core.requestMessageButton);
 		RunUntil(() => Find<RequestMessagePanelController>() != null);
+		// Reopened after another request came, the page lists both.
+		core.OnEscButtonClick();
+		Request(1001, user.Id, 1);
+		Engine.Frames(30);
+		Tap(core.requestMessageButton);
+		RunUntil(() => UnityEngine.Object.FindObjectsOfType<RequestMessagePanelController>().Length == 2);
 		Tap(core.requestListController.selectAllButton);
 		Tap(core.requestListController.sendButton);
 		RunUntil(() => Dialog().StartsWith("您有朋友來幫你解精靈封印"));
