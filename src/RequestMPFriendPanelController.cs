@@ -48,15 +48,16 @@ public class RequestMPFriendPanelController : MonoBehaviour
     public void SelectAll(bool select)
     {
         for (int i = 0; i < friends.Count; i++) {
+            bool wasSelected = friends[i].isSelect;
             friends[i].isSelect = select;
-            // This only checks the countdown state of the row currently shown, and clears the
-            // selection while the countdown is active.
-            if (countdownLabel.gameObject.activeSelf) {
+            // This checks each friend's own countdown state, and clears the
+            // selection while that countdown is active.
+            if (IsWaiting(i)) {
                 friends[i].isSelect = false;
             }
             //全選択チェックを監視するためActiveに問わわず全件分処理してしまう
-            if (onSelectedDelegate != null) {
-                onSelectedDelegate(select);
+            if (onSelectedDelegate != null && wasSelected != friends[i].isSelect) {
+                onSelectedDelegate(friends[i].isSelect);
             }
 
             // Only the friend currently shown by this row needs its sprites refreshed.
@@ -67,6 +68,15 @@ public class RequestMPFriendPanelController : MonoBehaviour
 
         }
         Common.GetAudioContorller().PlayMySE(NewAudioController.SE.Select);
+    }
+
+    private bool IsWaiting(int i)
+    {
+        if (friends[i].user != null || friends[i].friend == null) {
+            return false;
+        }
+        int hours = isCanResend ? 0 : 24;
+        return (friends[i].timestamp.AddHours(hours) - DateTime.UtcNow).TotalSeconds > 0;
     }
 
     private void ResetData()
