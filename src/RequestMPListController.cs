@@ -95,7 +95,7 @@ public class RequestMPListController : MonoBehaviour
 
     private bool isMoving;
 
-    private List<RequestMPFriend> requestMPInvitableFriends;
+    private List<RequestMPFriend> requestMPInvitableFriends = new List<RequestMPFriend>();
 
     private List<RequestMPFriend> requestMPFriends;
 
@@ -388,6 +388,10 @@ public class RequestMPListController : MonoBehaviour
     {
         for (int i = 0; i < Mathf.Min(allLine, allFriends.Count); i++)
         {
+            if (i >= itemList.Count)
+            {
+                itemList.Add(NGUITools.AddChild(itemParent, itemPrefab).GetComponent<RequestMPFriendPanelController>());
+            }
             itemList[i].gameObject.SetActive(true);
             List<RequestMPFriend> list = new List<RequestMPFriend>();
             List<int> list2 = new List<int>();
@@ -430,12 +434,21 @@ public class RequestMPListController : MonoBehaviour
     }
 
     /// <summary>
-    /// Used by Search, so itemList must already have been created by InstantiateItem.
+    /// Used by Search. If itemList does not exist yet, InstantiateItem makes an empty pool; panels
+    /// are added as needed.
     /// </summary>
     private void SetData(List<RequestMPFriend> allFriends)
     {
+        if (itemList == null)
+        {
+            InstantiateItem(new List<RequestMPFriend>());
+        }
         for (int i = 0; i < Mathf.Min(allFriends.Count, allLine); i++)
         {
+            if (i >= itemList.Count)
+            {
+                itemList.Add(NGUITools.AddChild(itemParent, itemPrefab).GetComponent<RequestMPFriendPanelController>());
+            }
             itemList[i].gameObject.SetActive(true);
             List<RequestMPFriend> list = new List<RequestMPFriend>();
             List<int> list2 = new List<int>();
@@ -698,6 +711,10 @@ public class RequestMPListController : MonoBehaviour
     /// </summary>
     private void SelectAll(GameObject go)
     {
+        if (itemList == null)
+        {
+            return;
+        }
         for (int i = 0; i < itemList.Count; i++)
         {
             if (itemList[i].gameObject.activeSelf)
