@@ -199,8 +199,9 @@ public class GiftBarPanelControl : MonoBehaviour {
 					return c.id == gifts[index].value;
 				}));
 				DownloadFileComponent fileCompo = new DownloadFileComponent();
+				Gift shownGift = gifts[index];
 				fileCompo.DownloadMASprite(gameObject, spirit.id, Spirit.SpriteType.Small,(Sprite r)=>{
-					spiritSprite.sprite2D = r;
+					if(gifts[nowIndex] == shownGift) spiritSprite.sprite2D = r;
 				}, null);
 
 				if(spirit.type == Spirit.Type.Fire)

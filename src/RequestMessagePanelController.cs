@@ -120,8 +120,11 @@ public class RequestMessagePanelController : MonoBehaviour {
 			requestTypeSprite.spriteName = string.Empty;
 			spiritSprite.gameObject.SetActive(true);
 			spiritFrameSprite.gameObject.SetActive(true);
+			RequestListController.RequestMessage shown = messages [index];
 			downloadF.DownloadMASprite(this.gameObject, spiritID, Spirit.SpriteType.Small, delegate (Sprite r) {
-				spiritSprite.sprite2D = r;
+				if (messages [nowIndex] == shown) {
+					spiritSprite.sprite2D = r;
+				}
 			}, null);
 			MySpirit s = new MySpirit(GlobalObjects.allCardData.Find(c => c.id == spiritID));
 			if (s.type == Spirit.Type.Fire) {
