@@ -45,7 +45,7 @@ public class RetireButtonController : MonoBehaviour
 		}
 
     // Gameplay is slowed almost to a stop after 0.3s; RealTime-based timers keep running.
-    StartCoroutine(Pause());
+    StartCoroutine("Pause");
 
 		string cardGetNum = string.Empty;
 		// Extra blank lines reserve space in the dialog, presumably for the card rows drawn over
@@ -74,6 +74,7 @@ public class RetireButtonController : MonoBehaviour
         {
           // Cancel restores normal speed; a confirm restores it later when the end transition
           // finishes.
+          StopCoroutine("Pause");
           Time.timeScale = 1f;
         }
       );
