@@ -15,6 +15,13 @@ public class SealSpriteController : MonoBehaviour {
 
 	private void UpdateSprite(){
 
+		if (unLockFriend == null) {
+			if (this.sprite != null) {
+				this.sprite.sprite2D = this.defaultSprite;
+			}
+			return;
+		}
+
 		DownloadFileComponent downloadFileComponent = new DownloadFileComponent ();
 
 		//Update fb icon
