@@ -155,9 +155,9 @@ public class SimpleLocaleTextTranslate : MonoBehaviour {
 		if (m_followAfterText != null) {
 			int dir = m_followRightDir ? 1 : -1;
 			if(m_targetLabel.pivot == UIWidget.Pivot.Center){
-				// Centre pivot: width 100, flow 20 gives x = 70 to the right and -30 to the left.
+				// Centre pivot: width 100, flow 20 gives x = 70 to the right and -70 to the left of the label's x.
 				// The integer halving turns width 101 into 50.
-				m_followAfterText.transform.localPosition = new Vector3 (m_flowLength + (m_targetLabel.width / 2 * dir), m_targetLabel.transform.localPosition.y + m_fowllowRelaHeight, 0);
+				m_followAfterText.transform.localPosition = new Vector3 (m_targetLabel.transform.localPosition.x + (m_flowLength + m_targetLabel.width / 2) * dir, m_targetLabel.transform.localPosition.y + m_fowllowRelaHeight, 0);
 			}else{
 				// Other pivots offset from this object's position, e.g. 20 + 100 = 120.
 				m_followAfterText.transform.localPosition = this.gameObject.transform.localPosition + new Vector3 (m_flowLength + m_targetLabel.width * dir, 0, 0);
