@@ -98,6 +98,9 @@ public class SpiritItemController : MonoBehaviour {
        
         spiritSprites = new Sprite[spiritsData.Count];
         this.spiritsData = spiritsData;
+        if (nowSpiritFlag >= spiritsData.Count) {
+            nowSpiritFlag = 0;
+        }
         this.order = order;
 		this.infor = infor;
 		
