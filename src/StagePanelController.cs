@@ -95,6 +95,12 @@ public class StagePanelController : Singleton<StagePanelController> {
 		
 		HelperAdd();
 
+		n = eventTable.transform.childCount;
+		for(int t=(n-1); t>=0; t--){
+			Transform trans = eventTable.transform.GetChild(t);
+			Destroy(trans.gameObject);
+		}
+
 		for (int i = 0; i < stageList.Count; ++i) {
 			Stage stage = stageList[i];
 			// The highlighted event is marked only once: nowStageId is reset to 0 after the match
@@ -391,6 +397,10 @@ public class StagePanelController : Singleton<StagePanelController> {
 			nowStage = go.GetComponent<EventItem>().GetStage();
 			state = State.MissionSelect;
 			ChangeBackButtonInfo();
+			int n = missionTable.transform.childCount;
+			for(int t=(n-1); t>=0; t--){
+				DestroyImmediate(missionTable.transform.GetChild(t).gameObject);
+			}
 			MissionInit ();
 			StartCoroutine (EnableBackButton ());
 		}else{
