@@ -113,7 +113,9 @@ public class TeamMemberItemController : MonoBehaviour {
 		// Holding longer than holdingTime (1 second) opens the info panel once, then the hold is
 		// cleared so it does not open again.
 		if (isPress && Time.time - pressStartTime > holdingTime) {
-			spiritInforPanelController.Init(spiritData, true, true, true);
+			if (spiritInforPanelController != null) {
+				spiritInforPanelController.Init(spiritData, true, true, true);
+			}
 			isPress = false;
 		}
 	}
