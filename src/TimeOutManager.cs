@@ -30,18 +30,23 @@ public class TimeOutManager : Singleton<TimeOutManager> {
         // Walks backwards so removing an item does not skip the next one.
         for(int i = unitList.Count -  1; i >= 0;--i)
         {
-            if(unitList[i].timeSwitch.IsArrived())
+            if(i >= unitList.Count)
             {
-                if(unitList[i].callBack != null)
+                continue;
+            }
+            TimeSwitchUnit unit = unitList[i];
+            if(unit.timeSwitch.IsArrived())
+            {
+                if(unit.callBack != null)
                 {
-                    unitList[i].callBack();
+                    unit.callBack();
                     // The callback is cleared before removal so it fires only once even if the
                     // unit is kept elsewhere.
-                    unitList[i].callBack = null;
+                    unit.callBack = null;
                 }
 
                 // Remove finds the first equal item, which is this unit since each is added once.
-                unitList.Remove(unitList[i]);
+                unitList.Remove(unit);
             }
         }
     }
