@@ -224,6 +224,7 @@ public class SelectCardControl : MonoBehaviour {
 	
 	void OnUserTokenError(APIBase api,int status, string message){
 		LogUtil.Info (message);
+		GetCardList ();
 	}
 
 	/// <summary>
@@ -263,6 +264,7 @@ public class SelectCardControl : MonoBehaviour {
 	}
 	void OnGetCardListError(APIBase api,int status, string message){
 		LogUtil.Info(message);
+		Singleton<DialogManager>.Instance.ShowAlertDialog("", "讀取資料失敗，請重試。", "確定", () => { GetCardList(); });
 	}
 
 	#region FacebookAPI

@@ -230,6 +230,7 @@ public class TitleSceneControl : MonoBehaviour
             PlayerPrefs.DeleteKey("lastFBTokenTimestamp");
             PlayerPrefs.SetString("FBName", string.Empty);
             fbStartButton.SetButtonEnable(true);
+            fbStartBigButton.SetButtonEnable(true);
             FB.Logout();
         });
     }
@@ -342,6 +343,7 @@ public class TitleSceneControl : MonoBehaviour
             Singleton<DialogManager>.Instance.ShowAlertDialog("FB登入", "FB登入失敗！錯誤訊息：" + result.Error, "確認", () => 
             {
                 fbStartButton.SetButtonEnable(true);
+                fbStartBigButton.SetButtonEnable(true);
             }); 
         }
         else if (!FB.IsLoggedIn)
@@ -350,6 +352,7 @@ public class TitleSceneControl : MonoBehaviour
             Singleton<DialogManager>.Instance.ShowAlertDialog("FB登入", "FB登入失敗！您已取消登入！", "確認",()=> 
             {
                 fbStartButton.SetButtonEnable(true);
+                fbStartBigButton.SetButtonEnable(true);
             });
         }
         else
@@ -464,6 +467,7 @@ public class TitleSceneControl : MonoBehaviour
     void OnUserTokenError(APIBase api, int status, string message)
     {
         LogUtil.Info(message);
+        GetCardList();
     }
 
     /// <summary>
@@ -537,6 +541,7 @@ public class TitleSceneControl : MonoBehaviour
     void OnGetCardListError(APIBase api, int status, string message)
     {
         LogUtil.Info(message);
+        Singleton<DialogManager>.Instance.ShowAlertDialog("", "讀取資料失敗，請重試。", "確定", () => { GetCardList(); });
     }
 
     void UpdateStageList()
@@ -633,6 +638,7 @@ public class TitleSceneControl : MonoBehaviour
     void OnStageListAPIError(APIBase api, int status, string message)
     {
         LogUtil.Info(message);
+        Singleton<DialogManager>.Instance.ShowAlertDialog("", "讀取資料失敗，請重試。", "確定", () => { UpdateStageList(); });
     }
 
     void GetMyFBPic()

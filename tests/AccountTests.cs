@@ -165,6 +165,16 @@ public class AccountTests : GameTest
 		Click("PositiveButton");
 		RunUntil(() => button.isEnabled);
 		Assert.Equal("", PlayerPrefs.GetString("FBToken", ""));
+		// After an earlier Facebook login only the big button shows; a cancel re-enables it as well.
+		PlayerPrefs.SetString("FBToken", "token");
+		Boot();
+		FB.TestCancelNextLogin = true;
+		Click("fbStartBigButton");
+		RunUntil(() => Shown("您已取消登入") != null);
+		UIButton big = Find<TitleSceneControl>().fbStartBigButton.GetComponent<UIButton>();
+		Assert.False(big.isEnabled);
+		Click("PositiveButton");
+		RunUntil(() => big.isEnabled);
 	}
 
 	static UILabel Shown(string text) => UnityEngine.Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.gameObject.activeInHierarchy && l.text.Contains(text));
