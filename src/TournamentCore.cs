@@ -156,7 +156,7 @@ public class TournamentCore : MonoBehaviour
             entrancePanel.SetActive(true);
         }
 
-        // The transition mask ends only on success; the error path just logs.
+        // The transition mask ends here on success; the error path also ends it and offers a retry.
         TransitionMaskController.TransitionEnd();
     }
 
@@ -173,6 +173,8 @@ public class TournamentCore : MonoBehaviour
     void OnTourListError(APIBase api, int status, string message)
     {
         LogUtil.Info(message);
+        TransitionMaskController.TransitionEnd();
+        GetComponent<MAComponent>().ShowAlertDialog("發生錯誤了！", "無法取得擂台資料，請重試", "重試", () => { GetTourList(); });
     }
 
     private void OnEnterButtonClick(GameObject button)
