@@ -59,9 +59,11 @@ public class TournamentRecordCore : MonoBehaviour {
     }
 
     /// <summary>
-    /// On error the mask is never released, so the screen stays held.
+    /// On error the "no record" label is shown and the mask is released.
     /// </summary>
     private void OnTourHistoryError(APIBase api, int status, string message) {
         LogUtil.Info(message);
+        this.noRecordLabel.SetActive (true);
+        TransitionMaskController.TransitionEnd();
     }
 }
