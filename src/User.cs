@@ -154,11 +154,14 @@ public class User
             {
                 var instance = new AnswerRate();
 
-                // Reading uses an object keyed "1" to "6", but GetJsonClass writes an array, so
-                // output from GetJsonClass does not read back with this code.
+                // Reading accepts an object keyed "1" to "6", or the array that GetJsonClass writes.
                 if (json1[(i+1).ToString()] != null)
                 {
                     instance.SetJsonData(json1[(i+1).ToString()]);
+                }
+                else if (json1 is JSONArray && json1[i] != null)
+                {
+                    instance.SetJsonData(json1[i]);
                 }
 
                 answerRateList.Add(instance);
