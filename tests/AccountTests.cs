@@ -1,4 +1,4 @@
-// Account jobs from the title scene (J3–J12): guest and Facebook login, the new-player flow, deleting data, push registration.
+// Account jobs from the title scene: guest and Facebook login, the new-player flow, deleting data, push registration.
 using System.Linq;
 using UnityEngine;
 

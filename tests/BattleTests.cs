@@ -1,4 +1,4 @@
-// Battle and results jobs (J24-J28), played as the player plays them: the host's stand-in for the battle graphs
+// Battle and results jobs, played as the player plays them: the host's stand-in for the battle graphs
 // (BattleGraph) runs the battle scene; a test clicks a question tile and an answer when the graph waits for them.
 using System.Linq;
 using UnityEngine;

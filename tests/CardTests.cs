@@ -1,4 +1,4 @@
-// Card jobs in the Spirits scene (J34-J42): bag, pool, detail, deck, enhance, evolve, sell, unseal, collection.
+// Card jobs in the Spirits scene: bag, pool, detail, deck, enhance, evolve, sell, unseal, collection.
 using System.Linq;
 using UnityEngine;
 

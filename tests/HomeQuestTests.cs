@@ -1,4 +1,4 @@
-// Home, menus and quests (J13-J23): the home screen, scene changes, panels, the map, mission start, sweep, MP refill.
+// Home, menus and quests: the home screen, scene changes, panels, the map, mission start, sweep, MP refill.
 using System.Linq;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Invoke, gifts, friends, requests, shop and serial codes (J43-J51).
+// Invoke, gifts, friends, requests, shop and serial codes.
 using System.Linq;
 using UnityEngine;
 
@@ -139,7 +139,7 @@ public class SocialShopTests : GameTest
 		Assert.Equal("麵包無法使用一次全領。", Dialog());
 	}
 
-	/// <summary>Opens the friend list; its row shows these players, as the add-friend search would (it has no UI, J58).</summary>
+	/// <summary>Opens the friend list; its row shows these players, as the add-friend search would (it has no UI).</summary>
 	static FriendPanelController FriendRow(FriendPanelController.FriendPanelType type, params OtherPlayer[] players)
 	{
 		FriendsCore core = Find<FriendsCore>() ?? OpenScene<FriendsCore>("Friends");

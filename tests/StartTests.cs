@@ -1,4 +1,4 @@
-// J1 boot and J2 title intro (issue 5).
+// Boot and the title intro.
 using UnityEngine;
 
 public class StartTests : GameTest

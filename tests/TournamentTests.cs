@@ -1,4 +1,4 @@
-// Tournament jobs (J29-J33): the lobby, the rounds (one battle each, played as in BattleTest), the ranking between
+// Tournament jobs: the lobby, the rounds (one battle each, played as in BattleTest), the ranking between
 // rounds, the end with its BP and points panels, and the history.
 using System.Linq;
 using HutongGames.PlayMaker;
