@@ -73,8 +73,8 @@ public class CompetitorIconController : MonoBehaviour
 
     public void Leave()
     {
-        // Only icons that entered leave, so their callback fires; icons still waiting never
-        // decrement the controller's count.
+        // Icons that entered slide out and report when they are gone; an icon still waiting to
+        // enter stays off stage and reports at once, so the controller's count still reaches zero.
         if (isEnter)
         {
             isEnter = false;
@@ -83,6 +83,14 @@ public class CompetitorIconController : MonoBehaviour
             float time = Mathf.Abs(position.x - this.transform.localPosition.x) / 500f;
             this.StartCoroutine(AnimationControl.Move(this.transform.localPosition, position, gameObject, time));
             this.StartCoroutine(WaitAnimation(time));
+        }
+        else if (isInit)
+        {
+            isInit = false;
+            if (onCompetitorAnimationEnd != null)
+            {
+                onCompetitorAnimationEnd();
+            }
         }
     }
 

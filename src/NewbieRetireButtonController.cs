@@ -122,11 +122,12 @@ public class NewbieRetireButtonController : MonoBehaviour
 	}
 
     /// <summary>
-    /// On failure the message is only logged, so the scene stays slowed and never moves on.
+    /// On failure the back-to-title alert shows; it restores normal time.
     /// </summary>
     void OnMissionEndError(APIBase api, int status, string message)
     {
         LogUtil.Info(message);
+        Common.ShowCommonError();
     }
 
 	bool isMission;

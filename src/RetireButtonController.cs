@@ -141,11 +141,12 @@ public class RetireButtonController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// On error only a log line is written, so the screen stays on the paused state.
+	/// On error the back-to-title alert shows; it restores normal time.
 	/// </summary>
 	private void OnMissionEndError(APIBase api, int status, string message)
 	{
 		LogUtil.Info(message);
+		Common.ShowCommonError();
 	}
 
 	private IEnumerator GoToBattleEndAnimation()

@@ -170,6 +170,12 @@ public class BattleTests : BattleTest
 		Begin(111);
 		Click("RetireButton");
 		RunUntil(() => Dialog("你的戰利品"));
+		// A refused end request leads back to the title.
+		user.MissionId = 0;
+		Answer("PositiveButton", "你的戰利品");
+		RunUntil(() => Dialog("請重新進入遊戲"));
+		Click("PositiveButton");
+		RunUntil(() => Engine.LoadedLevel == "TitleScene");
 	}
 
 	[Fact]

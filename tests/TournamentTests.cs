@@ -73,6 +73,8 @@ public class TournamentTests : BattleTest
 	public void RivalsAnswersShowAsTheClockPassesTheirTimes()
 	{
 		Enter();
+		// A rival who let the first question time out (logged at 20 s) never comes in before the round ends.
+		GlobalObjects.battleRelatedData.tournamentData.competitor[1].ans[0][0][1] = 20;
 		Next();
 		CompetitorController rivals = Find<CompetitorController>();
 		CompetitorIconController[] icons = rivals.competitorParent.GetComponentsInChildren<CompetitorIconController>();
@@ -87,7 +89,8 @@ public class TournamentTests : BattleTest
 		Assert.True(icons[0].answerSprite.gameObject.activeSelf);
 		Assert.Equal(answers[0][0] == 1 ? "battle_frame_18" : "battle_frame_19", icons[0].answerSprite.spriteName);
 		Round(true);
-		RunUntil(() => icons.All(icon => icon.transform.localPosition.x == -700f));
+		RunUntil(() => icons.Take(2).All(icon => icon.transform.localPosition.x == -700f));
+		RunUntil(() => State == BattleGraph.SelectQuestion || Find<TournamentRankingCore>() != null);
 	}
 
 	[Fact]
